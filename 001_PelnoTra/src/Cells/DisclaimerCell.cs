@@ -1,0 +1,11 @@
+namespace PelnoTra.Cells
+{
+    public class DisclaimerCell : BaseLabelCell
+    {
+        public DisclaimerCell()
+        {
+            // Only the font size differs from the base label.
+            strValLabel.FontSize = 14;
+        }
+    }
+}

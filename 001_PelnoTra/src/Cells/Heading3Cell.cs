@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace PelnoTra.Cells
+{
+    public class Heading3Cell : BaseLabelCell
+    {
+        public Heading3Cell()
+        {
+            // Bold at 18, without Heading2's primary text color.
+            strValLabel.FontSize = 18;
+            strValLabel.FontAttributes = FontAttributes.Bold;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+
+namespace PelnoTra.Interfaces
+{
+    public interface ILoginManager
+    {
+        /// <summary>
+        /// Both defaults apply when omitted: wait for refresh, and no forced return home.
+        /// </summary>
+        Task ShowMainPage(bool WaitForRefresh = true);
+
+        Task<bool> ShowLoginPage(bool ForceReturnToHome = false);
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace PelnoTra.Models
+{
+    /// <summary>
+    /// Adds no members to BaseListItemModel; kept as its own type.
+    /// </summary>
+    public class CustomerJob : BaseListItemModel
+    {
+    }
+}

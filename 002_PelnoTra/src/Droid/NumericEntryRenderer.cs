@@ -1,0 +1,39 @@
+using Android.Content;
+using Android.Text.Method;
+using PelnoTra.Controls.Droid;
+using Xamarin.Forms.Platform.Android;
+using AEntry = Xamarin.Forms.Entry;
+
+namespace PelnoTra.Droid
+{
+    public class NumericEntryRenderer : CustomEntryRenderer
+
+
+    {
+        public NumericEntryRenderer(Context context) : base(context)
+
+
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<AEntry> e)
+        {
+            base.OnElementChanged(e);
+
+
+            if (Control != null)
+
+
+            {
+                // The two true arguments allow a sign and a decimal point as well as digits.
+                Control.KeyListener = DigitsKeyListener.GetInstance(true, true); // This takes care of filtering and also local negative sign
+
+
+
+
+                // Asks the soft keyboard for a numeric layout that includes a minus key.
+                Control.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagSigned;
+            }
+        }
+    }
+}
