@@ -291,7 +291,7 @@ namespace PelnoTra.Managers
             // is created, and the Token header is refreshed whenever CurrentUser changes.
             HttpClient httpClient = new HttpClient
             {
-                BaseAddress = new Uri("https://api.example/"),
+                BaseAddress = new Uri(Environment.GetEnvironmentVariable("PELNOTRA_API_URL") ?? "https://api.example/"),
                 DefaultRequestHeaders = {
                     {"DeviceID", CrossDeviceInfo.Current.Id }
                 },
