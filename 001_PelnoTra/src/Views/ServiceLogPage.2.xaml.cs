@@ -2,6 +2,7 @@ using System;
 using PelnoTra.Controls;
 using PelnoTra.Layouts;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace PelnoTra.Views
 {
@@ -16,6 +17,9 @@ namespace PelnoTra.Views
                 (IValueConverter)(Resources.TryGetValue(key, out var value) ? value : Application.Current.Resources[key]);
 
             self = this;
+            var nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            ((INameScope)nameScope).RegisterName("self", this);
             SetBinding(Page.TitleProperty, "Title");
             BackgroundColor = Color.White;
 
@@ -54,7 +58,7 @@ namespace PelnoTra.Views
             equipmentMinorLabel.SetBinding(VisualElement.IsVisibleProperty,
                 new Binding("EditableModel.EquipmentMinorName",
                     converter: GetConverter("strNotEqualConverter"),
-                    converterParameter: new Binding("EditableModel.EquipmentMajorNam")));
+                    converterParameter: new Binding("EditableModel.EquipmentMajorName")));
             equipmentStack.Children.Add(equipmentMinorLabel);
             contentStack.Children.Add(equipmentStack);
 
@@ -231,7 +235,7 @@ namespace PelnoTra.Views
             readingsStack.Children.Add(new Label { Text = "Readings" });
             var readingsList = new StackListLayout();
             readingsList.SetBinding(StackListLayout.ItemsSourceProperty, "EditableModel.AllReadings");
-            var readingTemplateLoader = new ReadingTemplateLoader();
+            var readingTemplateLoader = new ReadingTemplate();
             var readingTemplate = new DataTemplate(readingTemplateLoader.LoadDataTemplate);
             readingTemplateLoader.parentValues = new object[] { readingTemplate, readingsList, readingsStack, contentStack, scrollView, this };
             readingTemplateLoader.root = this;

@@ -6,19 +6,8 @@ using PelnoTra.Models;
 
 namespace PelnoTra.Views
 {
-    [QueryProperty("Mode", "Mode")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceLogPage : EditablePage
     {
-        public ServiceLogPage()
-        {
-            InitializeComponent();
-            // The layout is built in code and wrapped in a ScrollView, replacing any Content set
-            // by InitializeComponent, so the page scrolls when several optional sections are
-            // visible at once.
-            Content = new ScrollView { Content = BuildServiceLogLayout() };
-        }
-
         private View BuildServiceLogLayout()
         {
             // Bindings here and below resolve against the page's BindingContext, so they take

@@ -8,6 +8,9 @@ namespace PelnoTra.Views
     {
         private sealed partial class ReadingTemplate
         {
+            internal object[] parentValues;
+            internal ServiceLogPage root;
+
             internal object LoadDataTemplate()
             {
                 var readingView = new ServiceLogReadingView();

@@ -4,16 +4,16 @@ using System.ComponentModel;
 
 using PelnoTra.Models;
 using PelnoTra.ViewModels;
-using PelnoTra.Models.SyncModels;
 using PelnoTra.Controls;
-using PelnoTra.Services;
-using PelnoTra.Services.Plugins;
 
 namespace PelnoTra.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ServiceLogPage : EditablePage
 	{
+		private ServiceLogPage self;
+		private ExtendedEditor TextValueEditor;
+
 		public ServiceLogPage () : base()
 		{
 			InitializeComponent();
