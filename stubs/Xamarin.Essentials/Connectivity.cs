@@ -18,15 +18,6 @@ namespace Xamarin.Essentials
 
     public class ConnectivityChangedEventArgs : EventArgs
     {
-        public ConnectivityChangedEventArgs(NetworkAccess access, IEnumerable<ConnectionProfile> connectionProfiles)
-        {
-            NetworkAccess = access;
-            ConnectionProfiles = connectionProfiles;
-        }
-
-        public NetworkAccess NetworkAccess { get; }
-
-        public IEnumerable<ConnectionProfile> ConnectionProfiles { get; }
     }
 
     public static class Connectivity
@@ -48,7 +39,7 @@ namespace Xamarin.Essentials
                 return;
             }
             online = isOnline;
-            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
+            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs());
         }
     }
 }

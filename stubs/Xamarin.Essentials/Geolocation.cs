@@ -15,10 +15,7 @@ namespace Xamarin.Essentials
     {
         public GeolocationRequest(GeolocationAccuracy accuracy)
         {
-            DesiredAccuracy = accuracy;
         }
-
-        public GeolocationAccuracy DesiredAccuracy { get; set; }
 
         public TimeSpan Timeout { get; set; }
     }
