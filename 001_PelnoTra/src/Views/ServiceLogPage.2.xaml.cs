@@ -20,7 +20,7 @@ namespace PelnoTra.Views
             var nameScope = new NameScope();
             NameScope.SetNameScope(this, nameScope);
             ((INameScope)nameScope).RegisterName("self", this);
-            SetBinding(Page.TitleProperty, "Title");
+            this.SetBinding(Page.TitleProperty, "Title");
             BackgroundColor = Color.White;
 
             var scrollView = new ScrollView
