@@ -46,6 +46,7 @@ namespace PelnoTra.Cells
                 labelStackLayout.Children.Add(strValLabel);
                 labelStackLayout.Children.Add(_alertFrame);
                 labelStackLayout.Children.Add(contentFrame);
+                UpdateStacklayoutSpacing();
 
                 return labelStackLayout;
             }
@@ -62,8 +63,6 @@ namespace PelnoTra.Cells
                 LineBreakMode = LineBreakMode.WordWrap
             };
 
-            UpdateStacklayoutSpacing();
-
             // Spacing is 4 while the alert is visible and 2 otherwise; watching IsVisible keeps it
             // current as the alert toggles.
             _alertFrame.PropertyChanged += (sender, e) =>
@@ -75,6 +74,8 @@ namespace PelnoTra.Cells
 
         void UpdateStacklayoutSpacing()
         {
+            if(labelStackLayout == null)
+                return;
             labelStackLayout.Spacing = _alertFrame.IsVisible
                 ? 4
                 : 2;

@@ -12,7 +12,7 @@ namespace PelnoTra.Controls
     /// Numeric entry bound through a nullable Value. It shows DefaultValue as the placeholder, caps
     /// digits after the decimal separator, and adds thousands separators only while unfocused.
     /// </summary>
-    public class DecimalEntry : Entry
+    public partial class DecimalEntry : Entry
     {
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(
             propertyName: "Value",
@@ -113,6 +113,7 @@ namespace PelnoTra.Controls
                 // Only rewrite Text when it no longer parses to Value, so a user's partial input
                 // like "1." is not replaced mid-typing.
                 SetIfDiffText();
+                OnValueChanged();
             }
 
             if (propertyName == nameof(DefaultValue))

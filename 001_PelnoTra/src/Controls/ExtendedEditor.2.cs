@@ -7,7 +7,7 @@ namespace PelnoTra.Controls
     /// Multi-line editor that shows DefaultValue as the placeholder and copies it into Text when
     /// the user focuses an empty editor.
     /// </summary>
-    public class ExtendedEditor : Editor
+    public partial class ExtendedEditor : Editor
     {
         /// <summary>
         /// Defaults to 4. Nothing in this class reads it.
