@@ -11,7 +11,8 @@ namespace PelnoTra.Cells
 	public class ExternalURLCell : BaseCell
 	{
 
-		private StackLayout labelStackLayout;
+		// Created here, not in the Content getter, because the constructor attaches the tap to it.
+		private StackLayout labelStackLayout = new StackLayout { Orientation = StackOrientation.Vertical };
 
 		public static readonly BindableProperty URLProperty =
 			BindableProperty.Create(nameof(URL), typeof(string), typeof(ExternalURLCell), default(string), BindingMode.TwoWay);
@@ -35,7 +36,6 @@ namespace PelnoTra.Cells
 		{
 			get
 			{
-				labelStackLayout = new StackLayout { Orientation = StackOrientation.Vertical };
 				strValLabel.FontSize = 18d;
 				strValLabel.FontAttributes = FontAttributes.Bold;
 				labelStackLayout.Children.Add(strValLabel);
