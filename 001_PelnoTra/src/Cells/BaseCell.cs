@@ -340,6 +340,8 @@ namespace PelnoTra.Cells
         readonly BoxView highlightBar;
         readonly Button menuButton;
         readonly ExtendedEditor commentEditor;
+        readonly Label commentPromptLabel;
+        readonly StackLayout commentLayout;
         readonly StackLayout photoLayout;
         readonly Label photoPromptLabel;
         readonly Button takePhotoButton;
@@ -401,17 +403,23 @@ namespace PelnoTra.Cells
             };
             menuButton.Clicked += async (sender, e) => await ShowMenu();
 
+            commentPromptLabel = new Label { FontSize = 12, LineBreakMode = LineBreakMode.WordWrap };
             commentEditor = new ExtendedEditor
             {
-                IsVisible = false,
                 DefaultValueColor = Color.Gray.MultiplyAlpha(0.35)
             };
             commentEditor.TextChanged += (sender, e) =>
             {
-                if (commentEditor.IsVisible && CommentValue != e.NewTextValue)
+                if (commentLayout.IsVisible && CommentValue != e.NewTextValue)
                     CommentValue = e.NewTextValue;
             };
             commentEditor.Unfocused += (sender, e) => SetLastEdited();
+            commentLayout = new StackLayout
+            {
+                IsVisible = false,
+                Spacing = 2,
+                Children = { commentPromptLabel, commentEditor }
+            };
 
             photoPromptLabel = new Label { LineBreakMode = LineBreakMode.WordWrap };
             takePhotoButton = new Button { Text = "Take photo" };
@@ -438,7 +446,7 @@ namespace PelnoTra.Cells
 
             baseGrid.Children.Add(highlightBar, 0, 1, 0, 7);
             baseGrid.Children.Add(menuButton, 2, 0);
-            baseGrid.Children.Add(commentEditor, 1, 3, 1, 2);
+            baseGrid.Children.Add(commentLayout, 1, 3, 1, 2);
             baseGrid.Children.Add(photoLayout, 1, 3, 2, 3);
             baseGrid.Children.Add(messageLabel, 1, 3, 3, 4);
             baseGrid.Children.Add(errorLabel, 1, 3, 4, 5);
@@ -624,8 +632,10 @@ namespace PelnoTra.Cells
 
         void UpdateComment()
         {
-            commentEditor.IsVisible = ShowComment;
-            commentEditor.DefaultValue = string.IsNullOrEmpty(DefaultCommentValue) ? CommentPrompt : DefaultCommentValue;
+            commentLayout.IsVisible = ShowComment;
+            commentPromptLabel.Text = CommentPrompt;
+            commentPromptLabel.IsVisible = !string.IsNullOrEmpty(CommentPrompt);
+            commentEditor.DefaultValue = DefaultCommentValue;
             if (commentEditor.Text != CommentValue)
                 commentEditor.Text = CommentValue;
         }
