@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using PelnoTra.Helpers;
 using Realms;
-using PelnoTra.Stores;
 
 namespace PelnoTra.Models
 {

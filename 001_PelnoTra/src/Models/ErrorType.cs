@@ -20,6 +20,10 @@ namespace PelnoTra.Models
         FEATURE_NOT_AVALIABLE_IN_OFFLINE_MODE = -3,
         SERVER_RESPONSE_INVALID = -2,
         /// <summary>
+        /// Not an error: Dialogs shows only the description.
+        /// </summary>
+        NO_ERROR = -1,
+        /// <summary>
         /// Zero is default(ErrorType), so an unset error value reads as UNKNOWN.
         /// </summary>
         UNKNOWN = 0,

@@ -20,6 +20,7 @@ namespace PelnoTra.Models
         Disclaimer = 15,
         Footnote = 16,
         TermsAndConditions = 17,
+        Instruction = 18,
 
         TextField = 21,
         TextArea = 22,

@@ -11,7 +11,6 @@ using System.ComponentModel;
 using Acr.UserDialogs;
 using PelnoTra.Helpers;
 using PelnoTra.ViewModels;
-using PelnoTra.Abstractions;
 using PelnoTra.Converters;
 using Xamarin.Forms;
 
@@ -228,7 +227,8 @@ namespace PelnoTra.Models
 
         private async System.Threading.Tasks.Task<bool> TakePhoto()
         {
-            FileRecord file = await Files.TakePhoto();
+            UserCustomer userCustomer = ParentViewModel?.EditableModel?.EditingUserCustomer;
+            FileRecord file = await Files.TakePhoto(userCustomer?.userID, userCustomer?.CustomerID, userCustomer?.ID);
             if (file == null)
                 return false;
 
@@ -245,7 +245,8 @@ namespace PelnoTra.Models
         }
         private async System.Threading.Tasks.Task<bool> AddPhoto()
         {
-            FileRecord file = await Files.AddPhoto();
+            UserCustomer userCustomer = ParentViewModel?.EditableModel?.EditingUserCustomer;
+            FileRecord file = await Files.AddPhoto(userCustomer?.userID, userCustomer?.CustomerID, userCustomer?.ID);
             if (file == null)
                 return false;
 

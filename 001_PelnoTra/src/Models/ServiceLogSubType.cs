@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PelnoTra.Utils;
 using PelnoTra.Converters;
 
 namespace PelnoTra.Models

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using PelnoTra.Utils;
 using PelnoTra.Converters;
 using Newtonsoft.Json;
 

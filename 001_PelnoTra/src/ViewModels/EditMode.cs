@@ -6,6 +6,7 @@ namespace PelnoTra.ViewModels
     public enum EditMode
     {
         VIEWING,
-        EDITING
+        EDITING,
+        READING
     }
 }
