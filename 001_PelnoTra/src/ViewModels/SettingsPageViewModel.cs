@@ -13,6 +13,7 @@ using PelnoTra.Views;
 using System.Web;
 using Microsoft.AppCenter.Analytics;
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using PelnoTra.Interfaces;
 using PelnoTra.Helpers;
 using PelnoTra.Models;
