@@ -1437,5 +1437,187 @@ namespace PelnoTra.Managers
         public string GetUsername() { return ""; }
 
         public Task<string> GetPassword() { return Task.FromResult(""); }
+
+        /// <summary>
+        /// Sample equipment for the tag pairing list, and sample customers that the user may join.
+        /// </summary>
+        List<Equipment> equipment = new List<Equipment>
+        {
+            new Equipment { ID = 729, MajorName = "729: Toyota Caldina Car [ENZ625]", MinorName = "Car" },
+            new Equipment { ID = 1304, MajorName = "1304: Kobelco 7150", MinorName = "Crane" },
+        };
+        List<PotentialCustomer> potentialCustomers = new List<PotentialCustomer>
+        {
+            new PotentialCustomer { ID = 1, MajorName = "Test Customer", IsSelected = true },
+            new PotentialCustomer { ID = 2, MajorName = "Second Customer" },
+        };
+
+        /// <summary>
+        /// The accepted passwords of GetUser.
+        /// </summary>
+        static bool IsCorrectPassword(string password)
+        {
+            return password == "CorrectPassword123" || password == "PASSWORD_PLACEHOLDER_1" || password == "PASSWORD_PLACEHOLDER_2" || password == "PASSWORD_PLACEHOLDER_3";
+        }
+
+        static UniversalModel ErrorModel(ErrorType type)
+        {
+            return new UniversalModel { Error = new Error { ID = type, Message = type.ToString() } };
+        }
+
+        public async Task<UniversalModel> PutFile(FileRecord fileRecord, string TransactionID = null)
+        {
+            // The caller's record is given ID 10, as PutServiceLog does with its log.
+            fileRecord.ID = 10;
+            return new UniversalModel { FileRecord = fileRecord };
+        }
+
+        /// <summary>
+        /// Nothing is downloaded: the mock has no file server.
+        /// </summary>
+        public async Task<bool> DownloadFile(FileRecord fileRecord, bool force = false) { return false; }
+
+        public double? DownloadFileStatus(FileRecord fileRecord) { return null; }
+
+        public UniversalModel GetAllEquipmentList(long user_customer_id)
+        {
+            return new UniversalModel { AllEquipment = new ObservableCollection<Equipment>(this.equipment) };
+        }
+
+        public async Task<UniversalModel> GetAllEquipmentListAsync(long user_customer_id)
+        {
+            return new UniversalModel { AllEquipment = new ObservableCollection<Equipment>(this.equipment) };
+        }
+
+        public async Task<UniversalModel> PutEquipmentTag(EquipmentTag equipmentTag, string TransactionID = null)
+        {
+            return new UniversalModel { Success = true, EquipmentTag = equipmentTag };
+        }
+
+        /// <summary>
+        /// A new log of the given type, for the customer, user-customer and equipment given. An
+        /// unknown type ID leaves ServiceLogType null.
+        /// </summary>
+        public UniversalModel GetEmptyServiceLog(long serviceLogType_id, long customer_id, long userCustomer_id, long equipment_id)
+        {
+            return new UniversalModel
+            {
+                ServiceLog = new ServiceLog
+                {
+                    ServiceLogTypeID = serviceLogType_id,
+                    ServiceLogType = this.serviceLogTypes.Select(d => d.Value).FirstOrDefault(d => d.ID == serviceLogType_id),
+                    CustomerID = customer_id,
+                    EquipmentID = equipment_id,
+                }
+            };
+        }
+
+        public async Task<UniversalModel> GetEmptyServiceLogAsync(long serviceLogType_id, long customer_id, long userCustomer_id, long equipment_id)
+        {
+            return GetEmptyServiceLog(serviceLogType_id, customer_id, userCustomer_id, equipment_id);
+        }
+
+        public async Task<UniversalModel> DeleteServiceLog(ServiceLog serviceLog) { return new UniversalModel { Success = true }; }
+
+        public async Task<UniversalModel> PutTask(TaskModel taskModel, string TransactionID = null)
+        {
+            taskModel.ID = 10;
+            return new UniversalModel { TaskID = 10, TaskModel = taskModel };
+        }
+
+        public async Task<UniversalModel> DeleteTaskModel(TaskModel taskModel) { return new UniversalModel { Success = true }; }
+
+        public async Task<UniversalModel> PutEquipmentNote(EquipmentNote equipmentNote, string TransactionID = null)
+        {
+            return new UniversalModel { Success = true, EquipmentNote = equipmentNote };
+        }
+
+        public async Task<UniversalModel> PutFormResponse(FormResponse formResponse, string TransactionID = null)
+        {
+            formResponse.ID = 10;
+            return new UniversalModel { FormResponseID = 10 };
+        }
+
+        public async Task<UniversalModel> PutCheckFormPhoto(FormResponse formResponse, FormResponseData formResponseData, PhotoRecord photoRecord, string TransactionID = null)
+        {
+            return new UniversalModel { Success = true };
+        }
+
+        public async Task<UniversalModel> SubmitSavedCheckFormResponse(int formReponseID, string TransactionID = null)
+        {
+            return new UniversalModel { Success = true };
+        }
+
+        public async Task<UniversalModel> DeleteSavedCheckFormResponse(FormResponse formResponse) { return new UniversalModel { Success = true }; }
+
+        /// <summary>
+        /// Checks the passwords as the server does; the current password must be one GetUser
+        /// accepts.
+        /// </summary>
+        public async Task<UniversalModel> ChangePassword(string currentPassword, string newPassword, string newPasswordRetyped)
+        {
+            if (string.IsNullOrEmpty(currentPassword)) { return ErrorModel(ErrorType.EXISTING_PASSWORD_NOT_SPECIFIED); }
+            if (string.IsNullOrEmpty(newPassword)) { return ErrorModel(ErrorType.NEW_PASSWORD_NOT_PROVIDED); }
+            if (newPassword != newPasswordRetyped) { return ErrorModel(ErrorType.PASSWORD_MISTYPED); }
+            if (!IsCorrectPassword(currentPassword)) { return ErrorModel(ErrorType.WRONG_PASSWORD); }
+            return new UniversalModel { Success = true };
+        }
+
+        public async Task<UniversalModel> ResetPassword(string username)
+        {
+            if (string.IsNullOrEmpty(username)) { return ErrorModel(ErrorType.USERNAME_NOT_SPECIFIED); }
+            if (!users.Any(u => u.Username.ToLower() == username.ToLower())) { return ErrorModel(ErrorType.USER_NOT_FOUND); }
+            return new UniversalModel { Success = true };
+        }
+
+        /// <summary>
+        /// A new account is added to the sample users, so GetUser finds it afterwards (with one of
+        /// the accepted passwords).
+        /// </summary>
+        public async Task<UniversalModel> CreateAccount(string firstName, string lastName, string newUsername, string newPassword, string retypePassword)
+        {
+            if (string.IsNullOrEmpty(firstName)) { return ErrorModel(ErrorType.FIRST_NAME_NOT_SPECIFIED); }
+            if (string.IsNullOrEmpty(lastName)) { return ErrorModel(ErrorType.LAST_NAME_NOT_SPECIFIED); }
+            if (string.IsNullOrEmpty(newUsername)) { return ErrorModel(ErrorType.USERNAME_NOT_SPECIFIED); }
+            if (string.IsNullOrEmpty(newPassword)) { return ErrorModel(ErrorType.PASSWORD_NOT_SPECIFIED); }
+            if (newPassword != retypePassword) { return ErrorModel(ErrorType.PASSWORD_MISTYPED); }
+            if (newPassword.Length < 5) { return ErrorModel(ErrorType.PASSWORD_MUST_BE_AT_LEAST_5_CHARACTERS_LONG); }
+            if (users.Any(u => u.Username.ToLower() == newUsername.ToLower())) { return ErrorModel(ErrorType.USER_ALREADY_EXISTS); }
+
+            users.Add(new User { ID = users.Max(u => u.ID) + 1, Username = newUsername, SecurityLevel = 3 });
+            return new UniversalModel { Success = true };
+        }
+
+        public UniversalModel GetAllPotentialCustomers()
+        {
+            return new UniversalModel { AllPotentialCustomers = this.potentialCustomers.ToList() };
+        }
+
+        public async Task<UniversalModel> GetAllPotentialCustomersAsync()
+        {
+            return new UniversalModel { AllPotentialCustomers = this.potentialCustomers.ToList() };
+        }
+
+        /// <summary>
+        /// Stores the selection; a new customer name is added as a selected customer.
+        /// </summary>
+        public async Task<UniversalModel> AssignCustomersAsync(List<PotentialCustomer> assignCustomers, string newCustomer = null)
+        {
+            if (newCustomer != null && string.IsNullOrWhiteSpace(newCustomer)) { return ErrorModel(ErrorType.NEW_CUSTOMER_NAME_IS_EMPTY); }
+            if ((assignCustomers == null || !assignCustomers.Any(c => c.IsSelected)) && newCustomer == null) { return ErrorModel(ErrorType.NO_CUSTOMERS_SELECTED); }
+
+            if (assignCustomers != null)
+            {
+                foreach (var customer in this.potentialCustomers)
+                {
+                    customer.IsSelected = assignCustomers.Any(c => c.ID == customer.ID && c.IsSelected);
+                }
+            }
+            if (newCustomer != null)
+            {
+                this.potentialCustomers.Add(new PotentialCustomer { ID = this.potentialCustomers.Max(c => c.ID) + 1, MajorName = newCustomer, IsSelected = true });
+            }
+            return new UniversalModel { Success = true };
+        }
     }
 }
