@@ -6,7 +6,6 @@ using Acr.UserDialogs;
 using PelnoTra.CustomViews;
 using PelnoTra.Helpers;
 using PelnoTra.Models;
-using PelnoTra.Services;
 using Xamarin.Forms;
 
 namespace PelnoTra.ViewModels

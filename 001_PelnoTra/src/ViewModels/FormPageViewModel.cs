@@ -1,4 +1,3 @@
-using PelnoTra.CustomElements;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -7,12 +6,9 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Microsoft.AppCenter.Crashes;
 using PelnoTra.CustomViews;
-using PelnoTra.Delegates;
 using PelnoTra.Helpers;
-using PelnoTra.Helpers.ImageUpload;
 using PelnoTra.Interfaces;
 using PelnoTra.Models;
-using PelnoTra.Validator;
 using PelnoTra.Views;
 using Realms;
 using Xamarin.Essentials;

@@ -117,7 +117,7 @@ namespace PelnoTra.ViewModels
 						// same account just closes this modal.
 						if (user.ID != PreviousUserID)
 						{
-							await _loginManager.ShowMainPage(loginAction: true);
+							await _loginManager.ShowMainPage(WaitForRefresh: true);
 							// Returns before PopModalAsync, since ShowMainPage has already
 							// replaced the pages.
 							return;

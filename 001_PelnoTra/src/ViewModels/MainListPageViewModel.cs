@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using PelnoTra.Helpers;
 using PelnoTra.Models;
-using PelnoTra.CustomControls;
 
 namespace PelnoTra.ViewModels
 {

@@ -10,7 +10,6 @@ using Acr.UserDialogs;
 
 using PelnoTra.Helpers;
 using PelnoTra.Models;
-using PelnoTra.Services;
 
 namespace PelnoTra.ViewModels
 {

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace PelnoTra.Views {
-    [XamlFilePath("Views/EquipmentSpecificationsPage.xaml")]
     public partial class EquipmentSpecificationsPage : EditablePage {
         public EquipmentSpecificationsPage() {
             InitializeComponent();

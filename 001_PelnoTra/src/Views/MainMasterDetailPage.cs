@@ -161,7 +161,7 @@ namespace PelnoTra.Views
 				{
 					// The refresh is awaited after the swap, so the new page is visible while it
 					// loads.
-					await refreshService.RefreshDelayAsync(force: true);
+					await refreshService.RefreshDelayAsync(SetIsActive: true);
 				}
 			}
 

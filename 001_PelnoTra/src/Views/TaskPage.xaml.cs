@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PelnoTra.Models;
-using PelnoTra.Services;
 
 namespace PelnoTra.Views
 {
