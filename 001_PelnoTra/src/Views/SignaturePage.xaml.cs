@@ -38,8 +38,8 @@ namespace PelnoTra.Views
 
             // Bindings must be set before the command is assigned below, otherwise the assignment
             // would not reach the view model's RefreshCommand.
-            this.SetBinding(RefreshImageStreamCommandProperty, "RefreshCommand");
-            this.SetBinding(ImageStreamProperty, "SignatureImageStream");
+            SetBinding(RefreshImageStreamCommandProperty, "RefreshCommand");
+            SetBinding(ImageStreamProperty, "SignatureImageStream");
 
             RefreshImageStreamCommand = new Command(() =>
             {
