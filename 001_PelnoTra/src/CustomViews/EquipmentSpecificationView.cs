@@ -10,7 +10,7 @@ namespace PelnoTra.CustomViews
     /// </summary>
     public class EquipmentSpecificationView : ContentView
     {
-        public static readonly BindableProperty KeyProperty = BindableProperty.Create("Key", typeof(string), typeof(EquipmentSpecificationView), null, BindingMode.OneWay);
+        public static readonly BindableProperty KeyProperty = BindableProperty.Create("Key", typeof(string), typeof(EquipmentSpecificationView), null, BindingMode.TwoWay);
         public string Key
         {
             get { return (string)GetValue(KeyProperty); }
@@ -20,7 +20,7 @@ namespace PelnoTra.CustomViews
             }
         }
 
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create("Value", typeof(string), typeof(EquipmentSpecificationView), null, BindingMode.OneWay);
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create("Value", typeof(string), typeof(EquipmentSpecificationView), null, BindingMode.TwoWay);
         public string Value
         {
             get { return (string)GetValue(ValueProperty); }
@@ -55,6 +55,8 @@ namespace PelnoTra.CustomViews
             keyEntry = new Entry { Placeholder = "Type" };
             keyView = new ContentView();
             valueEntry = new Entry { Placeholder = "Value" };
+            keyEntry.TextChanged += (sender, e) => Key = e.NewTextValue;
+            valueEntry.TextChanged += (sender, e) => Value = e.NewTextValue;
 
             var layoutStackLayout = new StackLayout
             {
@@ -131,8 +133,7 @@ namespace PelnoTra.CustomViews
 
         protected void UpdateValue()
         {
-            // Key and Value are OneWay, and nothing reads the entry text back, so typing never
-            // changes them.
+            // Key and Value are TwoWay, and the entries write typed text back to them.
             valueEntry.Text = Value;
         }
 

@@ -81,6 +81,14 @@ namespace PelnoTra.Managers
 
         Task<UniversalModel> PutEquipmentNote(EquipmentNote equipmentNote, string TransactionID = null);
 
+        Task<UniversalModel> PutEquipment(Equipment equipment, string TransactionID = null);
+
+        Task<UniversalModel> PutEquipmentAssignment(EquipmentAssignment equipmentAssignment, string TransactionID = null);
+
+        Task<UniversalModel> PutEquipmentSpecifications(EquipmentSpecifications equipmentSpecifications, string TransactionID = null);
+
+        Task<UniversalModel> PutResource(ResourceModel resourceModel, string TransactionID = null);
+
         /// <summary>
         /// equipment_id is nullable here, while other lookups take non-null long IDs.
         /// </summary>

@@ -1531,6 +1531,23 @@ namespace PelnoTra.Managers
         {
             return new UniversalModel { Success = true, EquipmentNote = equipmentNote };
         }
+        public async Task<UniversalModel> PutEquipment(Equipment equipment, string TransactionID = null)
+        {
+            return new UniversalModel { Success = true, Equipment = equipment };
+        }
+        public async Task<UniversalModel> PutEquipmentAssignment(EquipmentAssignment equipmentAssignment, string TransactionID = null)
+        {
+            return new UniversalModel { Success = true, EquipmentAssignment = equipmentAssignment };
+        }
+        public async Task<UniversalModel> PutEquipmentSpecifications(EquipmentSpecifications equipmentSpecifications, string TransactionID = null)
+        {
+            return new UniversalModel { Success = true, EquipmentSpecifications = equipmentSpecifications };
+        }
+        public async Task<UniversalModel> PutResource(ResourceModel resourceModel, string TransactionID = null)
+        {
+            resourceModel.ID = 10;
+            return new UniversalModel { Success = true, ID = 10, Resource = resourceModel };
+        }
 
         public async Task<UniversalModel> PutFormResponse(FormResponse formResponse, string TransactionID = null)
         {

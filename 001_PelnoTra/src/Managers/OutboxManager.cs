@@ -576,6 +576,100 @@ namespace PelnoTra.Managers
                         }
                     }
                 }
+                else if (model.OutboxObjectTypeConverted == typeof(Equipment).ToString() ||
+                    model.OutboxObjectTypeConverted == typeof(EquipmentAssignment).ToString() ||
+                    model.OutboxObjectTypeConverted == typeof(EquipmentSpecifications).ToString())
+                {
+                    // Equipment details, assignment and specifications are each sent in one call,
+                    // to the script of the page that queued them.
+                    var equipment = model.LoadedObject as Equipment;
+
+                    if (equipment != null)
+                    {
+                        var response = equipment is EquipmentAssignment equipmentAssignment ? await App.SessionManager.PutEquipmentAssignment(equipmentAssignment, model.ID)
+                            : equipment is EquipmentSpecifications equipmentSpecifications ? await App.SessionManager.PutEquipmentSpecifications(equipmentSpecifications, model.ID)
+                            : await App.SessionManager.PutEquipment(equipment, model.ID);
+                        //While we have done the local database write, the code execution doesn't resume on the same thread, so we need to re-grab the realm instance
+                        model = Realm.GetInstance().Find<OutboxModel>(modelToSyncID);
+                        model.Realm.Write(() =>
+                        {
+                            model.Response = JsonConvert.SerializeObject(response);
+                        });
+                        if (response != null && response.Success && response.Error == null)
+                        {
+                            model.Realm.Write(() =>
+                            {
+                                model.OutboxObject = JsonConvert.SerializeObject(equipment);
+                                model.CurrentStage = 3;
+                            });
+                        }
+                        MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
+                        if (response == null || !response.Success || response.Error != null)
+                        {
+                            return false;
+                        }
+                    }
+                }
+                else if (model.OutboxObjectTypeConverted == typeof(ResourceModel).ToString())
+                {
+                    var resourceModel = model.LoadedObject as ResourceModel;
+                    if (resourceModel != null)
+                    {
+                        // Resources follow the task flow: upload each file without an ID, then
+                        // send the resource, and only full success sets stage 3.
+                        bool shouldUploadResource = true;
+                        foreach (FileRecord file in resourceModel.AllFileRecords)
+                        {
+                            if (file.ID == null && !file.IsDynamic)
+                            {
+                                var response = await App.SessionManager.PutFile(file, model.ID);
+                                model = Realm.GetInstance().Find<OutboxModel>(modelToSyncID);
+                                model.Realm.Write(() =>
+                                {
+                                    model.Response = JsonConvert.SerializeObject(response);
+                                });
+                                if (response != null && response.Error == null && response.FileRecord?.ID != null)
+                                { // successful, we need to store the data.
+                                    file.ID = response.FileRecord.ID;
+                                    model.Realm.Write(() =>
+                                    {
+                                        model.OutboxObject = JsonConvert.SerializeObject(resourceModel);
+                                    });
+                                }
+                                MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
+                                if (response == null || response.Error != null || response.FileRecord?.ID == null)
+                                {
+                                    return false;
+                                }
+                                shouldUploadResource = shouldUploadResource && file.ID != null;
+                            }
+                        }
+
+                        if (shouldUploadResource)
+                        {
+                            var response = await App.SessionManager.PutResource(resourceModel, model.ID);
+                            model = Realm.GetInstance().Find<OutboxModel>(modelToSyncID);
+                            model.Realm.Write(() =>
+                            {
+                                model.Response = JsonConvert.SerializeObject(response);
+                            });
+                            if (response != null && response.Success && response.Error == null)
+                            { // successful, we need to store the data.
+                                resourceModel.ID = response.ID;
+                                model.Realm.Write(() =>
+                                {
+                                    model.OutboxObject = JsonConvert.SerializeObject(resourceModel);
+                                    model.CurrentStage = 3;
+                                });
+                            }
+                            MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
+                            if (response == null || !response.Success || response.Error != null)
+                            {
+                                return false;
+                            }
+                        }
+                    }
+                }
 
                 // This is reached when a flow ends without failure, and also when the type matches
                 // no flow or the stored object does not load; the record then keeps its stage.

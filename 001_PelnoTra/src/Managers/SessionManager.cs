@@ -847,6 +847,10 @@ namespace PelnoTra.Managers
         private static string SubmitServiceLogAPI = "finishSubmittingServiceLog.php";
         private static string PutTaskAPI = "putTask.php";
         private static string PutEquipmentNoteAPI = "putEquipmentNotes.php";
+        private static string PutEquipmentAPI = "putEquipment.php";
+        private static string PutEquipmentAssignmentAPI = "putEquipmentAssignment.php";
+        private static string PutEquipmentSpecificationsAPI = "putEquipmentSpecifications.php";
+        private static string PutResourceAPI = "putResource.php";
         private static string PutDeviceTokenAPI = "putDeviceToken.php";
         private static string GetServiceLogTypeAPI = "getServiceLogType.php";
         private static string GetAllCustomerUsersListAPI = "getAllCustomerUsersList.php";
@@ -1538,6 +1542,54 @@ namespace PelnoTra.Managers
             StringResponse response = await PostAsync(APIScript, httpContent, TransactionID: TransactionID);
             return GetUniversalModel(response.Response);
   
+        }
+        public async Task<UniversalModel> PutEquipment(
+            Equipment equipment,
+            string TransactionID = null)
+        {
+            string APIScript = PutEquipmentAPI;
+
+            var requestBody = new Dictionary<String, Object> { { "Equipment", equipment } };
+            MultipartFormDataContent httpContent = new MultipartFormDataContent();
+            httpContent.Add(new StringContent(JsonConvert.SerializeObject(requestBody)), "equipment");
+            StringResponse response = await PostAsync(APIScript, httpContent, TransactionID: TransactionID);
+            return GetUniversalModel(response.Response);
+        }
+        public async Task<UniversalModel> PutEquipmentAssignment(
+            EquipmentAssignment equipmentAssignment,
+            string TransactionID = null)
+        {
+            string APIScript = PutEquipmentAssignmentAPI;
+
+            var requestBody = new Dictionary<String, Object> { { "EquipmentAssignment", equipmentAssignment } };
+            MultipartFormDataContent httpContent = new MultipartFormDataContent();
+            httpContent.Add(new StringContent(JsonConvert.SerializeObject(requestBody)), "equipmentAssignment");
+            StringResponse response = await PostAsync(APIScript, httpContent, TransactionID: TransactionID);
+            return GetUniversalModel(response.Response);
+        }
+        public async Task<UniversalModel> PutEquipmentSpecifications(
+            EquipmentSpecifications equipmentSpecifications,
+            string TransactionID = null)
+        {
+            string APIScript = PutEquipmentSpecificationsAPI;
+
+            var requestBody = new Dictionary<String, Object> { { "EquipmentSpecifications", equipmentSpecifications } };
+            MultipartFormDataContent httpContent = new MultipartFormDataContent();
+            httpContent.Add(new StringContent(JsonConvert.SerializeObject(requestBody)), "equipmentSpecifications");
+            StringResponse response = await PostAsync(APIScript, httpContent, TransactionID: TransactionID);
+            return GetUniversalModel(response.Response);
+        }
+        public async Task<UniversalModel> PutResource(
+            ResourceModel resourceModel,
+            string TransactionID = null)
+        {
+            string APIScript = PutResourceAPI;
+
+            var requestBody = new Dictionary<String, Object> { { "Resource", resourceModel } };
+            MultipartFormDataContent httpContent = new MultipartFormDataContent();
+            httpContent.Add(new StringContent(JsonConvert.SerializeObject(requestBody)), "resource");
+            StringResponse response = await PostAsync(APIScript, httpContent, TransactionID: TransactionID);
+            return GetUniversalModel(response.Response);
         }
         #endregion methods
 

@@ -245,4 +245,91 @@ namespace PelnoTra.Models
 
 		public override string FileRecordProgress { get { return ""; } }
 	}
+
+	public class EquipmentOutboxViewModel : OutboxViewModel
+	{
+		public EquipmentOutboxViewModel(OutboxModel model) : base(model)
+		{
+		}
+
+		public override void LoadObject()
+		{
+			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<Equipment>(OutboxObject);
+		}
+
+		public override string Title
+		{
+			get
+			{
+				if (!TitleOverrideEmpty)
+				{
+					return TitleOverride;
+				}
+				var equipment = LoadedObject as Equipment;
+				return equipment?.MajorName ?? equipment?.Number ?? "Equipment";
+			}
+		}
+
+		public override string Type { get { return "Equipment"; } }
+
+		public override string Result { get { return OutboxResult.Get(this); } }
+
+		public override string FileRecordProgress { get { return ""; } }
+	}
+
+	public class EquipmentAssignmentOutboxViewModel : EquipmentOutboxViewModel
+	{
+		public EquipmentAssignmentOutboxViewModel(OutboxModel model) : base(model)
+		{
+		}
+
+		public override string Type { get { return "Equipment assignment"; } }
+	}
+
+	public class EquipmentSpecificationsOutboxViewModel : EquipmentOutboxViewModel
+	{
+		public EquipmentSpecificationsOutboxViewModel(OutboxModel model) : base(model)
+		{
+		}
+
+		public override string Type { get { return "Equipment specifications"; } }
+	}
+
+	public class ResourceModelOutboxViewModel : OutboxViewModel
+	{
+		public ResourceModelOutboxViewModel(OutboxModel model) : base(model)
+		{
+		}
+
+		public override void LoadObject()
+		{
+			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<ResourceModel>(OutboxObject);
+		}
+
+		public override string Title
+		{
+			get
+			{
+				if (!TitleOverrideEmpty)
+				{
+					return TitleOverride;
+				}
+				var resourceModel = LoadedObject as ResourceModel;
+				return resourceModel?.Title ?? resourceModel?.MajorName ?? "Resource";
+			}
+		}
+
+		public override string Type { get { return "Resource"; } }
+
+		public override string Result { get { return OutboxResult.Get(this); } }
+
+		public override string FileRecordProgress
+		{
+			get
+			{
+				var resourceModel = LoadedObject as ResourceModel;
+				return resourceModel == null ? "" : OutboxResult.Files(resourceModel.NumLocalPhotosSubmitted(), resourceModel.NumLocalPhotos());
+			}
+		}
+	}
 }

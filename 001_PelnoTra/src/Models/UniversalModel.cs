@@ -67,13 +67,13 @@ namespace PelnoTra.Models
 
         /// <summary>
         /// EquipmentAssignment, EquipmentSpecifications and Equipment are three keys that all
-        /// deserialize into the Equipment type.
+        /// deserialize into the Equipment type or a subclass of it named after the key.
         /// </summary>
         [JsonProperty("EquipmentAssignment")]
-        public Equipment EquipmentAssignment;
+        public EquipmentAssignment EquipmentAssignment;
 
         [JsonProperty("EquipmentSpecifications")]
-        public Equipment EquipmentSpecifications;
+        public EquipmentSpecifications EquipmentSpecifications;
 
         [JsonProperty("Resource")]
         public ResourceModel Resource;

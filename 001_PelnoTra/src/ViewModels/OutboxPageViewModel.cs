@@ -97,6 +97,22 @@ namespace PelnoTra.ViewModels
                 {
                     outboxViewModel = new EquipmentTagOutboxViewModel(newOutboxModel);
                 }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(Equipment).ToString())
+                {
+                    outboxViewModel = new EquipmentOutboxViewModel(newOutboxModel);
+                }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(EquipmentAssignment).ToString())
+                {
+                    outboxViewModel = new EquipmentAssignmentOutboxViewModel(newOutboxModel);
+                }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(EquipmentSpecifications).ToString())
+                {
+                    outboxViewModel = new EquipmentSpecificationsOutboxViewModel(newOutboxModel);
+                }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(ResourceModel).ToString())
+                {
+                    outboxViewModel = new ResourceModelOutboxViewModel(newOutboxModel);
+                }
                 else
                 {
                     outboxViewModel = new OutboxViewModel(newOutboxModel);
@@ -158,6 +174,22 @@ namespace PelnoTra.ViewModels
                 else if (newOutboxModel.OutboxObjectTypeConverted == typeof(EquipmentTag).ToString())
                 {
                     outboxViewModel = new EquipmentTagOutboxViewModel(newOutboxModel);
+                }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(Equipment).ToString())
+                {
+                    outboxViewModel = new EquipmentOutboxViewModel(newOutboxModel);
+                }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(EquipmentAssignment).ToString())
+                {
+                    outboxViewModel = new EquipmentAssignmentOutboxViewModel(newOutboxModel);
+                }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(EquipmentSpecifications).ToString())
+                {
+                    outboxViewModel = new EquipmentSpecificationsOutboxViewModel(newOutboxModel);
+                }
+                else if (newOutboxModel.OutboxObjectTypeConverted == typeof(ResourceModel).ToString())
+                {
+                    outboxViewModel = new ResourceModelOutboxViewModel(newOutboxModel);
                 }
                 else
                 {

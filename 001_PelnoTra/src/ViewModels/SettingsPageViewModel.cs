@@ -511,6 +511,7 @@ namespace PelnoTra.ViewModels
         {
             using (new IsActionHandler(this, true))
             {
+                await App.CheckVersion(Application.Current.MainPage, true, true);
             }
         }
     }
