@@ -32,217 +32,217 @@ namespace PelnoTra.Models
         }
     }
 
-	public class FormResponseOutboxViewModel : OutboxViewModel
-	{
-		public FormResponseOutboxViewModel(OutboxModel model) : base(model)
-		{
-		}
+    public class FormResponseOutboxViewModel : OutboxViewModel
+    {
+        public FormResponseOutboxViewModel(OutboxModel model) : base(model)
+        {
+        }
 
-		public override void LoadObject()
-		{
-			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<FormResponse>(OutboxObject);
-		}
+        public override void LoadObject()
+        {
+            LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<FormResponse>(OutboxObject);
+        }
 
-		public override string Title
-		{
-			get
-			{
-				if (!TitleOverrideEmpty)
-				{
-					return TitleOverride;
-				}
-				var formResponse = LoadedObject as FormResponse;
-				return formResponse?.Form?.Name ?? formResponse?.MajorName ?? "Form response";
-			}
-		}
+        public override string Title
+        {
+            get
+            {
+                if (!TitleOverrideEmpty)
+                {
+                    return TitleOverride;
+                }
+                var formResponse = LoadedObject as FormResponse;
+                return formResponse?.Form?.Name ?? formResponse?.MajorName ?? "Form response";
+            }
+        }
 
-		public override string Type { get { return "Form response"; } }
+        public override string Type { get { return "Form response"; } }
 
-		public override string Result { get { return OutboxResult.Get(this); } }
+        public override string Result { get { return OutboxResult.Get(this); } }
 
-		public override string FileRecordProgress
-		{
-			get
-			{
-				var formResponse = LoadedObject as FormResponse;
-				return formResponse == null ? "" : OutboxResult.Files(formResponse.NumLocalPhotosSubmitted(), formResponse.NumLocalPhotos());
-			}
-		}
-	}
+        public override string FileRecordProgress
+        {
+            get
+            {
+                var formResponse = LoadedObject as FormResponse;
+                return formResponse == null ? "" : OutboxResult.Files(formResponse.NumLocalPhotosSubmitted(), formResponse.NumLocalPhotos());
+            }
+        }
+    }
 
-	public class FormOutboxViewModel : OutboxViewModel
-	{
-		public FormOutboxViewModel(OutboxModel model) : base(model)
-		{
-		}
+    public class FormOutboxViewModel : OutboxViewModel
+    {
+        public FormOutboxViewModel(OutboxModel model) : base(model)
+        {
+        }
 
-		public override void LoadObject()
-		{
-			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<Form>(OutboxObject);
-		}
+        public override void LoadObject()
+        {
+            LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<Form>(OutboxObject);
+        }
 
-		public override string Title
-		{
-			get
-			{
-				if (!TitleOverrideEmpty)
-				{
-					return TitleOverride;
-				}
-				var form = LoadedObject as Form;
-				return form?.Name ?? form?.MajorName ?? "Form";
-			}
-		}
+        public override string Title
+        {
+            get
+            {
+                if (!TitleOverrideEmpty)
+                {
+                    return TitleOverride;
+                }
+                var form = LoadedObject as Form;
+                return form?.Name ?? form?.MajorName ?? "Form";
+            }
+        }
 
-		public override string Type { get { return "Form"; } }
+        public override string Type { get { return "Form"; } }
 
-		public override string Result { get { return OutboxResult.Get(this); } }
+        public override string Result { get { return OutboxResult.Get(this); } }
 
-		public override string FileRecordProgress
-		{
-			get
-			{
-				var form = LoadedObject as Form;
-				return form == null ? "" : OutboxResult.Files(form.NumLocalPhotosSubmitted(), form.NumLocalPhotos());
-			}
-		}
-	}
+        public override string FileRecordProgress
+        {
+            get
+            {
+                var form = LoadedObject as Form;
+                return form == null ? "" : OutboxResult.Files(form.NumLocalPhotosSubmitted(), form.NumLocalPhotos());
+            }
+        }
+    }
 
-	public class ServiceLogOutboxViewModel : OutboxViewModel
-	{
-		public ServiceLogOutboxViewModel(OutboxModel model) : base(model)
-		{
-		}
+    public class ServiceLogOutboxViewModel : OutboxViewModel
+    {
+        public ServiceLogOutboxViewModel(OutboxModel model) : base(model)
+        {
+        }
 
-		public override void LoadObject()
-		{
-			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<ServiceLog>(OutboxObject);
-		}
+        public override void LoadObject()
+        {
+            LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<ServiceLog>(OutboxObject);
+        }
 
-		public override string Title
-		{
-			get
-			{
-				if (!TitleOverrideEmpty)
-				{
-					return TitleOverride;
-				}
-				var serviceLog = LoadedObject as ServiceLog;
-				return serviceLog?.MajorName ?? serviceLog?.ServiceLogType?.Name ?? "Service log";
-			}
-		}
+        public override string Title
+        {
+            get
+            {
+                if (!TitleOverrideEmpty)
+                {
+                    return TitleOverride;
+                }
+                var serviceLog = LoadedObject as ServiceLog;
+                return serviceLog?.MajorName ?? serviceLog?.ServiceLogType?.Name ?? "Service log";
+            }
+        }
 
-		public override string Type { get { return "Service log"; } }
+        public override string Type { get { return "Service log"; } }
 
-		public override string Result { get { return OutboxResult.Get(this); } }
+        public override string Result { get { return OutboxResult.Get(this); } }
 
-		public override string FileRecordProgress
-		{
-			get
-			{
-				var serviceLog = LoadedObject as ServiceLog;
-				return serviceLog == null ? "" : OutboxResult.Files(serviceLog.NumLocalPhotosSubmitted(), serviceLog.NumLocalPhotos());
-			}
-		}
-	}
+        public override string FileRecordProgress
+        {
+            get
+            {
+                var serviceLog = LoadedObject as ServiceLog;
+                return serviceLog == null ? "" : OutboxResult.Files(serviceLog.NumLocalPhotosSubmitted(), serviceLog.NumLocalPhotos());
+            }
+        }
+    }
 
-	public class TaskModelOutboxViewModel : OutboxViewModel
-	{
-		public TaskModelOutboxViewModel(OutboxModel model) : base(model)
-		{
-		}
+    public class TaskModelOutboxViewModel : OutboxViewModel
+    {
+        public TaskModelOutboxViewModel(OutboxModel model) : base(model)
+        {
+        }
 
-		public override void LoadObject()
-		{
-			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<TaskModel>(OutboxObject);
-		}
+        public override void LoadObject()
+        {
+            LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<TaskModel>(OutboxObject);
+        }
 
-		public override string Title
-		{
-			get
-			{
-				if (!TitleOverrideEmpty)
-				{
-					return TitleOverride;
-				}
-				var taskModel = LoadedObject as TaskModel;
-				return taskModel?.Title ?? taskModel?.MajorName ?? "Task";
-			}
-		}
+        public override string Title
+        {
+            get
+            {
+                if (!TitleOverrideEmpty)
+                {
+                    return TitleOverride;
+                }
+                var taskModel = LoadedObject as TaskModel;
+                return taskModel?.Title ?? taskModel?.MajorName ?? "Task";
+            }
+        }
 
-		public override string Type { get { return "Task"; } }
+        public override string Type { get { return "Task"; } }
 
-		public override string Result { get { return OutboxResult.Get(this); } }
+        public override string Result { get { return OutboxResult.Get(this); } }
 
-		public override string FileRecordProgress
-		{
-			get
-			{
-				var taskModel = LoadedObject as TaskModel;
-				return taskModel == null ? "" : OutboxResult.Files(taskModel.NumLocalPhotosSubmitted(), taskModel.NumLocalPhotos());
-			}
-		}
-	}
+        public override string FileRecordProgress
+        {
+            get
+            {
+                var taskModel = LoadedObject as TaskModel;
+                return taskModel == null ? "" : OutboxResult.Files(taskModel.NumLocalPhotosSubmitted(), taskModel.NumLocalPhotos());
+            }
+        }
+    }
 
-	public class EquipmentNoteOutboxViewModel : OutboxViewModel
-	{
-		public EquipmentNoteOutboxViewModel(OutboxModel model) : base(model)
-		{
-		}
+    public class EquipmentNoteOutboxViewModel : OutboxViewModel
+    {
+        public EquipmentNoteOutboxViewModel(OutboxModel model) : base(model)
+        {
+        }
 
-		public override void LoadObject()
-		{
-			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<EquipmentNote>(OutboxObject);
-		}
+        public override void LoadObject()
+        {
+            LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<EquipmentNote>(OutboxObject);
+        }
 
-		public override string Title
-		{
-			get
-			{
-				if (!TitleOverrideEmpty)
-				{
-					return TitleOverride;
-				}
-				var equipmentNote = LoadedObject as EquipmentNote;
-				return equipmentNote?.NumberFullName ?? equipmentNote?.MajorName ?? "Equipment note";
-			}
-		}
+        public override string Title
+        {
+            get
+            {
+                if (!TitleOverrideEmpty)
+                {
+                    return TitleOverride;
+                }
+                var equipmentNote = LoadedObject as EquipmentNote;
+                return equipmentNote?.NumberFullName ?? equipmentNote?.MajorName ?? "Equipment note";
+            }
+        }
 
-		public override string Type { get { return "Equipment note"; } }
+        public override string Type { get { return "Equipment note"; } }
 
-		public override string Result { get { return OutboxResult.Get(this); } }
+        public override string Result { get { return OutboxResult.Get(this); } }
 
-		public override string FileRecordProgress { get { return ""; } }
-	}
+        public override string FileRecordProgress { get { return ""; } }
+    }
 
-	public class EquipmentTagOutboxViewModel : OutboxViewModel
-	{
-		public EquipmentTagOutboxViewModel(OutboxModel model) : base(model)
-		{
-		}
+    public class EquipmentTagOutboxViewModel : OutboxViewModel
+    {
+        public EquipmentTagOutboxViewModel(OutboxModel model) : base(model)
+        {
+        }
 
-		public override void LoadObject()
-		{
-			LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<EquipmentTag>(OutboxObject);
-		}
+        public override void LoadObject()
+        {
+            LoadedObject = string.IsNullOrWhiteSpace(OutboxObject) ? null : JsonConvert.DeserializeObject<EquipmentTag>(OutboxObject);
+        }
 
-		public override string Title
-		{
-			get
-			{
-				if (!TitleOverrideEmpty)
-				{
-					return TitleOverride;
-				}
-				var equipmentTag = LoadedObject as EquipmentTag;
-				return equipmentTag?.EquipmentNumberFullName ?? equipmentTag?.QRCode ?? "Equipment tag";
-			}
-		}
+        public override string Title
+        {
+            get
+            {
+                if (!TitleOverrideEmpty)
+                {
+                    return TitleOverride;
+                }
+                var equipmentTag = LoadedObject as EquipmentTag;
+                return equipmentTag?.EquipmentNumberFullName ?? equipmentTag?.QRCode ?? "Equipment tag";
+            }
+        }
 
-		public override string Type { get { return "Equipment tag"; } }
+        public override string Type { get { return "Equipment tag"; } }
 
-		public override string Result { get { return OutboxResult.Get(this); } }
+        public override string Result { get { return OutboxResult.Get(this); } }
 
-		public override string FileRecordProgress { get { return ""; } }
-	}
+        public override string FileRecordProgress { get { return ""; } }
+    }
 }
