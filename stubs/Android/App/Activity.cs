@@ -1,0 +1,13 @@
+// Stand-in for Mono.Android: Android.App.Activity, created and started by the device program.
+using Android.Content;
+using Android.OS;
+
+namespace Android.App
+{
+    public class Activity : Context
+    {
+        protected virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+    }
+}
