@@ -1,0 +1,24 @@
+// Stand-in for Mono.Android: Android.Views.View keeps the state a renderer sets on it, for the text screen.
+namespace Android.Views
+{
+    public class View
+    {
+        public bool Enabled { get; set; } = true;
+
+        public int PaddingLeft { get; private set; }
+
+        public int PaddingTop { get; private set; }
+
+        public int PaddingRight { get; private set; }
+
+        public int PaddingBottom { get; private set; }
+
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+            PaddingLeft = left;
+            PaddingTop = top;
+            PaddingRight = right;
+            PaddingBottom = bottom;
+        }
+    }
+}
