@@ -1,10 +1,8 @@
-// Stand-in for Mono.Android: a key listener filters what can be typed into a TextView.
+// Stand-in for Mono.Android: a key listener decides which keys a TextView accepts.
 namespace Android.Text.Method
 {
     public interface IKeyListener
     {
         InputTypes InputType { get; }
-
-        string Filter(string text);
     }
 }

@@ -1,8 +1,17 @@
 // Stand-in for Mono.Android: Android.Views.View keeps the state a renderer sets on it, for the text screen.
+using Android.Content;
+
 namespace Android.Views
 {
     public class View
     {
+        public View(Context context)
+        {
+            Context = context;
+        }
+
+        public Context Context { get; }
+
         public bool Enabled { get; set; } = true;
 
         public int PaddingLeft { get; private set; }

@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android: Android.Widget.TextView keeps its text, hint, gravity, colours, caps,
 // key listener and input type, so that the text screen shows what a renderer set.
+using Android.Content;
 using Android.Graphics;
 using Android.Text;
 using Android.Text.Method;
@@ -9,13 +10,11 @@ namespace Android.Widget
 {
     public class TextView : View
     {
-        string text = string.Empty;
-
-        public string Text
+        public TextView(Context context) : base(context)
         {
-            get { return text; }
-            set { text = KeyListener == null || value == null ? (value ?? string.Empty) : KeyListener.Filter(value); }
         }
+
+        public string Text { get; set; } = string.Empty;
 
         public string Hint { get; set; }
 
