@@ -4,7 +4,7 @@ using Android.OS;
 
 namespace Android.App
 {
-    public class Activity : Context
+    public partial class Activity : Context
     {
         protected virtual void OnCreate(Bundle savedInstanceState)
         {

@@ -1,7 +1,7 @@
 // Stand-in for Mono.Android: Android.Content.Context, the base of activities that renderers are built with.
 namespace Android.Content
 {
-    public class Context
+    public partial class Context
     {
     }
 }

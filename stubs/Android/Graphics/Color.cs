@@ -19,6 +19,16 @@ namespace Android.Graphics
 
         public byte B { get; set; }
 
+        public static Color White
+        {
+            get { return new Color(255, 255, 255, 255); }
+        }
+
+        public static int GetAlphaComponent(int color)
+        {
+            return (color >> 24) & 0xFF;
+        }
+
         public int ToArgb()
         {
             return (A << 24) | (R << 16) | (G << 8) | B;
