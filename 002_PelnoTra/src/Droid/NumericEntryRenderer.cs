@@ -4,6 +4,7 @@ using PelnoTra.Controls.Droid;
 using Xamarin.Forms.Platform.Android;
 using AEntry = Xamarin.Forms.Entry;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PelnoTra.Controls.DecimalEntry), typeof(PelnoTra.Droid.NumericEntryRenderer))]
 namespace PelnoTra.Droid
 {
     public class NumericEntryRenderer : CustomEntryRenderer

@@ -3,6 +3,7 @@ using PelnoTra.Droid.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(PelnoTra.Controls.ZeroPaddingButton), typeof(ZeroPaddingRenderer))]
 namespace PelnoTra.Droid.Controls {
     /// <summary>
     /// Inherits lower-case button text from its base class, then also clears the native padding.
