@@ -27,6 +27,7 @@ namespace Xamarin.Forms.Platform.Android
         static readonly List<object> dialogs = new List<object>();
         static readonly List<Item> items = new List<Item>();
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        static readonly Dictionary<string, MethodInfo> getters = new Dictionary<string, MethodInfo>();
         static List<Page> shown = new List<Page>();
         static WatchedWriter output;
         static bool subscribed;
@@ -83,7 +84,18 @@ namespace Xamarin.Forms.Platform.Android
                         break;
                     }
                     Console.WriteLine("> " + line);
-                    Execute(line.Trim());
+                    try
+                    {
+                        Execute(line.Trim());
+                    }
+                    catch (FormatException)
+                    {
+                        Console.WriteLine("(cannot read " + Quote(line) + ")");
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("[unhandled exception] " + e);
+                    }
                 }
                 Settle();
             }
@@ -123,7 +135,14 @@ namespace Xamarin.Forms.Platform.Android
             while (clock.Elapsed < SettleLimit)
             {
                 var ran = MainQueue.RunPending();
-                ran |= UpdateShown();
+                try
+                {
+                    ran |= UpdateShown();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("[unhandled exception] " + e);
+                }
                 if (ran || written != output.Written)
                 {
                     written = output.Written;
@@ -499,7 +518,8 @@ namespace Xamarin.Forms.Platform.Android
             if (renderer != null)
             {
                 var control = renderer.View as TextView;
-                Describe(element, lines, texts, element.GetType().Name + ": " + Quote(control?.Text) + Hint(control?.Hint));
+                var shownText = control != null && control.IsAllCaps ? control.Text?.ToUpperInvariant() : control?.Text;
+                Describe(element, lines, texts, element.GetType().Name + ": " + Quote(shownText) + Hint(control?.Hint) + Disabled(renderer.View?.Enabled ?? true));
                 return;
             }
             if (Describe(element, lines, texts, null))
@@ -633,6 +653,10 @@ namespace Xamarin.Forms.Platform.Android
             {
                 Walk(header, lines, null);
             }
+            if (list.IsPullToRefreshEnabled)
+            {
+                AddItem(lines, "[pull to refresh]" + (list.IsRefreshing ? " (refreshing)" : ""), list.BeginRefresh, null);
+            }
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             if (list.IsGroupingEnabled)
             {
@@ -737,8 +761,16 @@ namespace Xamarin.Forms.Platform.Android
 
         static object CallStandInGetter(string typeName, string methodName, BindableObject view)
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
-            return type?.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static)?.Invoke(null, new object[] { view });
+            if (!getters.TryGetValue(methodName, out var method))
+            {
+                var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+                method = type?.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static);
+                if (method != null)
+                {
+                    getters[methodName] = method;
+                }
+            }
+            return method?.Invoke(null, new object[] { view });
         }
 
         static void TapView(View view)
