@@ -38,6 +38,9 @@ namespace Xamarin.Forms.Platform.Android
 
         public static TimeSpan SettleLimit { get; set; } = TimeSpan.FromSeconds(10);
 
+        // The quiet time after a step that started timers (a short delay before a page updates, say).
+        public static TimeSpan TimerQuietTime { get; set; } = TimeSpan.FromMilliseconds(700);
+
         public static Application Application { get; private set; }
 
         // What FormsAppCompatActivity.LoadApplication does: shows the app on this screen and sends it Start.
@@ -50,6 +53,7 @@ namespace Xamarin.Forms.Platform.Android
             if (!subscribed)
             {
                 subscribed = true;
+                DiagnosticListener.AllListeners.Subscribe(new Network());
                 MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, args) => Show(args));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, args) => Show(args));
                 MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (page, args) => Show(args));
@@ -74,9 +78,10 @@ namespace Xamarin.Forms.Platform.Android
             quit = false;
             try
             {
+                var timers = System.Threading.Timer.ActiveCount;
                 while (!quit)
                 {
-                    Settle();
+                    Settle(timers);
                     Print();
                     var line = Console.In.ReadLine();
                     if (line == null)
@@ -84,6 +89,7 @@ namespace Xamarin.Forms.Platform.Android
                         break;
                     }
                     Console.WriteLine("> " + line);
+                    timers = System.Threading.Timer.ActiveCount;
                     try
                     {
                         Execute(line.Trim());
@@ -97,7 +103,7 @@ namespace Xamarin.Forms.Platform.Android
                         Console.WriteLine("[unhandled exception] " + e);
                     }
                 }
-                Settle();
+                Settle(timers);
             }
             finally
             {
@@ -125,13 +131,15 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        // Pumps the main queue until it is idle, no async handler is running (or one waits for an answer)
-        // and nothing has been written for QuietTime; at most SettleLimit.
-        static void Settle()
+        // Pumps the main queue until it is idle, no async handler or web request is running (or a dialog waits
+        // for an answer), and neither output nor background work has moved for QuietTime (TimerQuietTime when
+        // the step started timers); at most SettleLimit.
+        static void Settle(long timersBefore)
         {
             var clock = Stopwatch.StartNew();
             var quietSince = clock.Elapsed;
             var written = output.Written;
+            var completed = ThreadPool.CompletedWorkItemCount;
             while (clock.Elapsed < SettleLimit)
             {
                 var ran = MainQueue.RunPending();
@@ -143,13 +151,16 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     Console.WriteLine("[unhandled exception] " + e);
                 }
-                if (ran || written != output.Written)
+                if (ran || written != output.Written || completed != ThreadPool.CompletedWorkItemCount)
                 {
                     written = output.Written;
+                    completed = ThreadPool.CompletedWorkItemCount;
                     quietSince = clock.Elapsed;
                     continue;
                 }
-                if ((!MainQueue.Busy || Dialog != null) && clock.Elapsed - quietSince >= QuietTime)
+                var busy = MainQueue.Busy || Network.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0;
+                var quiet = System.Threading.Timer.ActiveCount > timersBefore ? TimerQuietTime : QuietTime;
+                if ((!busy || Dialog != null) && clock.Elapsed - quietSince >= quiet)
                 {
                     return;
                 }
@@ -822,6 +833,42 @@ namespace Xamarin.Forms.Platform.Android
             renderer.SetElement(element);
             renderers.Add(element, renderer);
             return renderer;
+        }
+
+        // Counts the web requests in flight, from the HTTP client's diagnostic events.
+        class Network : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            static int inFlight;
+
+            public static int InFlight => Volatile.Read(ref inFlight);
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                {
+                    listener.Subscribe(this);
+                }
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.Request")
+                {
+                    Interlocked.Increment(ref inFlight);
+                }
+                else if (e.Key == "System.Net.Http.Response")
+                {
+                    Interlocked.Decrement(ref inFlight);
+                }
+            }
+
+            public void OnError(Exception error)
+            {
+            }
+
+            public void OnCompleted()
+            {
+            }
         }
 
         class Item
