@@ -537,10 +537,19 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return;
             }
+            var image = ImageName(element);
+            if (image != null && texts != null)
+            {
+                texts.Add(image);
+            }
             if (element is View view && Tappable(view))
             {
                 var row = AddItem(lines, "", () => TapView(view), null);
                 var inner = new List<string>();
+                if (image != null)
+                {
+                    inner.Add(image);
+                }
                 Children(element, lines, inner);
                 row.Text += "[tap] " + string.Join(" | ", inner);
                 return;
@@ -637,6 +646,12 @@ namespace Xamarin.Forms.Platform.Android
                 case TimePicker time:
                     AddItem(lines, text ?? "Time: " + time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture) + Disabled(time.IsEnabled),
                         () => Focus(time, null), s => Focus(time, () => time.Time = TimeSpan.Parse(s, CultureInfo.InvariantCulture)));
+                    return true;
+                case ActivityIndicator indicator:
+                    if (indicator.IsRunning)
+                    {
+                        lines.Add(new Line { Text = "     (busy)" });
+                    }
                     return true;
                 case ListView list:
                     ListRows(list, lines);
@@ -754,6 +769,24 @@ namespace Xamarin.Forms.Platform.Android
                         Walk(viewCell.View, lines, texts);
                     }
                     break;
+            }
+        }
+
+        // The file or address an image view shows, for views with an image Source.
+        static string ImageName(Element element)
+        {
+            var property = element.GetType().GetProperties().FirstOrDefault(p => p.Name == "Source" && typeof(ImageSource).IsAssignableFrom(p.PropertyType));
+            var source = property?.GetValue(element) as ImageSource;
+            switch (source)
+            {
+                case null:
+                    return null;
+                case FileImageSource file:
+                    return "(image " + file.File + ")";
+                case UriImageSource uri:
+                    return "(image " + uri.Uri + ")";
+                default:
+                    return "(image)";
             }
         }
 
