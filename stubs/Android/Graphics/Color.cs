@@ -11,13 +11,13 @@ namespace Android.Graphics
             A = (byte)a;
         }
 
-        public byte A { get; set; }
+        public byte A { get; }
 
-        public byte R { get; set; }
+        public byte R { get; }
 
-        public byte G { get; set; }
+        public byte G { get; }
 
-        public byte B { get; set; }
+        public byte B { get; }
 
         public static Color White
         {

@@ -7,10 +7,7 @@ namespace Android.Views
     {
         public View(Context context)
         {
-            Context = context;
         }
-
-        public Context Context { get; }
 
         public bool Enabled { get; set; } = true;
 
