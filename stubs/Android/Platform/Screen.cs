@@ -590,11 +590,11 @@ namespace Xamarin.Forms.Platform.Android
                     return true;
                 case Entry entry:
                     AddItem(lines, text ?? "Entry: " + Quote(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text) + Hint(entry.Placeholder) + Disabled(entry.IsEnabled),
-                        () => Focus(entry, null), s => Focus(entry, () => { entry.Text = s; entry.SendCompleted(); }));
+                        () => Focus(entry, null), s => Focus(entry, () => { entry.Text = Typed(entry, s); entry.SendCompleted(); }));
                     return true;
                 case Editor editor:
                     AddItem(lines, text ?? "Editor: " + Quote(editor.Text) + Hint(editor.Placeholder) + Disabled(editor.IsEnabled),
-                        () => Focus(editor, null), s => Focus(editor, () => { editor.Text = s; editor.SendCompleted(); }));
+                        () => Focus(editor, null), s => Focus(editor, () => { editor.Text = Typed(editor, s); editor.SendCompleted(); }));
                     return true;
                 case SearchBar search:
                     AddItem(lines, text ?? "Search: " + Quote(search.Text) + Hint(search.Placeholder),
@@ -849,6 +849,17 @@ namespace Xamarin.Forms.Platform.Android
             controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             change?.Invoke();
             controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+        }
+
+        // Keys go into the renderer's text field when there is one (its key listener filters them), as on a phone.
+        static string Typed(VisualElement element, string text)
+        {
+            if (RendererFor(element)?.View is TextView control)
+            {
+                control.Text = text;
+                return control.Text;
+            }
+            return text;
         }
 
         static IVisualElementRenderer RendererFor(VisualElement element)
