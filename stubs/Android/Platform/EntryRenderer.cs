@@ -49,7 +49,7 @@ namespace Xamarin.Forms.Platform.Android
 
         void UpdateText()
         {
-            Control.Text = Element.Text ?? string.Empty;
+            Control.ShowText(Element.Text);
         }
 
         void UpdatePlaceholder()

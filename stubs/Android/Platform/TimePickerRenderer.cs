@@ -43,7 +43,7 @@ namespace Xamarin.Forms.Platform.Android
 
         void UpdateTime()
         {
-            Control.Text = DateTime.Today.Add(Element.Time).ToString(Element.Format);
+            Control.ShowText(DateTime.Today.Add(Element.Time).ToString(Element.Format));
         }
 
         void UpdateTextColor()

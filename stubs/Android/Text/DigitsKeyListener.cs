@@ -1,4 +1,6 @@
 // Stand-in for Mono.Android: DigitsKeyListener accepts digits, and a sign and a decimal point when asked to.
+using System.Text;
+
 namespace Android.Text.Method
 {
     public class DigitsKeyListener : IKeyListener
@@ -24,6 +26,21 @@ namespace Android.Text.Method
                     type |= InputTypes.NumberFlagDecimal;
                 return type;
             }
+        }
+
+        public string Filter(string typed)
+        {
+            var accepted = new StringBuilder();
+            foreach (var key in typed)
+            {
+                if (char.IsDigit(key))
+                    accepted.Append(key);
+                else if (Sign && (key == '-' || key == '+') && accepted.Length == 0)
+                    accepted.Append(key);
+                else if (Decimal && key == '.' && accepted.ToString().IndexOf('.') < 0)
+                    accepted.Append(key);
+            }
+            return accepted.ToString();
         }
 
         public static DigitsKeyListener GetInstance(bool sign, bool @decimal)

@@ -14,7 +14,20 @@ namespace Android.Widget
         {
         }
 
-        public string Text { get; set; } = string.Empty;
+        string text = string.Empty;
+
+        // Text set from outside is what the user typed, so it goes through the key listener;
+        // the renderers show their element's text as it is.
+        public string Text
+        {
+            get { return text; }
+            set { text = KeyListener == null || value == null ? (value ?? string.Empty) : KeyListener.Filter(value); }
+        }
+
+        internal void ShowText(string value)
+        {
+            text = value ?? string.Empty;
+        }
 
         public string Hint { get; set; }
 
