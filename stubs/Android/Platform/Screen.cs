@@ -31,6 +31,7 @@ namespace Xamarin.Forms.Platform.Android
         static List<Page> shown = new List<Page>();
         static WatchedWriter output;
         static bool subscribed;
+        static long timers;
         static bool quit;
 
         // How long the screen waits for the app to go quiet after a step, and at most.
@@ -49,6 +50,11 @@ namespace Xamarin.Forms.Platform.Android
             Application.Current = application;
             Application = application;
             shown = new List<Page>();
+            lock (dialogs)
+            {
+                dialogs.Clear();
+            }
+            timers = System.Threading.Timer.ActiveCount;
             MainQueue.ThreadId = Thread.CurrentThread.ManagedThreadId;
             if (!subscribed)
             {
@@ -58,6 +64,18 @@ namespace Xamarin.Forms.Platform.Android
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, args) => Show(args));
                 MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (page, args) => Show(args));
             }
+            application.PropertyChanged += (sender, e) =>
+            {
+                // A new main page takes the whole screen: the modals shown over the old one go.
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    var navigation = application.MainPage?.Navigation;
+                    while (navigation != null && navigation.ModalStack.Count > 0)
+                    {
+                        navigation.PopModalAsync(false);
+                    }
+                }
+            };
             MainQueue.RunHere(application.SendStart);
         }
 
@@ -78,7 +96,6 @@ namespace Xamarin.Forms.Platform.Android
             quit = false;
             try
             {
-                var timers = System.Threading.Timer.ActiveCount;
                 while (!quit)
                 {
                     Settle(timers);
@@ -196,10 +213,6 @@ namespace Xamarin.Forms.Platform.Android
             {
                 AddShown(pages, navigation.CurrentPage);
             }
-            else if (page is TabbedPage tabbed)
-            {
-                AddShown(pages, tabbed.CurrentPage);
-            }
         }
 
         // Sends Disappearing to the pages that left the screen and Appearing to those that came on it; a page
@@ -241,10 +254,6 @@ namespace Xamarin.Forms.Platform.Android
                 else if (page is NavigationPage navigation)
                 {
                     page = navigation.CurrentPage;
-                }
-                else if (page is TabbedPage tabbed)
-                {
-                    page = tabbed.CurrentPage;
                 }
                 else
                 {
