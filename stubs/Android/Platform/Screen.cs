@@ -215,14 +215,24 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        // Sends Disappearing to the pages that left the screen and Appearing to those that came on it; a page
-        // on screen is platform-enabled, so that its alerts are sent.
+        // Sends Disappearing to the pages that left the screen and Appearing to those that came on it. The main
+        // page and the modals (and what they show) are platform-enabled, so that their alerts are sent.
         static bool UpdateShown()
         {
             var now = ShownPages();
             if (now.SequenceEqual(shown))
             {
                 return false;
+            }
+            var main = Application.MainPage;
+            var enabled = new List<Page>();
+            foreach (var root in new[] { main }.Concat(main.Navigation.ModalStack))
+            {
+                AddShown(enabled, root);
+            }
+            foreach (var page in enabled)
+            {
+                page.IsPlatformEnabled = true;
             }
             var old = shown;
             shown = now;
@@ -232,7 +242,6 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var page in now.Where(p => !old.Contains(p)))
             {
-                page.IsPlatformEnabled = true;
                 page.SendAppearing();
             }
             return true;
