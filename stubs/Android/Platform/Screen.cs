@@ -99,7 +99,14 @@ namespace Xamarin.Forms.Platform.Android
                 while (!quit)
                 {
                     Settle(timers);
-                    Print();
+                    try
+                    {
+                        Print();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("[unhandled exception] " + e);
+                    }
                     var line = Console.In.ReadLine();
                     if (line == null)
                     {
