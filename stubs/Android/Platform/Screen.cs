@@ -555,7 +555,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 var control = renderer.View as TextView;
                 var shownText = control != null && control.IsAllCaps ? control.Text?.ToUpperInvariant() : control?.Text;
-                Describe(element, lines, texts, element.GetType().Name + ": " + Quote(shownText) + Hint(control?.Hint) + Disabled(renderer.View?.Enabled ?? true));
+                var text = element.GetType().Name + ": " + Quote(shownText) + Hint(control?.Hint) + Disabled(renderer.View?.Enabled ?? true);
+                if (!Describe(element, lines, texts, text))
+                {
+                    lines.Add(new Line { Text = "     " + text });
+                }
                 return;
             }
             if (Describe(element, lines, texts, null))
