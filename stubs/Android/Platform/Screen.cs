@@ -729,7 +729,13 @@ namespace Xamarin.Forms.Platform.Android
                         var cell = group[i];
                         var groupIndex = g;
                         var index = i;
-                        Row(cell, lines, () => list.NotifyRowTapped(groupIndex, index, cell));
+                        Row(cell, lines, () =>
+                        {
+                            if (list.IsEnabled)
+                            {
+                                list.NotifyRowTapped(groupIndex, index, cell);
+                            }
+                        });
                     }
                 }
             }
@@ -739,7 +745,13 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     var cell = templated[i];
                     var index = i;
-                    Row(cell, lines, () => list.NotifyRowTapped(index, cell));
+                    Row(cell, lines, () =>
+                    {
+                        if (list.IsEnabled)
+                        {
+                            list.NotifyRowTapped(index, cell);
+                        }
+                    });
                 }
             }
             if (templated.Count == 0)
