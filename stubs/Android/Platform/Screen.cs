@@ -296,7 +296,7 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
             var front = chain.Last();
-            Console.WriteLine("=== " + front.Title + " ===");
+            Console.WriteLine("=== " + front.Title + " ===" + (front.IsBusy ? " (busy)" : ""));
             foreach (var toolbarItem in chain.SelectMany(p => p.ToolbarItems))
             {
                 var menuItem = toolbarItem;
