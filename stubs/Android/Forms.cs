@@ -19,14 +19,14 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
+        static bool initialized;
 
-        public static Context Context { get; private set; }
+        internal static Context Context { get; private set; }
 
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
-            if (IsInitialized)
+            if (initialized)
             {
                 return;
             }
@@ -40,7 +40,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            IsInitialized = true;
+            initialized = true;
         }
 
         class HeadlessPlatformServices : IPlatformServices

@@ -29,6 +29,7 @@ namespace Xamarin.Forms.Platform.Android
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static readonly Dictionary<string, MethodInfo> getters = new Dictionary<string, MethodInfo>();
         static List<Page> shown = new List<Page>();
+        static Application app;
         static WatchedWriter output;
         static bool subscribed;
         static long timers;
@@ -42,13 +43,11 @@ namespace Xamarin.Forms.Platform.Android
         // The quiet time after a step that started timers (a short delay before a page updates, say).
         public static TimeSpan TimerQuietTime { get; set; } = TimeSpan.FromMilliseconds(700);
 
-        public static Application Application { get; private set; }
-
         // What FormsAppCompatActivity.LoadApplication does: shows the app on this screen and sends it Start.
-        public static void Load(Application application)
+        internal static void Load(Application application)
         {
             Application.Current = application;
-            Application = application;
+            app = application;
             shown = new List<Page>();
             lock (dialogs)
             {
@@ -79,7 +78,7 @@ namespace Xamarin.Forms.Platform.Android
             MainQueue.RunHere(application.SendStart);
         }
 
-        public static void Quit()
+        internal static void Quit()
         {
             quit = true;
         }
@@ -196,7 +195,7 @@ namespace Xamarin.Forms.Platform.Android
         static List<Page> ShownPages()
         {
             var pages = new List<Page>();
-            var main = Application?.MainPage;
+            var main = app?.MainPage;
             if (main != null)
             {
                 AddShown(pages, main.Navigation.ModalStack.LastOrDefault() ?? main);
@@ -231,7 +230,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return false;
             }
-            var main = Application.MainPage;
+            var main = app.MainPage;
             var enabled = new List<Page>();
             foreach (var root in new[] { main }.Concat(main.Navigation.ModalStack))
             {
@@ -258,7 +257,7 @@ namespace Xamarin.Forms.Platform.Android
         static List<Page> FrontChain()
         {
             var chain = new List<Page>();
-            var main = Application?.MainPage;
+            var main = app?.MainPage;
             Page page = main == null ? null : main.Navigation.ModalStack.LastOrDefault() ?? main;
             while (page != null)
             {
@@ -488,7 +487,7 @@ namespace Xamarin.Forms.Platform.Android
 
         static void Back()
         {
-            var main = Application?.MainPage;
+            var main = app?.MainPage;
             if (main == null)
             {
                 return;
@@ -710,7 +709,13 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (list.IsPullToRefreshEnabled)
             {
-                AddItem(lines, "[pull to refresh]" + (list.IsRefreshing ? " (refreshing)" : ""), list.BeginRefresh, null);
+                AddItem(lines, "[pull to refresh]" + (list.IsRefreshing ? " (refreshing)" : ""), () =>
+                {
+                    if (!list.IsRefreshing)
+                    {
+                        list.BeginRefresh();
+                    }
+                }, null);
             }
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             if (list.IsGroupingEnabled)
