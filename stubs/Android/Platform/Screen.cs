@@ -296,7 +296,8 @@ namespace Xamarin.Forms.Platform.Android
             }
             var front = chain.Last();
             Console.WriteLine("=== " + front.Title + " ===" + (front.IsBusy ? " (busy)" : ""));
-            foreach (var toolbarItem in chain.SelectMany(p => p.ToolbarItems))
+            // The toolbar is the navigation bar's: a page outside a NavigationPage has none.
+            foreach (var toolbarItem in chain.Any(p => p is NavigationPage) ? chain.SelectMany(p => p.ToolbarItems) : Enumerable.Empty<ToolbarItem>())
             {
                 var menuItem = toolbarItem;
                 AddItem(lines, "[toolbar] " + menuItem.Text + Disabled(menuItem.IsEnabled), () =>
