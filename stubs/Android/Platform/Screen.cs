@@ -29,8 +29,10 @@ namespace Xamarin.Forms.Platform.Android
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static readonly Dictionary<string, MethodInfo> getters = new Dictionary<string, MethodInfo>();
         static List<Page> shown = new List<Page>();
+        static Application app;
         static WatchedWriter output;
         static bool subscribed;
+        static long timers;
         static bool quit;
 
         // How long the screen waits for the app to go quiet after a step, and at most.
@@ -41,14 +43,17 @@ namespace Xamarin.Forms.Platform.Android
         // The quiet time after a step that started timers (a short delay before a page updates, say).
         public static TimeSpan TimerQuietTime { get; set; } = TimeSpan.FromMilliseconds(700);
 
-        public static Application Application { get; private set; }
-
         // What FormsAppCompatActivity.LoadApplication does: shows the app on this screen and sends it Start.
-        public static void Load(Application application)
+        internal static void Load(Application application)
         {
             Application.Current = application;
-            Application = application;
+            app = application;
             shown = new List<Page>();
+            lock (dialogs)
+            {
+                dialogs.Clear();
+            }
+            timers = System.Threading.Timer.ActiveCount;
             MainQueue.ThreadId = Thread.CurrentThread.ManagedThreadId;
             if (!subscribed)
             {
@@ -58,10 +63,22 @@ namespace Xamarin.Forms.Platform.Android
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, args) => Show(args));
                 MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (page, args) => Show(args));
             }
+            application.PropertyChanged += (sender, e) =>
+            {
+                // A new main page takes the whole screen: the modals shown over the old one go.
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    var navigation = application.MainPage?.Navigation;
+                    while (navigation != null && navigation.ModalStack.Count > 0)
+                    {
+                        navigation.PopModalAsync(false);
+                    }
+                }
+            };
             MainQueue.RunHere(application.SendStart);
         }
 
-        public static void Quit()
+        internal static void Quit()
         {
             quit = true;
         }
@@ -78,11 +95,17 @@ namespace Xamarin.Forms.Platform.Android
             quit = false;
             try
             {
-                var timers = System.Threading.Timer.ActiveCount;
                 while (!quit)
                 {
                     Settle(timers);
-                    Print();
+                    try
+                    {
+                        Print();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("[unhandled exception] " + e);
+                    }
                     var line = Console.In.ReadLine();
                     if (line == null)
                     {
@@ -172,7 +195,7 @@ namespace Xamarin.Forms.Platform.Android
         static List<Page> ShownPages()
         {
             var pages = new List<Page>();
-            var main = Application?.MainPage;
+            var main = app?.MainPage;
             if (main != null)
             {
                 AddShown(pages, main.Navigation.ModalStack.LastOrDefault() ?? main);
@@ -196,20 +219,26 @@ namespace Xamarin.Forms.Platform.Android
             {
                 AddShown(pages, navigation.CurrentPage);
             }
-            else if (page is TabbedPage tabbed)
-            {
-                AddShown(pages, tabbed.CurrentPage);
-            }
         }
 
-        // Sends Disappearing to the pages that left the screen and Appearing to those that came on it; a page
-        // on screen is platform-enabled, so that its alerts are sent.
+        // Sends Disappearing to the pages that left the screen and Appearing to those that came on it. The main
+        // page and the modals (and what they show) are platform-enabled, so that their alerts are sent.
         static bool UpdateShown()
         {
             var now = ShownPages();
             if (now.SequenceEqual(shown))
             {
                 return false;
+            }
+            var main = app.MainPage;
+            var enabled = new List<Page>();
+            foreach (var root in new[] { main }.Concat(main.Navigation.ModalStack))
+            {
+                AddShown(enabled, root);
+            }
+            foreach (var page in enabled)
+            {
+                page.IsPlatformEnabled = true;
             }
             var old = shown;
             shown = now;
@@ -219,7 +248,6 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var page in now.Where(p => !old.Contains(p)))
             {
-                page.IsPlatformEnabled = true;
                 page.SendAppearing();
             }
             return true;
@@ -229,7 +257,7 @@ namespace Xamarin.Forms.Platform.Android
         static List<Page> FrontChain()
         {
             var chain = new List<Page>();
-            var main = Application?.MainPage;
+            var main = app?.MainPage;
             Page page = main == null ? null : main.Navigation.ModalStack.LastOrDefault() ?? main;
             while (page != null)
             {
@@ -241,10 +269,6 @@ namespace Xamarin.Forms.Platform.Android
                 else if (page is NavigationPage navigation)
                 {
                     page = navigation.CurrentPage;
-                }
-                else if (page is TabbedPage tabbed)
-                {
-                    page = tabbed.CurrentPage;
                 }
                 else
                 {
@@ -271,8 +295,9 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
             var front = chain.Last();
-            Console.WriteLine("=== " + front.Title + " ===");
-            foreach (var toolbarItem in chain.SelectMany(p => p.ToolbarItems))
+            Console.WriteLine("=== " + front.Title + " ===" + (front.IsBusy ? " (busy)" : ""));
+            // The toolbar is the navigation bar's: a page outside a NavigationPage has none.
+            foreach (var toolbarItem in chain.Any(p => p is NavigationPage) ? chain.SelectMany(p => p.ToolbarItems) : Enumerable.Empty<ToolbarItem>())
             {
                 var menuItem = toolbarItem;
                 AddItem(lines, "[toolbar] " + menuItem.Text + Disabled(menuItem.IsEnabled), () =>
@@ -463,7 +488,7 @@ namespace Xamarin.Forms.Platform.Android
 
         static void Back()
         {
-            var main = Application?.MainPage;
+            var main = app?.MainPage;
             if (main == null)
             {
                 return;
@@ -530,7 +555,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 var control = renderer.View as TextView;
                 var shownText = control != null && control.IsAllCaps ? control.Text?.ToUpperInvariant() : control?.Text;
-                Describe(element, lines, texts, element.GetType().Name + ": " + Quote(shownText) + Hint(control?.Hint) + Disabled(renderer.View?.Enabled ?? true));
+                var text = element.GetType().Name + ": " + Quote(shownText) + Hint(control?.Hint) + Disabled(renderer.View?.Enabled ?? true);
+                if (!Describe(element, lines, texts, text))
+                {
+                    lines.Add(new Line { Text = "     " + text });
+                }
                 return;
             }
             if (Describe(element, lines, texts, null))
@@ -681,7 +710,13 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (list.IsPullToRefreshEnabled)
             {
-                AddItem(lines, "[pull to refresh]" + (list.IsRefreshing ? " (refreshing)" : ""), list.BeginRefresh, null);
+                AddItem(lines, "[pull to refresh]" + (list.IsRefreshing ? " (refreshing)" : ""), () =>
+                {
+                    if (!list.IsRefreshing)
+                    {
+                        list.BeginRefresh();
+                    }
+                }, null);
             }
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             if (list.IsGroupingEnabled)
@@ -700,7 +735,13 @@ namespace Xamarin.Forms.Platform.Android
                         var cell = group[i];
                         var groupIndex = g;
                         var index = i;
-                        Row(cell, lines, () => list.NotifyRowTapped(groupIndex, index, cell));
+                        Row(cell, lines, () =>
+                        {
+                            if (list.IsEnabled)
+                            {
+                                list.NotifyRowTapped(groupIndex, index, cell);
+                            }
+                        });
                     }
                 }
             }
@@ -710,7 +751,13 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     var cell = templated[i];
                     var index = i;
-                    Row(cell, lines, () => list.NotifyRowTapped(index, cell));
+                    Row(cell, lines, () =>
+                    {
+                        if (list.IsEnabled)
+                        {
+                            list.NotifyRowTapped(index, cell);
+                        }
+                    });
                 }
             }
             if (templated.Count == 0)
