@@ -21,7 +21,7 @@ namespace Xamarin.Forms
     {
         static bool initialized;
 
-        internal static Context Context { get; private set; }
+        public static Context Context { get; private set; }
 
         public static void Init(Context activity, Bundle bundle)
         {
