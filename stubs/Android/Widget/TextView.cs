@@ -1,0 +1,61 @@
+// Stand-in for Mono.Android: Android.Widget.TextView keeps its text, hint, gravity, colours, caps,
+// key listener and input type, so that the text screen shows what a renderer set.
+using Android.Content;
+using Android.Graphics;
+using Android.Text;
+using Android.Text.Method;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public class TextView : View
+    {
+        public TextView(Context context) : base(context)
+        {
+        }
+
+        string text = string.Empty;
+
+        // Text set from outside is what the user typed, so it goes through the key listener;
+        // the renderers show their element's text as it is.
+        public string Text
+        {
+            get { return text; }
+            set { text = KeyListener == null || value == null ? (value ?? string.Empty) : KeyListener.Filter(value); }
+        }
+
+        internal void ShowText(string value)
+        {
+            text = value ?? string.Empty;
+        }
+
+        public string Hint { get; set; }
+
+        public GravityFlags Gravity { get; set; } = GravityFlags.Start;
+
+        public Color? TextColor { get; private set; }
+
+        public Color? HintTextColor { get; private set; }
+
+        public bool IsAllCaps { get; private set; }
+
+        public IKeyListener KeyListener { get; set; }
+
+        public InputTypes InputType { get; set; } = InputTypes.ClassText;
+
+        public void SetTextColor(Color color)
+        {
+            TextColor = color;
+        }
+
+        public void SetHintTextColor(Color color)
+        {
+            HintTextColor = color;
+        }
+
+        public void SetAllCaps(bool allCaps)
+        {
+            IsAllCaps = allCaps;
+        }
+    }
+}
