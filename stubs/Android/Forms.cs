@@ -26,11 +26,12 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
+            // A launch starts on a fresh main thread: nothing of an earlier launch is left on it.
+            MainQueue.Restart();
             if (initialized)
             {
                 return;
             }
-            MainQueue.ThreadId = Thread.CurrentThread.ManagedThreadId;
             foreach (var name in activity.GetType().Assembly.GetReferencedAssemblies())
             {
                 Assembly.Load(name);

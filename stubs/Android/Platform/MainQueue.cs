@@ -10,16 +10,28 @@ namespace Xamarin.Forms.Platform.Android
         static readonly object gate = new object();
         static readonly Queue<Action> work = new Queue<Action>();
         static readonly List<Timer> timers = new List<Timer>();
-        static int pending;
 
         public static int ThreadId { get; set; } = Thread.CurrentThread.ManagedThreadId;
 
-        public static SynchronizationContext Context { get; } = new MainContext();
+        static MainContext context = new MainContext();
+
+        public static SynchronizationContext Context => context;
 
         // Async void work started on the main thread and not finished yet.
-        public static bool Busy => Volatile.Read(ref pending) > 0;
+        public static bool Busy => Volatile.Read(ref context.Pending) > 0;
 
         public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == ThreadId;
+
+        public static void Restart()
+        {
+            lock (gate)
+            {
+                work.Clear();
+                timers.Clear();
+            }
+            context = new MainContext();
+            ThreadId = Thread.CurrentThread.ManagedThreadId;
+        }
 
         public static void Post(Action action)
         {
@@ -116,9 +128,15 @@ namespace Xamarin.Forms.Platform.Android
 
         class MainContext : SynchronizationContext
         {
+            public int Pending;
+
+            // Work of an earlier launch's main thread is gone with it.
             public override void Post(SendOrPostCallback d, object state)
             {
-                MainQueue.Post(() => d(state));
+                if (this == context)
+                {
+                    MainQueue.Post(() => d(state));
+                }
             }
 
             public override void Send(SendOrPostCallback d, object state)
@@ -147,12 +165,12 @@ namespace Xamarin.Forms.Platform.Android
 
             public override void OperationStarted()
             {
-                Interlocked.Increment(ref pending);
+                Interlocked.Increment(ref Pending);
             }
 
             public override void OperationCompleted()
             {
-                Interlocked.Decrement(ref pending);
+                Interlocked.Decrement(ref Pending);
             }
 
             public override SynchronizationContext CreateCopy()

@@ -126,7 +126,10 @@ namespace Xamarin.Forms.Platform.Android
                         Console.WriteLine("[unhandled exception] " + e);
                     }
                 }
-                Settle(timers);
+                if (!quit)
+                {
+                    Settle(timers);
+                }
             }
             finally
             {
@@ -421,7 +424,7 @@ namespace Xamarin.Forms.Platform.Android
         static void Execute(string line)
         {
             var dialog = Dialog;
-            if (dialog != null)
+            if (dialog != null && line.ToLowerInvariant() != "quit")
             {
                 Answer(dialog, line);
                 return;
