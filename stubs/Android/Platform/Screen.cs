@@ -34,6 +34,7 @@ namespace Xamarin.Forms.Platform.Android
         static bool subscribed;
         static long timers;
         static bool quit;
+        static int idleWorkers;
 
         // How long the screen waits for the app to go quiet after a step, and at most.
         public static TimeSpan QuietTime { get; set; } = TimeSpan.FromMilliseconds(150);
@@ -93,6 +94,8 @@ namespace Xamarin.Forms.Platform.Android
             SynchronizationContext.SetSynchronizationContext(MainQueue.Context);
             MainQueue.ThreadId = Thread.CurrentThread.ManagedThreadId;
             quit = false;
+            // Pool threads already busy when the screen starts (a test waiting for it, say) are not the app's work.
+            idleWorkers = BusyWorkers();
             try
             {
                 while (!quit)
@@ -162,7 +165,6 @@ namespace Xamarin.Forms.Platform.Android
             var clock = Stopwatch.StartNew();
             var quietSince = clock.Elapsed;
             var written = output.Written;
-            var completed = ThreadPool.CompletedWorkItemCount;
             while (clock.Elapsed < SettleLimit)
             {
                 var ran = MainQueue.RunPending();
@@ -174,10 +176,9 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     Console.WriteLine("[unhandled exception] " + e);
                 }
-                if (ran || written != output.Written || completed != ThreadPool.CompletedWorkItemCount)
+                if (ran || written != output.Written || BusyWorkers() > idleWorkers)
                 {
                     written = output.Written;
-                    completed = ThreadPool.CompletedWorkItemCount;
                     quietSince = clock.Elapsed;
                     continue;
                 }
@@ -189,6 +190,13 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 Thread.Sleep(5);
             }
+        }
+
+        static int BusyWorkers()
+        {
+            ThreadPool.GetMaxThreads(out var max, out _);
+            ThreadPool.GetAvailableThreads(out var available, out _);
+            return max - available;
         }
 
         // The pages on screen: the top modal (else the main page) and the pages it shows.
