@@ -1,10 +1,13 @@
-// Drives the app as a tester does: the web portal stand-in runs in-process on a free loopback port, the
-// device program starts the app's launcher activity on the phone stand-in, and the text screen is fed one
-// command at a time; each step returns what the screen printed.
+// Drives the app as a tester does: the web portal stand-in runs in-process on a free loopback port (one for
+// the whole run, as the app's HTTP client is made once a process), the device program starts the app's
+// launcher activity on the phone stand-in with a new data folder, and the text screen is fed one command at
+// a time; each step returns what the screen printed.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -25,23 +28,26 @@ namespace PelnoTra.Tests
         readonly Thread device;
         int seen;
 
-        public WebApplication Portal { get; }
+        static readonly Lazy<WebApplication> portal = new Lazy<WebApplication>(() =>
+        {
+            var app = PortalServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            app.StartAsync().Wait();
+            Environment.SetEnvironmentVariable("PELNOTRA_API_URL", app.Urls.First() + "/");
+            return app;
+        });
 
-        public Portal Data => Portal.Services.GetRequiredService<Portal>();
+        public static Portal Data => portal.Value.Services.GetRequiredService<Portal>();
 
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "pelnotra-tests", Guid.NewGuid().ToString("N"));
 
         // The text of the last step.
         public string Screen { get; private set; }
 
-        public Phone(bool mockData = false, Action<Portal> seed = null)
+        public Phone(bool mockData = false)
         {
-            Portal = PortalServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
-            seed?.Invoke(Data);
-            Portal.StartAsync().Wait();
-            Environment.SetEnvironmentVariable("PELNOTRA_API_URL", Portal.Urls.First() + "/");
+            _ = portal.Value;
             Environment.SetEnvironmentVariable("PELNOTRA_DATA", DataFolder);
-            PelnoTra.App.UseMockDataStore = mockData;
+            NewPhone(mockData);
             Console.SetIn(input);
             output = TextWriter.Synchronized(new StringWriter(printed));
             Console.SetOut(output);
@@ -63,6 +69,17 @@ namespace PelnoTra.Tests
         public string Type(string text, string value) => Do(Item(text) + " " + value);
 
         public bool Shows(string text) => Screen.Contains(text);
+
+        // Signs in on the login page, after the alert that the menu's refresh without a user brings at start.
+        public string SignIn(string username = "sam@demo.example", string password = "SampleTech1")
+        {
+            if (Screen.Contains("--- alert: Error 2: Token not provided"))
+            {
+                Do("1");
+            }
+            Type("[Username]", username);
+            return Type("[Password]", password);
+        }
 
         // The number of the last item on the screen whose line holds text.
         public int Item(string text)
@@ -94,7 +111,20 @@ namespace PelnoTra.Tests
         {
             input.Send("quit");
             device.Join(TimeSpan.FromSeconds(30));
-            Portal.StopAsync().Wait();
+        }
+
+        // What a new phone does not carry over from the last test in this process: the session manager that
+        // Xamarin.Forms' DependencyService keeps, and the previous user's token on the shared HTTP client.
+        static void NewPhone(bool mockData)
+        {
+            PelnoTra.App.UseMockDataStore = mockData;
+            var service = typeof(Xamarin.Forms.DependencyService);
+            var types = (List<Type>)service.GetField("DependencyTypes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var implementations = (System.Collections.IDictionary)service.GetField("DependencyImplementations", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            types.Remove(typeof(PelnoTra.Managers.SessionManager));
+            types.Remove(typeof(PelnoTra.Managers.MockSessionManager));
+            implementations.Remove(typeof(PelnoTra.Managers.ISessionManager));
+            PelnoTra.Managers.SessionManager.RefreshDefaultToken(PelnoTra.Managers.SessionManager.httpClient);
         }
 
         // Standard input of the screen: each ReadLine tells the test that the screen waits for a command.
