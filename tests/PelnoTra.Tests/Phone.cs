@@ -70,13 +70,19 @@ namespace PelnoTra.Tests
 
         public bool Shows(string text) => Screen.Contains(text);
 
-        // Signs in on the login page, after the alert that the menu's refresh without a user brings at start.
-        public string SignIn(string username = "sam@demo.example", string password = "SampleTech1")
+        // The login page, once the alert that the menu's refresh without a user brings at start is answered.
+        public string LoginPage()
         {
             if (Screen.Contains("--- alert: Error 2: Token not provided"))
             {
                 Do("1");
             }
+            return Screen;
+        }
+
+        public string SignIn(string username = "sam@demo.example", string password = "SampleTech1")
+        {
+            LoginPage();
             Type("[Username]", username);
             return Type("[Password]", password);
         }

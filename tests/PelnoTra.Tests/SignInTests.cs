@@ -9,7 +9,7 @@ namespace PelnoTra.Tests
         {
             using (var phone = new Phone())
             {
-                Assert.Contains("=== Login ===", phone.Screen);
+                Assert.Contains("=== Login ===", phone.LoginPage());
                 phone.SignIn();
                 Assert.Contains("=== Home ===", phone.Screen);
                 Assert.Contains("Toyota Caldina", phone.Screen);
