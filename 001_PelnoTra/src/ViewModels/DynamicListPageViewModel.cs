@@ -493,6 +493,8 @@ namespace PelnoTra.ViewModels
             {
                 return false;
             }
+            // The pages opened from this list carry the customer and equipment the list was reached with.
+            RootState = state;
 
             var userCustomer = newModel.Values.OfType<UniversalModel>().LastOrDefault(reply => reply.UserCustomer != null)?.UserCustomer;
             if (userCustomer != null)
