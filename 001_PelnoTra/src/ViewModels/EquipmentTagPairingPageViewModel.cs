@@ -147,6 +147,13 @@ namespace PelnoTra.ViewModels
             CurrentEditMode = EditMode.EDITING;
         }
 
+        protected override void UpdateCanExecute()
+        {
+            base.UpdateCanExecute();
+            SearchCommand.ChangeCanExecute();
+            ClearSelectedItemCommand.ChangeCanExecute();
+        }
+
         protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName]string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
