@@ -149,7 +149,7 @@ namespace PelnoTra.Tests
                 using (var phone = new Phone())
                 {
                     phone.SignIn();
-                    phone.Tap("729: Toyota Caldina");
+                    phone.Tap("729: Toyota Caldina Car [ENZ625] | Car");
                     phone.Tap("Details");
                     phone.Tap("\"Edit\"");
                     phone.Type("\"Pool car\"", "Pool car, booked weekly");
@@ -201,7 +201,7 @@ namespace PelnoTra.Tests
                 using (var phone = new Phone())
                 {
                     phone.SignIn();
-                    phone.Tap("1304: Kobelco 7150");
+                    phone.Tap("1304: Kobelco 7150 150T Crawler Crane | Crawler crane");
                     phone.Tap("Specifications");
                     phone.Type("\"76 m\"", "80 m");
                     phone.Tap("Add");
