@@ -1168,6 +1168,7 @@ namespace PelnoTra.Managers
                 return new User { Error = new Error { ID = ErrorType.BAD_USER_OR_PASSWORD, Message = ErrorType.BAD_USER_OR_PASSWORD.ToString() } };
             }
 
+            _password = password;
             return matchedUser;
         }
 
@@ -1436,7 +1437,10 @@ namespace PelnoTra.Managers
 
         public string GetUsername() { return ""; }
 
-        public Task<string> GetPassword() { return Task.FromResult(""); }
+        // The password of the last sign-in, so App refreshes the home list as with a stored password.
+        string _password = "";
+
+        public Task<string> GetPassword() { return Task.FromResult(_password); }
 
         /// <summary>
         /// Sample equipment for the tag pairing list, and sample customers that the user may join.
