@@ -736,11 +736,13 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     var group = templated.GetGroup(g);
                     var headerTexts = new List<string>();
+                    var headerLine = new Line();
+                    lines.Add(headerLine);
                     if (group.HeaderContent != null)
                     {
-                        CellTexts(group.HeaderContent, new List<Line>(), headerTexts);
+                        CellTexts(group.HeaderContent, lines, headerTexts);
                     }
-                    lines.Add(new Line { Text = "     -- " + string.Join(" | ", headerTexts) + " --" });
+                    headerLine.Text = "     -- " + string.Join(" | ", headerTexts) + " --";
                     for (var i = 0; i < group.Count; i++)
                     {
                         var cell = group[i];
