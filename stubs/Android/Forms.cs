@@ -27,7 +27,7 @@ namespace Xamarin.Forms
         {
             Context = activity;
             // A launch starts on a fresh main thread: nothing of an earlier launch is left on it.
-            MainQueue.Restart();
+            Screen.Restart();
             if (initialized)
             {
                 return;

@@ -79,6 +79,13 @@ namespace Xamarin.Forms.Platform.Android
             MainQueue.RunHere(application.SendStart);
         }
 
+        // A launch starts here: pool threads already busy before the app starts (a test host's, say) are not its work.
+        internal static void Restart()
+        {
+            MainQueue.Restart();
+            idleWorkers = BusyWorkers();
+        }
+
         internal static void Quit()
         {
             quit = true;
@@ -94,8 +101,6 @@ namespace Xamarin.Forms.Platform.Android
             SynchronizationContext.SetSynchronizationContext(MainQueue.Context);
             MainQueue.ThreadId = Thread.CurrentThread.ManagedThreadId;
             quit = false;
-            // Pool threads already busy when the screen starts (a test waiting for it, say) are not the app's work.
-            idleWorkers = BusyWorkers();
             try
             {
                 while (!quit)
@@ -161,8 +166,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         // Pumps the main queue until it is idle, no async handler or web request is running (or a dialog waits
-        // for an answer), and neither output nor background work has moved for QuietTime (TimerQuietTime when
-        // the step started timers); at most SettleLimit.
+        // for an answer), and for QuietTime (TimerQuietTime when the step started timers) nothing was written and
+        // no more pool threads than before the launch were busy; at most SettleLimit.
         static void Settle(long timersBefore)
         {
             var clock = Stopwatch.StartNew();
@@ -179,10 +184,16 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     Console.WriteLine("[unhandled exception] " + e);
                 }
-                if (ran || written != output.Written || BusyWorkers() > idleWorkers)
+                var workers = BusyWorkers();
+                idleWorkers = Math.Min(idleWorkers, workers);
+                if (ran || written != output.Written || workers > idleWorkers)
                 {
                     written = output.Written;
                     quietSince = clock.Elapsed;
+                    if (!ran)
+                    {
+                        Thread.Sleep(5);
+                    }
                     continue;
                 }
                 var busy = MainQueue.Busy || Network.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0;
