@@ -132,6 +132,7 @@ namespace PelnoTra.Tests
                 phone.SignIn(username, "Manage33");
                 phone.Do("menu");
                 phone.Tap("Manage sites");
+                // The check box is the item after the customer's row.
                 phone.Do((phone.Item("East Civil") + 1).ToString());
                 phone.Tap("[toolbar] Save");
                 Assert.Contains("=== Home ===", phone.Screen);
