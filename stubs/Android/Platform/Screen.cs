@@ -805,6 +805,18 @@ namespace Xamarin.Forms.Platform.Android
             var texts = new List<string>();
             CellTexts(cell, lines, texts);
             row.Text += "row: " + string.Join(" | ", texts) + Disabled(cell.IsEnabled);
+            // The row's context actions (a long press on a phone) follow it as items of their own.
+            foreach (var contextAction in cell.ContextActions)
+            {
+                var menuItem = contextAction;
+                AddItem(lines, "[action] " + menuItem.Text + Disabled(menuItem.IsEnabled), () =>
+                {
+                    if (menuItem.IsEnabled)
+                    {
+                        ((IMenuItemController)menuItem).Activate();
+                    }
+                }, null);
+            }
         }
 
         static void CellTexts(Cell cell, List<Line> lines, List<string> texts)
