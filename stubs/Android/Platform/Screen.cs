@@ -535,6 +535,16 @@ namespace Xamarin.Forms.Platform.Android
             return enabled ? "" : " (disabled)";
         }
 
+        // The padding a renderer left on its control, when there is any.
+        static string Padding(global::Android.Views.View view)
+        {
+            if (view == null || view.PaddingLeft == 0 && view.PaddingTop == 0 && view.PaddingRight == 0 && view.PaddingBottom == 0)
+            {
+                return "";
+            }
+            return " (padding " + view.PaddingLeft + "," + view.PaddingTop + "," + view.PaddingRight + "," + view.PaddingBottom + ")";
+        }
+
         static string Quote(string text)
         {
             return "\"" + (text ?? "") + "\"";
@@ -566,7 +576,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 var control = renderer.View as TextView;
                 var shownText = control != null && control.IsAllCaps ? control.Text?.ToUpperInvariant() : control?.Text;
-                var text = element.GetType().Name + ": " + Quote(shownText) + Hint(control?.Hint) + Disabled(renderer.View?.Enabled ?? true);
+                var text = element.GetType().Name + ": " + Quote(shownText) + Hint(control?.Hint) + Padding(renderer.View) + Disabled(renderer.View?.Enabled ?? true);
                 if (!Describe(element, lines, texts, text))
                 {
                     lines.Add(new Line { Text = "     " + text });
