@@ -245,6 +245,18 @@ namespace PelnoTra.ViewModels
         {
             var replies = await App.SessionManager.GetPageEntityWithRedirectsAsync(url);
 
+            // As in a list refresh, when the portal cannot be reached (offline, timeout) the
+            // page is read from the local cache, if the cache holds it.
+            var serverError = replies.LastOrDefault(nextReply => nextReply != null)?.Error;
+            if (serverError != null && ErrorHelper.IsCachableError(serverError.ID))
+            {
+                var cachedReplies = App.SessionManager.GetPageEntityWithRedirects(url);
+                if (cachedReplies.Count > 0 && cachedReplies.All(cachedReply => cachedReply?.Error == null))
+                {
+                    replies = cachedReplies;
+                }
+            }
+
             UniversalModel reply = null;
             UserCustomer userCustomer = null;
             string pageUrl = url;
