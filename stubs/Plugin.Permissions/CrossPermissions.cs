@@ -1,6 +1,7 @@
 // Stand-in for Plugin.Permissions: each permission's status is Unknown until the app requests it,
 // then the answer the user gives to the request (asked through DisplayAlert on the main page).
-// Checks return completed tasks, since the app reads their Result inside property getters.
+// Checks return completed tasks, since the app reads their Result inside property getters. The
+// answers belong to the app's install: its data folder.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Permissions.Abstractions;
@@ -71,13 +72,13 @@ namespace Plugin.Permissions
 
     class PermissionsImplementation : IPermissions
     {
-        readonly Dictionary<Permission, PermissionStatus> statuses = new Dictionary<Permission, PermissionStatus>();
+        readonly Dictionary<(string, Permission), PermissionStatus> statuses = new Dictionary<(string, Permission), PermissionStatus>();
 
         PermissionStatus Status(Permission permission)
         {
             lock (statuses)
             {
-                return statuses.TryGetValue(permission, out PermissionStatus status) ? status : PermissionStatus.Unknown;
+                return statuses.TryGetValue((Xamarin.Essentials.FileSystem.AppDataDirectory, permission), out PermissionStatus status) ? status : PermissionStatus.Unknown;
             }
         }
 
@@ -98,7 +99,7 @@ namespace Plugin.Permissions
             PermissionStatus status = allow ? PermissionStatus.Granted : PermissionStatus.Denied;
             lock (statuses)
             {
-                statuses[permission] = status;
+                statuses[(Xamarin.Essentials.FileSystem.AppDataDirectory, permission)] = status;
             }
             return status;
         }
