@@ -244,17 +244,6 @@ namespace PelnoTra.ViewModels
         public static async Task<UniversalModel> NavigateTo(INavigation navigation, NavigationStateModel state, string url)
         {
             var replies = await App.SessionManager.GetPageEntityWithRedirectsAsync(url);
-            // Offline, a page that was downloaded before opens from the cache, as a refresh does.
-            var error = replies.FirstOrDefault(nextReply => nextReply?.Error != null)?.Error;
-            if (error != null && ErrorHelper.IsCachableError(error.ID))
-            {
-                var cachedReplies = App.SessionManager.GetPageEntityWithRedirects(url);
-                if (cachedReplies.All(cachedReply => cachedReply?.Error == null))
-                {
-                    replies = cachedReplies;
-                }
-            }
-
             // As in a list refresh, when the portal cannot be reached (offline, timeout) the
             // page is read from the local cache, if the cache holds it.
             var serverError = replies.LastOrDefault(nextReply => nextReply != null)?.Error;
