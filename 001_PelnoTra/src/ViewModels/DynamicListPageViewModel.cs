@@ -244,6 +244,7 @@ namespace PelnoTra.ViewModels
         public static async Task<UniversalModel> NavigateTo(INavigation navigation, NavigationStateModel state, string url)
         {
             var replies = await App.SessionManager.GetPageEntityWithRedirectsAsync(url);
+
             // As in a list refresh, when the portal cannot be reached (offline, timeout) the
             // page is read from the local cache, if the cache holds it.
             var serverError = replies.LastOrDefault(nextReply => nextReply != null)?.Error;
