@@ -736,11 +736,13 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     var group = templated.GetGroup(g);
                     var headerTexts = new List<string>();
+                    var headerLines = new List<Line>();
                     if (group.HeaderContent != null)
                     {
-                        CellTexts(group.HeaderContent, new List<Line>(), headerTexts);
+                        CellTexts(group.HeaderContent, headerLines, headerTexts);
                     }
                     lines.Add(new Line { Text = "     -- " + string.Join(" | ", headerTexts) + " --" });
+                    lines.AddRange(headerLines);
                     for (var i = 0; i < group.Count; i++)
                     {
                         var cell = group[i];
