@@ -51,7 +51,8 @@ namespace ZXing.Net.Mobile.Forms
                 return;
             }
             var options = Options ?? new MobileBarcodeScanningOptions();
-            var result = await Task.Run(() => Decode(path.Trim(), options));
+            // Decoded on the main thread, so the phone's screen waits for the scan as for the app's own work.
+            var result = Decode(path.Trim(), options);
             if (result == null)
             {
                 Console.WriteLine("[scanner] no barcode found in " + path.Trim());
