@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using PelnoTra.ViewModels;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+
+namespace PelnoTra.Tests
+{
+    public class NavigationTests
+    {
+        const string Caldina = "729: Toyota Caldina Car [ENZ625]";
+        const string Crane = "1304: Kobelco 7150 150T Crawler Crane";
+
+        [Fact]
+        public void HomeListShowsGroupsAndARowOpensAnEquipmentsList()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                Assert.Contains("=== Home ===", phone.Screen);
+                Assert.Contains("-- Vehicles --", phone.Screen);
+                Assert.Contains("-- Tags --", phone.Screen);
+
+                phone.Tap(Caldina + " | Car");
+                Assert.Contains("=== " + Caldina + " ===", phone.Screen);
+                Assert.Contains("-- Service logs --", phone.Screen);
+                Assert.Contains("2026-10-02 - Tyre change", phone.Screen);
+                Assert.Contains("-- Details --", phone.Screen);
+
+                Assert.Contains("=== Home ===", phone.Do("back"));
+            }
+        }
+
+        [Fact]
+        public void TappingARowOpensItsItem()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                phone.Tap("Left track shudder");
+                Assert.Contains("=== Task ===", phone.Screen);
+                Assert.Contains("\"Left track shudder\"", phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void SearchKeepsTheMatchingRowsOfSearchableGroups()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                phone.Type("[Search]", "kobelco");
+                Assert.Contains("1304: Kobelco 7150 150T Crawler Crane", phone.Screen);
+                Assert.Contains("880: Kobelco SK200 Excavator", phone.Screen);
+                Assert.DoesNotContain("Toyota Hilux", phone.Screen);
+                // The tags group is not searchable and stays whole.
+                Assert.Contains("PT-0001 | " + Caldina, phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void MoreOptionsOfARowOpenTheChosenAction()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                phone.Do((phone.Item(Crane + " | Crawler crane") + 1).ToString());
+                Assert.Contains("--- choose: More options ---", phone.Screen);
+                Assert.Contains("New task", phone.Screen);
+                Assert.Contains("Note", phone.Screen);
+
+                phone.Tap("Tag");
+                Assert.Contains("=== Tag ===", phone.Screen);
+                Assert.Contains("PT-0002", phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void AddButtonOfAGroupHeaderOpensANewItem()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                phone.Tap(Caldina + " | Car");
+                phone.Do((phone.Item("New task") - 1).ToString());
+                Assert.Contains("=== Task ===", phone.Screen);
+                Assert.Contains(Caldina, phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void ScanningATagOpensItsEquipment()
+        {
+            var picture = Path.Combine(Path.GetTempPath(), "pelnotra-tests", Guid.NewGuid().ToString("N") + ".png");
+            WriteQrCode("PT-0001", picture);
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                phone.Tap("Scan");
+                phone.Tap("[tap]");
+                Assert.Contains("--- prompt: Scan ---", phone.Screen);
+
+                phone.Do(picture);
+                Assert.Contains("=== " + Caldina + " ===", phone.Screen);
+                Assert.Contains("-- Details --", phone.Screen);
+                // The scan page went, so back leads home.
+                Assert.Contains("=== Home ===", phone.Do("back"));
+            }
+        }
+
+        [Fact]
+        public void OpenedPushNotificationOpensItsPage()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                phone.Do("push getCheckPageEntities.php?userCustomerID=23101&equipmentID=1304");
+                Assert.Contains("=== " + Crane + " ===", phone.Screen);
+                Assert.Contains("Left track shudder", phone.Screen);
+            }
+        }
+
+        // The router pushes the page of the object that a reply holds, follows a redirect to its
+        // end and shows an error reply instead of a page. The URLs are opened as a notification
+        // opens them, from a new navigation state.
+        [Fact]
+        public void RouterOpensThePageOfEachReplyKind()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                const string equipment = "userCustomerID=23101&equipmentID=729";
+                var pages = new[]
+                {
+                    ("getCheckPageEntities.php?" + equipment, "=== " + Caldina + " ==="),
+                    ("getForm.php?" + equipment + "&formID=10", "=== Equipment Pre-Start Check ==="),
+                    ("getServiceLog.php?" + equipment + "&serviceLogTypeID=2", "=== Service log ==="),
+                    ("getTask.php?" + equipment + "&taskID=301", "=== Task ==="),
+                    ("getResource.php?userCustomerID=23101&resourceID=102", "=== Safe work procedure ==="),
+                    ("getEquipmentTag.php?" + equipment, "=== Tag ==="),
+                    ("getEquipmentNotes.php?" + equipment, "=== Equipment note ==="),
+                    ("getEquipment.php?" + equipment, "=== Equipment ==="),
+                    ("getEquipmentAssignment.php?" + equipment, "=== Equipment assignment ==="),
+                    ("getEquipmentSpecifications.php?" + equipment, "=== Edit equipment specifications ==="),
+                };
+                foreach (var (url, title) in pages)
+                {
+                    Assert.Contains(title, phone.Do("push " + url));
+                    Assert.Contains("=== Home ===", phone.Do("back"));
+                }
+
+                // A scan URL answers with a redirect to the equipment of the tag.
+                phone.Do("push getCheckPageEntities.php?userCustomerID=23101&barcode=PT-0002&barcodeType=QR_CODE");
+                Assert.Contains("=== " + Crane + " ===", phone.Screen);
+
+                phone.Do("push getCheckPageEntities.php?userCustomerID=23101&equipmentID=99999");
+                Assert.Contains("--- alert: Error 30: No objects ---", phone.Screen);
+                Assert.Contains("=== " + Crane + " ===", phone.Do("1"));
+            }
+        }
+
+        // While an action of a list runs (here: opening a row that brings an error alert), the list
+        // and its commands are disabled, so a second tap does not start another; they come back when
+        // it ends.
+        [Fact]
+        public void ListCommandsWaitWhileAnActionRuns()
+        {
+            using (var phone = new Phone())
+            {
+                phone.SignIn();
+                var home = (DynamicListPageViewModel)((NavigationPage)App.MasterDetailPage.Detail).CurrentPage.BindingContext;
+                Assert.True(home.IsActive);
+
+                phone.Do("offline");
+                phone.Tap("Order new safety cones");
+                Assert.Contains("--- alert: Error", phone.Screen);
+                Assert.False(home.IsActive);
+                Assert.False(home.DynamicEntitySelectedCommand.CanExecute(null));
+                Assert.False(home.NavigateToScanPageCommand.CanExecute(null));
+
+                phone.Do("1");
+                phone.Do("online");
+                Assert.True(home.IsActive);
+                Assert.True(home.DynamicEntitySelectedCommand.CanExecute(null));
+                Assert.Contains("=== Home ===", phone.Screen);
+            }
+        }
+
+        static void WriteQrCode(string text, string path)
+        {
+            var writer = new BarcodeWriterPixelData
+            {
+                Format = BarcodeFormat.QR_CODE,
+                Options = new EncodingOptions { Width = 240, Height = 240, Margin = 2 },
+            };
+            var pixels = writer.Write(text);
+            using (var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
+            {
+                Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                using (var data = bitmap.Encode(SKEncodedImageFormat.Png, 100))
+                {
+                    File.WriteAllBytes(path, data.ToArray());
+                }
+            }
+        }
+    }
+}
