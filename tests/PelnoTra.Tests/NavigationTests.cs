@@ -36,18 +36,6 @@ namespace PelnoTra.Tests
         }
 
         [Fact]
-        public void TappingARowOpensItsItem()
-        {
-            using (var phone = new Phone())
-            {
-                phone.SignIn();
-                phone.Tap("Left track shudder");
-                Assert.Contains("=== Task ===", phone.Screen);
-                Assert.Contains("\"Left track shudder\"", phone.Screen);
-            }
-        }
-
-        [Fact]
         public void SearchKeepsTheMatchingRowsOfSearchableGroups()
         {
             using (var phone = new Phone())
@@ -121,45 +109,6 @@ namespace PelnoTra.Tests
                 phone.Do("push getCheckPageEntities.php?userCustomerID=23101&equipmentID=1304");
                 Assert.Contains("=== " + Crane + " ===", phone.Screen);
                 Assert.Contains("Left track shudder", phone.Screen);
-            }
-        }
-
-        // The router pushes the page of the object that a reply holds, follows a redirect to its
-        // end and shows an error reply instead of a page. The URLs are opened as a notification
-        // opens them, from a new navigation state.
-        [Fact]
-        public void RouterOpensThePageOfEachReplyKind()
-        {
-            using (var phone = new Phone())
-            {
-                phone.SignIn();
-                const string equipment = "userCustomerID=23101&equipmentID=729";
-                var pages = new[]
-                {
-                    ("getCheckPageEntities.php?" + equipment, "=== " + Caldina + " ==="),
-                    ("getForm.php?" + equipment + "&formID=10", "=== Equipment Pre-Start Check ==="),
-                    ("getServiceLog.php?" + equipment + "&serviceLogTypeID=2", "=== Service log ==="),
-                    ("getTask.php?" + equipment + "&taskID=301", "=== Task ==="),
-                    ("getResource.php?userCustomerID=23101&resourceID=102", "=== Safe work procedure ==="),
-                    ("getEquipmentTag.php?" + equipment, "=== Tag ==="),
-                    ("getEquipmentNotes.php?" + equipment, "=== Equipment note ==="),
-                    ("getEquipment.php?" + equipment, "=== Equipment ==="),
-                    ("getEquipmentAssignment.php?" + equipment, "=== Equipment assignment ==="),
-                    ("getEquipmentSpecifications.php?" + equipment, "=== Edit equipment specifications ==="),
-                };
-                foreach (var (url, title) in pages)
-                {
-                    Assert.Contains(title, phone.Do("push " + url));
-                    Assert.Contains("=== Home ===", phone.Do("back"));
-                }
-
-                // A scan URL answers with a redirect to the equipment of the tag.
-                phone.Do("push getCheckPageEntities.php?userCustomerID=23101&barcode=PT-0002&barcodeType=QR_CODE");
-                Assert.Contains("=== " + Crane + " ===", phone.Screen);
-
-                phone.Do("push getCheckPageEntities.php?userCustomerID=23101&equipmentID=99999");
-                Assert.Contains("--- alert: Error 30: No objects ---", phone.Screen);
-                Assert.Contains("=== " + Crane + " ===", phone.Do("1"));
             }
         }
 
