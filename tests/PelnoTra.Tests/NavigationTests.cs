@@ -74,9 +74,11 @@ namespace PelnoTra.Tests
             {
                 phone.SignIn();
                 phone.Tap(Caldina + " | Car");
-                phone.Do((phone.Item("New task") - 1).ToString());
+                // The tasks group of an equipment's list has an add URL: a new task for that equipment.
+                phone.Tap("[+]");
                 Assert.Contains("=== Task ===", phone.Screen);
                 Assert.Contains(Caldina, phone.Screen);
+                Assert.DoesNotContain("Replace exhaust", phone.Screen);
             }
         }
 
@@ -125,14 +127,13 @@ namespace PelnoTra.Tests
                 Assert.True(home.IsActive);
 
                 phone.Do("offline");
-                phone.Tap("Order new safety cones");
-                Assert.Contains("--- alert: Error", phone.Screen);
-                Assert.False(home.IsActive);
-                Assert.False(home.DynamicEntitySelectedCommand.CanExecute(null));
-                Assert.False(home.NavigateToScanPageCommand.CanExecute(null));
-
+                var alert = phone.Tap("Order new safety cones");
+                var busy = new[] { home.IsActive, home.DynamicEntitySelectedCommand.CanExecute(null), home.NavigateToScanPageCommand.CanExecute(null) };
                 phone.Do("1");
                 phone.Do("online");
+
+                Assert.Contains("--- alert: Error", alert);
+                Assert.Equal(new[] { false, false, false }, busy);
                 Assert.True(home.IsActive);
                 Assert.True(home.DynamicEntitySelectedCommand.CanExecute(null));
                 Assert.Contains("=== Home ===", phone.Screen);
