@@ -84,6 +84,8 @@ namespace PelnoTra.Tests
         {
             LoginPage();
             Type("[Username]", username);
+            // The start alert can come just after the login page first shows.
+            LoginPage();
             return Type("[Password]", password);
         }
 
@@ -119,11 +121,12 @@ namespace PelnoTra.Tests
             device.Join(TimeSpan.FromSeconds(30));
         }
 
-        // What a new phone does not carry over from the last test in this process: the session manager that
-        // Xamarin.Forms' DependencyService keeps, and the previous user's token on the shared HTTP client.
+        // What a new phone does not carry over from the last test in this process: the network state, the session
+        // manager that Xamarin.Forms' DependencyService keeps, and the previous user's token on the shared HTTP client.
         static void NewPhone(bool mockData)
         {
             PelnoTra.App.UseMockDataStore = mockData;
+            Xamarin.Essentials.Connectivity.SetOnline(true);
             var service = typeof(Xamarin.Forms.DependencyService);
             var types = (List<Type>)service.GetField("DependencyTypes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             var implementations = (System.Collections.IDictionary)service.GetField("DependencyImplementations", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
