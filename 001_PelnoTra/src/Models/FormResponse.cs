@@ -132,6 +132,19 @@ namespace PelnoTra.Models
             }
         }
 
+        // A question that opens or closes its branch updates the shown rows in place, so that a
+        // list bound to ResponseDataFiltered shows or hides the branch.
+        private void ResponseData_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(FormResponseData.BranchIsTriggered))
+            {
+                UpdateResponseDataFiltered();
+                OnPropertyChanged(nameof(ResponseDataFiltered));
+            }
+        }
+
+        private readonly ObservableCollection<FormResponseData> _responseDataFiltered = new ObservableCollection<FormResponseData>();
+
         /// <summary>
         /// The answers shown and sent: ResponseData without the branch markers, and without the
         /// rows of a branch whose trigger question is not triggered. A branch is the rows between
@@ -143,54 +156,80 @@ namespace PelnoTra.Models
         {
             get
             {
-                var rows = ResponseData ?? new List<FormResponseData>();
-                var hidden = new HashSet<int>();
+                UpdateResponseDataFiltered();
+                return _responseDataFiltered;
+            }
+        }
 
-                for (int i = 0; i < rows.Count; i++)
+        private void UpdateResponseDataFiltered()
+        {
+            var rows = ResponseData ?? new List<FormResponseData>();
+            var hidden = new HashSet<int>();
+
+            for (int i = 0; i < rows.Count; i++)
+            {
+                if (IsBranchMarker(rows[i]))
                 {
-                    if (IsBranchMarker(rows[i]))
-                    {
-                        hidden.Add(i);
-                    }
+                    hidden.Add(i);
+                }
+                if (rows[i] != null)
+                {
+                    rows[i].PropertyChanged -= ResponseData_PropertyChanged;
+                    rows[i].PropertyChanged += ResponseData_PropertyChanged;
+                }
+            }
+
+            for (int i = 0; i < rows.Count; i++)
+            {
+                var element = rows[i]?.FormElement;
+                if (element == null || rows[i].BranchIsTriggered)
+                {
+                    continue;
+                }
+                if (string.IsNullOrEmpty(element.BranchBeginMarkerName) || string.IsNullOrEmpty(element.BranchEndMarkerName))
+                {
+                    continue;
                 }
 
-                for (int i = 0; i < rows.Count; i++)
+                int begin = FindMarker(rows, element.BranchBeginMarkerName);
+                int end = FindMarker(rows, element.BranchEndMarkerName);
+                if (begin < 0 || end < 0)
                 {
-                    var element = rows[i]?.FormElement;
-                    if (element == null || rows[i].BranchIsTriggered)
-                    {
-                        continue;
-                    }
-                    if (string.IsNullOrEmpty(element.BranchBeginMarkerName) || string.IsNullOrEmpty(element.BranchEndMarkerName))
-                    {
-                        continue;
-                    }
-
-                    int begin = FindMarker(rows, element.BranchBeginMarkerName);
-                    int end = FindMarker(rows, element.BranchEndMarkerName);
-                    if (begin < 0 || end < 0)
-                    {
-                        continue;
-                    }
-
-                    for (int j = Math.Min(begin, end) + 1; j < Math.Max(begin, end); j++)
-                    {
-                        if (j != i)
-                        {
-                            hidden.Add(j);
-                        }
-                    }
+                    continue;
                 }
 
-                var result = new ObservableCollection<FormResponseData>();
-                for (int i = 0; i < rows.Count; i++)
+                for (int j = Math.Min(begin, end) + 1; j < Math.Max(begin, end); j++)
                 {
-                    if (rows[i] != null && !hidden.Contains(i))
+                    if (j != i)
                     {
-                        result.Add(rows[i]);
+                        hidden.Add(j);
                     }
                 }
-                return result;
+            }
+
+            var result = new List<FormResponseData>();
+            for (int i = 0; i < rows.Count; i++)
+            {
+                if (rows[i] != null && !hidden.Contains(i))
+                {
+                    result.Add(rows[i]);
+                }
+            }
+
+            // The collection is kept and changed in place, row by row.
+            for (int i = _responseDataFiltered.Count - 1; i >= 0; i--)
+            {
+                if (!result.Contains(_responseDataFiltered[i]))
+                {
+                    _responseDataFiltered.RemoveAt(i);
+                }
+            }
+            for (int i = 0; i < result.Count; i++)
+            {
+                if (i >= _responseDataFiltered.Count || _responseDataFiltered[i] != result[i])
+                {
+                    _responseDataFiltered.Insert(i, result[i]);
+                }
             }
         }
 
