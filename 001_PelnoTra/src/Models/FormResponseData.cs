@@ -186,6 +186,7 @@ namespace PelnoTra.Models
                 propertyName == nameof(FloatValue) || 
                 propertyName == nameof(TimeValue)|| 
                 propertyName == nameof(StringValue)|| 
+                propertyName == nameof(MultiValue)|| 
                 propertyName == nameof(DateValue))
                 UpdateFlags();
         }
