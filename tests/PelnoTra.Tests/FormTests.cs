@@ -135,7 +135,7 @@ namespace PelnoTra.Tests
                 Assert.Equal("HAM", (string)Row(response, 1035)["MultiValue"].AsArray().Single()["StringValue"]);
                 Assert.Equal(1, (int)Row(response, 1037)["BitValue"]);
                 // The photos were uploaded after the answers.
-                Assert.EndsWith("damage.jpg", (string)Row(response, 1020)["allPhotos"].AsArray().Single()["SourceURL"]);
+                Assert.Contains(Row(response, 1020)["allPhotos"].AsArray(), p => ((string)p["SourceURL"]).EndsWith("damage.jpg") && (bool)p["Submitted"]);
                 Assert.Contains(Row(response, 1038)["allPhotos"].AsArray(), p => ((string)p["SourceURL"]).Contains("signature_") && (bool)p["Submitted"]);
             }
         }
