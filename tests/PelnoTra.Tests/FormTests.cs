@@ -137,6 +137,11 @@ namespace PelnoTra.Tests
                 // The photos were uploaded after the answers.
                 Assert.Contains(Row(response, 1020)["allPhotos"].AsArray(), p => ((string)p["SourceURL"]).EndsWith("damage.jpg") && (bool)p["Submitted"]);
                 Assert.Contains(Row(response, 1038)["allPhotos"].AsArray(), p => ((string)p["SourceURL"]).Contains("signature_") && (bool)p["Submitted"]);
+
+                // The submitted form opens again with its answers, for viewing only.
+                phone.Tap("Submitted " + (string)response["savedAt"]);
+                Assert.Contains("Entry: \"Sam Tech\" (disabled)", phone.Screen);
+                Assert.DoesNotContain("\"Edit\"", phone.Screen);
             }
         }
 
