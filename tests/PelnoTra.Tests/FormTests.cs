@@ -118,7 +118,7 @@ namespace PelnoTra.Tests
 
                 JsonObject response = Stored(id);
                 Assert.Equal("submitted", (string)response["status"]);
-                Assert.Equal(729, (long)response["equipmentID"]);
+                Assert.Equal(915, (long)response["equipmentID"]);
                 Assert.Equal("Sam Tech", (string)Row(response, 1011)["StringValue"]);
                 Assert.Equal("Oil is low", (string)Row(response, 1012)["StringValue"]);
                 Assert.Equal(1234, (int)Row(response, 1013)["NumericValue"]);
@@ -225,12 +225,12 @@ namespace PelnoTra.Tests
             }
         }
 
-        // Signs in and opens the form, for equipment 729, in editing mode.
+        // Signs in and opens the form, for a truck that other tests leave alone, in editing mode.
         static Phone OpenForm()
         {
             var phone = new Phone();
             phone.SignIn();
-            phone.Do(Below(phone, "-- Vehicles --", "729: Toyota Caldina"));
+            phone.Do(Below(phone, "-- Vehicles --", "915T: Isuzu NPR Truck"));
             phone.Tap(FormRow);
             phone.Tap("\"Edit\"");
             return phone;
