@@ -46,7 +46,7 @@ namespace PelnoTra.Tests
             {
                 phone.SignIn();
                 phone.Tap("729: Toyota Caldina Car [ENZ625] | Car");
-                phone.Tap("Equipment Pre-Start Check");
+                phone.Tap("Equipment Pre-Start Check | Every question type");
 
                 // ActionButton is a ZeroPaddingButton: no capitals, no padding.
                 Assert.Matches(new Regex("^\\s+\\d+\\. ActionButton: \"Edit\"$", RegexOptions.Multiline), phone.Screen);

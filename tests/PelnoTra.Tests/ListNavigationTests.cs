@@ -51,7 +51,7 @@ namespace PelnoTra.Tests
                 Assert.Contains("=== 729: Toyota Caldina Car [ENZ625] ===", phone.Screen);
                 Assert.Contains("-- Service logs --", phone.Screen);
 
-                Opens(phone, "Equipment Pre-Start Check", "=== Equipment Pre-Start Check ===");
+                Opens(phone, "Equipment Pre-Start Check | Every question type", "=== Equipment Pre-Start Check ===");
                 Opens(phone, "2026-10-02 - Tyre change", "Log type", "Tread depth (mm):");
                 Opens(phone, "Replace exhaust", "Task Type", "Exhaust blowing at the manifold joint");
                 Opens(phone, "Details", "Car number", "Model Extension");
