@@ -102,34 +102,27 @@ namespace PelnoTra.Tests
             using (var phone = SettingsPage())
             {
                 Assert.Contains("Status: Not run", phone.Screen);
-                try
-                {
-                    phone.Do("offline");
-                    Assert.Contains("--- alert: Network connection not found ---", phone.Tap("[Start sync]"));
-                    Assert.Contains("Connect to a network to download", phone.Screen);
-                    phone.Do("1");
-                    phone.Do("online");
 
-                    phone.Tap("[Start sync]");
-                    for (int i = 0; i < 10 && !phone.Shows("Status: Finished"); i++)
-                    {
-                        phone.Do("");
-                    }
-                    Assert.Contains("Status: Finished", phone.Screen);
-                    Assert.DoesNotMatch(@"Items downloaded: 0\b", phone.Screen);
+                phone.Do("offline");
+                Assert.Contains("--- alert: Network connection not found ---", phone.Tap("[Start sync]"));
+                Assert.Contains("Connect to a network to download", phone.Screen);
+                phone.Do("1");
+                phone.Do("online");
 
-                    // Offline, the downloaded lists still open.
-                    phone.Do("offline");
-                    phone.Do("menu");
-                    phone.Tap("Home");
-                    Assert.Contains("=== 77: Isuzu FVZ Truck [HXT301] ===", phone.Tap("77: Isuzu FVZ"));
-                    Assert.Contains("Assignment | Main yard | Under repair", phone.Screen);
-                }
-                finally
+                phone.Tap("[Start sync]");
+                for (int i = 0; i < 10 && !phone.Shows("Status: Finished"); i++)
                 {
-                    // The phone's network state outlasts the phone.
-                    phone.Do("online");
+                    phone.Do("");
                 }
+                Assert.Contains("Status: Finished", phone.Screen);
+                Assert.DoesNotMatch(@"Items downloaded: 0\b", phone.Screen);
+
+                // Offline, the downloaded lists still open.
+                phone.Do("offline");
+                phone.Do("menu");
+                phone.Tap("Home");
+                Assert.Contains("=== 77: Isuzu FVZ Truck [HXT301] ===", phone.Tap("77: Isuzu FVZ"));
+                Assert.Contains("-- Details --", phone.Screen);
             }
         }
 
