@@ -139,14 +139,17 @@ namespace PelnoTra.Controls
 
         private void UpdateItems()
         {
-            updatingItems = true;
-            Items.Clear();
-            if (Notches != null)
+            // The same notches keep their items: refilling them while the user's choice is still
+            // being set queues stale indexes, which would then write IntValue back.
+            var items = Notches?.Select(n => n.DisplayValue ?? "").ToList() ?? new List<string>();
+            if (!Items.SequenceEqual(items))
             {
-                foreach (var notch in Notches)
-                    Items.Add(notch.DisplayValue ?? "");
+                updatingItems = true;
+                Items.Clear();
+                foreach (var item in items)
+                    Items.Add(item);
+                updatingItems = false;
             }
-            updatingItems = false;
 
             UpdateSelectedIndex();
             UpdateStringValue();
