@@ -17,7 +17,7 @@ namespace PelnoTra.Views
                 (IValueConverter)(Resources.TryGetValue(key, out var value) ? value : Application.Current.Resources[key]);
 
             self = this;
-            var nameScope = new NameScope();
+            var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
             NameScope.SetNameScope(this, nameScope);
             ((INameScope)nameScope).RegisterName("self", this);
             this.SetBinding(Page.TitleProperty, "Title");
