@@ -25,7 +25,7 @@ namespace PelnoTra.Tests
             using (var phone = new Phone())
             {
                 phone.SignIn();
-                phone.Tap("729: Toyota Caldina Car [ENZ625]");
+                phone.Tap("729: Toyota Caldina Car [ENZ625] | Car");
                 phone.Tap("row: Maintenance log | Maintenance");
                 phone.Tap("\"Edit\"");
                 Assert.Contains("=== Create task ===", phone.Screen);
@@ -76,7 +76,7 @@ namespace PelnoTra.Tests
             using (var phone = new Phone())
             {
                 phone.SignIn();
-                phone.Tap("729: Toyota Caldina Car [ENZ625]");
+                phone.Tap("729: Toyota Caldina Car [ENZ625] | Car");
                 phone.Tap(position);
                 Assert.Contains("DecimalEntry: \"5\" (disabled)", phone.Screen);
                 phone.Tap("\"Edit\"");
@@ -107,7 +107,7 @@ namespace PelnoTra.Tests
             using (var phone = new Phone())
             {
                 phone.SignIn();
-                phone.Tap("729: Toyota Caldina Car [ENZ625]");
+                phone.Tap("729: Toyota Caldina Car [ENZ625] | Car");
                 phone.Tap(position);
                 phone.Tap("\"Delete\"");
                 Assert.Contains("--- alert: Delete saved form? ---", phone.Screen);
@@ -151,7 +151,8 @@ namespace PelnoTra.Tests
             }
             var task = PortalRow("tasks", "Title", title);
             Assert.Equal(1, (long)task["taskTypeID"]);
-            Assert.Equal(2, (long)task["Priority"]);
+            // The slider runs from Low (priority 5) to High (priority 1).
+            Assert.Equal(4, (long)task["Priority"]);
             Assert.Equal(AlexUserID, (long)task["assignedToUserID"]);
             Assert.Equal("Customer wants a towbar", (string)task["Particulars"]);
             Assert.Equal(0, (long)task["isClosed"]);
