@@ -232,6 +232,14 @@ namespace PelnoTra.Tests
                 Assert.Contains("[tap] quote.txt | Tap to open file", phone.Screen);
                 AddFile(phone, removed);
                 Assert.Contains("[tap] old-quote.txt | Tap to open file", phone.Screen);
+                using (var big = File.Create(Path.Combine(folder, "scan.pdf")))
+                {
+                    big.SetLength(20 * 1024 * 1024);
+                }
+                AddFile(phone, Path.Combine(folder, "scan.pdf"));
+                Assert.Contains("--- alert: Error -13", phone.Screen);
+                phone.Do("1");
+                Assert.DoesNotContain("scan.pdf", phone.Screen);
 
                 phone.Tap("[tap] quote.txt");
                 Assert.Matches(new Regex(@"\[opens\] .*/Files/[0-9a-f-]+/quote\.txt \(text/plain\)"), phone.Screen);
