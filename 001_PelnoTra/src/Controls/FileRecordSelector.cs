@@ -138,7 +138,7 @@ namespace PelnoTra.Controls
             }
             else
             {
-                addButton.Image = (FileImageSource)"ic_add_black_24dp.pn";
+                addButton.Image = (FileImageSource)"ic_add_black_24dp.png";
             }
 
 
