@@ -138,10 +138,19 @@ namespace PelnoTra.Tests
                 Assert.Contains("=== Home ===", phone.Screen);
                 Assert.Contains("-- Tasks --", phone.Screen);
                 Assert.Contains("Site: East Civil", phone.Do("menu"));
+                var userID = (long)User(username)["ID"];
+                var links = Phone.Data.Data["userCustomers"].AsArray().Where(l => (long)l["userID"] == userID).ToList();
+                Assert.Equal(5L, (long)Assert.Single(links)["CustomerID"]);
+
+                // With a second site no customer is picked; the rebuilt home list's cached pass must not send the old one.
+                var sent = new System.Collections.Generic.List<string>();
+                Xamarin.Forms.MessagingCenter.Subscribe<PelnoTra.ViewModels.BasePageViewModel, PelnoTra.Models.UserCustomer>(sent, "UpdateUserCustomer", (sender, customer) => sent.Add(customer.CustomerName));
+                phone.Tap("Manage sites");
+                phone.Do((phone.Item("South Earthworks") + 1).ToString());
+                phone.Tap("[toolbar] Save");
+                Assert.Contains("Site: None", phone.Do("menu"));
+                Assert.Empty(sent);
             }
-            var userID = (long)User(username)["ID"];
-            var links = Phone.Data.Data["userCustomers"].AsArray().Where(l => (long)l["userID"] == userID).ToList();
-            Assert.Equal(5L, (long)Assert.Single(links)["CustomerID"]);
         }
 
         [Fact]

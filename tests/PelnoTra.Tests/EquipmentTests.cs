@@ -87,6 +87,16 @@ namespace PelnoTra.Tests
                     phone.Tap("\"Save\"");
                     Assert.Contains("Tag save was successful.", phone.Do("1"));
                     Assert.Contains("PT-0003 | 512: Toyota Hilux SR5 Ute [LKP512]", phone.Do("1"));
+
+                    // A save that leaves the home list as it was still leaves the list's customer to the pages opened from it.
+                    phone.Tap("PT-0001");
+                    phone.Tap("\"Edit\"");
+                    phone.Tap("\"Save\"");
+                    phone.Do("1");
+                    phone.Do("1");
+                    phone.Tap("PT-0002");
+                    phone.Tap("\"Edit\"");
+                    Assert.Contains("915T: Isuzu NPR Truck [TRL915]", phone.Tap("[Change pairing]"));
                 }
 
                 Assert.Equal("512", Row("equipmentTags", 403)["equipmentID"].ToString());

@@ -470,9 +470,15 @@ namespace PelnoTra.ViewModels
         /// Each reply goes under its own key, so the refresher sees their errors and changes; the
         /// state they lead to travels beside them.
         /// </summary>
-        BaseAPIModelDict ToValue(NavigationStateModel state, List<UniversalModel> replies)
+        BaseAPIModelDict ToValue(NavigationStateModel state, List<UniversalModel> replies, bool fromPortal)
         {
-            var valueDict = new NavigationStateDict { State = state };
+            // The pages opened from this list carry the customer and equipment that its last refresh reached.
+            if (state?.DynamicPageEntity != null)
+            {
+                RootState = state;
+            }
+
+            var valueDict = new NavigationStateDict { State = state, FromPortal = fromPortal };
             if (replies != null)
             {
                 for (int i = 0; i < replies.Count; i++)
@@ -489,13 +495,13 @@ namespace PelnoTra.ViewModels
         protected BaseAPIModelDict GetValue()
         {
             var state = RefreshNavigationState();
-            return ToValue(state, _loadedReplies);
+            return ToValue(state, _loadedReplies, false);
         }
 
         protected async Task<BaseAPIModelDict> GetValueAsync()
         {
             var state = await RefreshNavigationStateAsync();
-            return ToValue(state, _loadedReplies);
+            return ToValue(state, _loadedReplies, true);
         }
 
         protected bool UpdateValue(BaseAPIModelDict newModel)
@@ -505,11 +511,10 @@ namespace PelnoTra.ViewModels
             {
                 return false;
             }
-            // The pages opened from this list carry the customer and equipment the list was reached with.
-            RootState = state;
 
+            // The menu follows the customer of the portal's reply, not that of the cached pass.
             var userCustomer = newModel.Values.OfType<UniversalModel>().LastOrDefault(reply => reply.UserCustomer != null)?.UserCustomer;
-            if (userCustomer != null)
+            if (userCustomer != null && ((NavigationStateDict)newModel).FromPortal)
             {
                 MessagingCenter.Send(this as BasePageViewModel, "UpdateUserCustomer", userCustomer);
             }
@@ -527,6 +532,7 @@ namespace PelnoTra.ViewModels
         class NavigationStateDict : BaseAPIModelDict
         {
             public NavigationStateModel State;
+            public bool FromPortal;
         }
     }
 }
