@@ -142,6 +142,8 @@ namespace PelnoTra.Tests
                 phone.Tap("Submitted " + (string)response["savedAt"]);
                 Assert.Contains("Entry: \"Sam Tech\" (disabled)", phone.Screen);
                 Assert.DoesNotContain("\"Edit\"", phone.Screen);
+                Assert.DoesNotContain("\"Save\"", phone.Screen);
+                Assert.DoesNotContain("\"Submit\"", phone.Screen);
             }
         }
 
@@ -150,6 +152,7 @@ namespace PelnoTra.Tests
         {
             using (var phone = OpenForm())
             {
+                phone.Do(Below(phone, "Attachments fitted", "[Forks]"));
                 long id = SaveDraft(phone, "Draft Person");
                 JsonObject response = Stored(id);
                 Assert.Equal("saved", (string)response["status"]);
@@ -159,6 +162,30 @@ namespace PelnoTra.Tests
                 phone.Tap("Saved " + (string)response["savedAt"]);
                 Assert.Contains("Entry: \"Draft Person\"", phone.Screen);
                 Assert.Contains("ActionButton: \"Delete\"", phone.Screen);
+
+                // Saved again and again, the checklist keeps its default and the added answer once each.
+                for (int i = 0; i < 2; i++)
+                {
+                    phone.Tap("\"Edit\"");
+                    SaveDraft(phone, "Draft Person");
+                    phone.Tap("Saved " + (string)Stored(id)["savedAt"]);
+                }
+                Assert.Equal(new[] { "BKT", "FRK" }, Row(Stored(id), 1035)["MultiValue"].AsArray().Select(v => (string)v["StringValue"]));
+
+                // Saved offline, the draft waits in the outbox and opens there for reading only.
+                phone.Tap("\"Edit\"");
+                phone.Do("offline");
+                phone.Tap("\"Save\"");
+                phone.Do("1");
+                Assert.Contains("*Form has been saved offline", phone.Screen);
+                phone.Do("1");
+                phone.Do("menu");
+                phone.Tap("Outbox");
+                phone.Tap("Waiting for a connection");
+                Assert.Contains("Entry: \"Draft Person\" (disabled)", phone.Screen);
+                Assert.DoesNotContain("\"Save\"", phone.Screen);
+                Assert.DoesNotContain("\"Submit\"", phone.Screen);
+                Assert.Single(Regex.Matches(phone.Do("back"), "Waiting for a connection"));
             }
         }
 

@@ -117,7 +117,8 @@ namespace PelnoTra.Models
         public TimeSpan? TimeValue { get { return _TimeValue; } set { SetProperty(ref _TimeValue, value);  } }
 
         List<MultiValueModel> _multiValue;
-        [JsonProperty("MultiValue")]
+        // The stored list replaces the default that the answer may hold already, rather than adding to it.
+        [JsonProperty("MultiValue", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<MultiValueModel> MultiValue {  get { return _multiValue; } set { SetProperty(ref _multiValue, value); } }
 
         string _CommentValue;
@@ -739,12 +740,12 @@ namespace PelnoTra.Models
 
                     break;
                 case FormElementType.ChecklistControl:
-                    // An empty list is treated the same as null and gets the default list. That
-                    // list object is assigned directly rather than copied.
+                    // An empty list is treated the same as null and gets a copy of the default
+                    // list.
                     if(MultiValue == null || !MultiValue.Any())
                     {
                         if (FormElement.DefaultMultiValue != null)
-                            MultiValue = FormElement.DefaultMultiValue;
+                            MultiValue = new List<MultiValueModel>(FormElement.DefaultMultiValue);
                     }
                     break;
                 default:

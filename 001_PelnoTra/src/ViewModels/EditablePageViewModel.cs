@@ -177,11 +177,11 @@ namespace PelnoTra.ViewModels
         public Command ClearLocationCommand { get; protected set; }
 
         /// <summary>
-        /// BackCommand is null in VIEWING mode, so the page can fall back to its default back
+        /// BackCommand is null unless editing, so the page can fall back to its default back
         /// behaviour. It is only handed out while editing.
         /// </summary>
         private Command _backCommand;
-        public virtual Command BackCommand { get { if ( CurrentEditMode == EditMode.VIEWING) return null;
+        public virtual Command BackCommand { get { if ( CurrentEditMode != EditMode.EDITING) return null;
                 else
                     return _backCommand;
             } 

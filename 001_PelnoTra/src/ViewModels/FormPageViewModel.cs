@@ -52,6 +52,11 @@ namespace PelnoTra.ViewModels
 			// only for an editable model in EDITING mode that implements IPositionTracked.
 			if (propertyName == nameof(EditableModel))
 			{
+				// A response marked read-only (queued in the outbox, or finished) is shown for reading only.
+				if (EditableModel?.IsReadOnly == true)
+				{
+					CurrentEditMode = EditMode.READING;
+				}
 				SetFormElements();
 				OnPropertyChanged(nameof(Info));
 
