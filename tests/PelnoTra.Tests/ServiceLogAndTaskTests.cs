@@ -254,6 +254,7 @@ namespace PelnoTra.Tests
             }
             var file = PortalRow("tasks", "Title", title)["allFiles"].AsArray().Single();
             Assert.Equal("quote.txt", (string)file["SourceFilename"]);
+            Assert.Equal(new FileInfo(kept).Length.ToString(), (string)file["FileSize"]);
             var stored = PortalRow("files", "ID", (long)file["ID"]);
             Assert.Equal("Towbar quote " + title, Encoding.UTF8.GetString(Convert.FromBase64String((string)stored["Base64"])));
         }
