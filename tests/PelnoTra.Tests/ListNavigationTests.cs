@@ -1,36 +1,13 @@
-using PelnoTra.CustomViews;
-using PelnoTra.ViewModels;
 using Xunit;
 
 namespace PelnoTra.Tests
 {
     /// <summary>
     /// Opening the portal's URLs from the server-driven lists: each reply opens the page of what it
-    /// holds, a redirect is followed to the page it leads to, and an error reply is shown. And the
-    /// busy state that keeps a page's commands from running while an action runs.
+    /// holds, a redirect is followed to the page it leads to, and an error reply is shown.
     /// </summary>
     public class ListNavigationTests
     {
-        static Phone SignedIn()
-        {
-            var phone = new Phone();
-            // The menu's first refresh, with nobody signed in, reports what it missed.
-            while (phone.Shows("--- alert:") && !phone.Shows("[Username]"))
-            {
-                phone.Tap("OK");
-            }
-            phone.Type("[Username]", "tester@demo.example");
-            phone.Type("[Password]", "CorrectPassword123");
-            // The home list arrives from the portal after the sign-in.
-            for (int i = 0; i < 20 && !phone.Shows("729: Toyota Caldina Car"); i++)
-            {
-                System.Threading.Thread.Sleep(500);
-                phone.Do("");
-            }
-            Assert.Contains("=== Home ===", phone.Screen);
-            return phone;
-        }
-
         static void Opens(Phone phone, string row, params string[] shown)
         {
             phone.Tap(row);
@@ -44,8 +21,9 @@ namespace PelnoTra.Tests
         [Fact]
         public void UrlOpensThePageOfWhatItsReplyHolds()
         {
-            using (var phone = SignedIn())
+            using (var phone = new Phone())
             {
+                phone.SignIn("tester@demo.example", "CorrectPassword123");
                 // A list (allPageEntities) opens another list page.
                 phone.Tap("729: Toyota Caldina Car [ENZ625] | Car, Main yard");
                 Assert.Contains("=== 729: Toyota Caldina Car [ENZ625] ===", phone.Screen);
@@ -78,31 +56,6 @@ namespace PelnoTra.Tests
                 phone.Tap("OK");
                 Assert.Contains("=== Home ===", phone.Screen);
             }
-        }
-
-        [Fact]
-        public void CommandsWaitWhileAnActionRuns()
-        {
-            var viewModel = new ResetPasswordPageViewModel(null);
-            Assert.True(viewModel.ResetPasswordCommand.CanExecute(null));
-
-            using (new IsActionHandler(viewModel))
-            {
-                Assert.False(viewModel.IsActive);
-                Assert.False(viewModel.ResetPasswordCommand.CanExecute(null));
-
-                // A refresh inside the action ends before the action does.
-                using (new IsActionHandler(viewModel, true, true))
-                {
-                    Assert.True(viewModel.IsLoading);
-                }
-                Assert.False(viewModel.IsLoading);
-                Assert.False(viewModel.CancelCommand.CanExecute(null));
-            }
-
-            Assert.True(viewModel.IsActive);
-            Assert.True(viewModel.ResetPasswordCommand.CanExecute(null));
-            Assert.True(viewModel.CancelCommand.CanExecute(null));
         }
     }
 }

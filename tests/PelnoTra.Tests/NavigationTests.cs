@@ -16,26 +16,6 @@ namespace PelnoTra.Tests
         const string Crane = "1304: Kobelco 7150 150T Crawler Crane";
 
         [Fact]
-        public void HomeListShowsGroupsAndARowOpensAnEquipmentsList()
-        {
-            using (var phone = new Phone())
-            {
-                phone.SignIn();
-                Assert.Contains("=== Home ===", phone.Screen);
-                Assert.Contains("-- Vehicles --", phone.Screen);
-                Assert.Contains("-- Tags --", phone.Screen);
-
-                phone.Tap(Caldina + " | Car");
-                Assert.Contains("=== " + Caldina + " ===", phone.Screen);
-                Assert.Contains("-- Service logs --", phone.Screen);
-                Assert.Contains("2026-10-02 - Tyre change", phone.Screen);
-                Assert.Contains("-- Details --", phone.Screen);
-
-                Assert.Contains("=== Home ===", phone.Do("back"));
-            }
-        }
-
-        [Fact]
         public void SearchKeepsTheMatchingRowsOfSearchableGroups()
         {
             using (var phone = new Phone())

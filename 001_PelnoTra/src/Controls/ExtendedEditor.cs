@@ -3,8 +3,8 @@ using Xamarin.Forms;
 namespace PelnoTra.Controls
 {
     /// <summary>
-    /// Editor with a nullable LineCount property; this class only stores it, with no change
-    /// callback.
+    /// Editor with a nullable LineCount; this part only declares the class, whose properties
+    /// (LineCount, DefaultValue) are in ExtendedEditor.2.cs.
     /// </summary>
     public partial class ExtendedEditor : Editor
     {

@@ -10,15 +10,15 @@ namespace PelnoTra.Converters
     /// </summary>
     public class StrEqualConverter : IValueConverter
     {
-		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-		{
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
             return (value as string ?? "") == ParameterText(parameter);
-		}
+        }
 
-		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			throw new NotSupportedException();
-		}
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
 
         public static string ParameterText(object parameter)
         {

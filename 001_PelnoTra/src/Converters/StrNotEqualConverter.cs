@@ -10,8 +10,8 @@ namespace PelnoTra.Converters
     /// </summary>
     public class StrNotEqualConverter : IValueConverter
     {
-		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-		{
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
             var str = value as string;
             if (string.IsNullOrEmpty(str))
             {
@@ -19,11 +19,11 @@ namespace PelnoTra.Converters
             }
 
             return str != StrEqualConverter.ParameterText(parameter);
-		}
+        }
 
-		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			throw new NotSupportedException();
-		}
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -9,14 +9,14 @@ namespace PelnoTra.Converters
     /// </summary>
     public class StringToLowerConverter : IValueConverter
     {
-		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-		{
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
             return value?.ToString().ToLower();
-		}
+        }
 
-		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			throw new NotSupportedException();
-		}
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

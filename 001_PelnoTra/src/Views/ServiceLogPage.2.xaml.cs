@@ -20,7 +20,7 @@ namespace PelnoTra.Views
             var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
             NameScope.SetNameScope(this, nameScope);
             ((INameScope)nameScope).RegisterName("self", this);
-            this.SetBinding(Page.TitleProperty, "Title");
+            SetBinding(Page.TitleProperty, "Title");
             BackgroundColor = Color.White;
 
             var scrollView = new ScrollView
