@@ -149,6 +149,7 @@ namespace PelnoTra.Tests
                 phone.Do((phone.Item("South Earthworks") + 1).ToString());
                 phone.Tap("[toolbar] Save");
                 Assert.Contains("Site: None", phone.Do("menu"));
+                Xamarin.Forms.MessagingCenter.Unsubscribe<PelnoTra.ViewModels.BasePageViewModel, PelnoTra.Models.UserCustomer>(sent, "UpdateUserCustomer");
                 Assert.Empty(sent);
             }
         }

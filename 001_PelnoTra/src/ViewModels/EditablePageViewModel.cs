@@ -177,8 +177,8 @@ namespace PelnoTra.ViewModels
         public Command ClearLocationCommand { get; protected set; }
 
         /// <summary>
-        /// BackCommand is null unless editing, so the page can fall back to its default back
-        /// behaviour. It is only handed out while editing.
+        /// BackCommand is only handed out while editing. Otherwise it is null, so the page can
+        /// fall back to its default back behaviour.
         /// </summary>
         private Command _backCommand;
         public virtual Command BackCommand { get { if ( CurrentEditMode != EditMode.EDITING) return null;
