@@ -381,8 +381,8 @@ namespace PelnoTra
 
         /// <summary>
         /// Returns immediately; the loop runs on a background task. It repeats until CheckVersion
-        /// returns true. attemptCount counts every call, and once it has reached 3, the next
-        /// exception ends the loop (the fourth call or later).
+        /// gets an answer, whatever that answer is. attemptCount counts every call, and once it
+        /// has reached 3, the next exception ends the loop (the fourth call or later).
         /// </summary>
         public static void StartCheckVersionLoop(Page page, bool allowOutput = true, bool forceOutput = false)
         {
@@ -396,7 +396,8 @@ namespace PelnoTra
                 {
                     try
                     {
-                        received = await App.CheckVersion(page, allowOutput, forceOutput);
+                        await App.CheckVersion(page, allowOutput, forceOutput);
+                        received = true;
                     }
                     catch (Exception)
                     {

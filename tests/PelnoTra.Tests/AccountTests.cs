@@ -166,7 +166,7 @@ namespace PelnoTra.Tests
         }
 
         [Fact]
-        public void VersionCheckAtStartNagsUntilTheVersionIsSupported()
+        public void VersionCheckAtStartWarnsOnceWhenTheVersionIsBehind()
         {
             var rule = Phone.Data.Data["appVersion"].AsObject();
             var minimum = (string)rule["minAppVersion"];
@@ -177,18 +177,14 @@ namespace PelnoTra.Tests
                 {
                     // The menu's start alert may come before or after the version's.
                     var screens = phone.Screen;
-                    for (int i = 0; i < 4 && Regex.Matches(screens, "--- alert: An update is required. ---").Count < 2; i++)
+                    for (int i = 0; i < 3 && !phone.Screen.Contains("=== Login ==="); i++)
                     {
                         screens += phone.Do("1");
                     }
-                    Assert.Equal(2, Regex.Matches(screens, "--- alert: An update is required. ---").Count);
+                    Assert.Single(Regex.Matches(screens, "--- alert: An update is required. ---"));
                     Assert.Contains("Visit the PlayStore to get the latest update.", screens);
-                    rule["minAppVersion"] = minimum;
-                    for (int i = 0; i < 2 && !phone.Screen.Contains("=== Login ==="); i++)
-                    {
-                        phone.Do("1");
-                    }
                     Assert.Contains("=== Login ===", phone.Screen);
+                    Assert.DoesNotContain("--- alert", phone.Do(""));
                 }
             }
             finally
@@ -210,6 +206,20 @@ namespace PelnoTra.Tests
                 Assert.Contains("Toyota Caldina", phone.Screen);
                 Assert.NotEqual(token, Token());
             }
+
+            // When the stored password no longer signs in, the user is signed out and that password is blanked.
+            var username = NewUser("Renew44");
+            using (var phone = new Phone())
+            {
+                phone.SignIn(username, "Renew44");
+                var key = PelnoTra.Managers.SessionManager.GetUsernameKey(username);
+                Assert.Equal("Renew44", Xamarin.Essentials.SecureStorage.GetAsync(key).Result);
+                User(username)["Password"] = "Changed55";
+                Post("deleteToken.php", Token());
+                phone.Tap("[pull to refresh]");
+                Assert.Null(PelnoTra.App.SessionManager.CurrentUser);
+                Assert.Equal("", Xamarin.Essentials.SecureStorage.GetAsync(key).Result);
+            }
         }
 
         [Fact]
@@ -217,7 +227,13 @@ namespace PelnoTra.Tests
         {
             using (var phone = new Phone(mockData: true))
             {
-                phone.SignIn("tester@demo.example", "CorrectPassword123");
+                // A wrong password signs no one in.
+                phone.SignIn("tester@demo.example", "WrongPassword");
+                Assert.Contains("--- alert: Error", phone.Screen);
+                Assert.Null(PelnoTra.App.SessionManager.CurrentUser);
+                phone.Do("1");
+
+                phone.Type("[Password]", "CorrectPassword123");
                 Assert.Contains("=== First page ===", phone.Screen);
                 Assert.Contains("Example form #1", phone.Screen);
             }

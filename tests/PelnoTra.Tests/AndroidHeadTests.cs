@@ -32,6 +32,12 @@ namespace PelnoTra.Tests
                     Thread.Sleep(200);
                 }
                 Assert.NotNull(OutboxTests.PortalTask(title));
+                // The job tells the dispatcher that it has finished.
+                while (Firebase.JobDispatcher.GooglePlayDriver.Running > 0 && waited.Elapsed < TimeSpan.FromSeconds(20))
+                {
+                    Thread.Sleep(200);
+                }
+                Assert.Equal(0, Firebase.JobDispatcher.GooglePlayDriver.Running);
 
                 phone.Do("menu");
                 phone.Tap("Outbox");

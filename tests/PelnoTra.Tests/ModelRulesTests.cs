@@ -74,6 +74,17 @@ namespace PelnoTra.Tests
         }
 
         [Fact]
+        public void PhotoListsReadBackWithTheirConverterInTheSettings()
+        {
+            var settings = new JsonSerializerSettings { Converters = { new PelnoTra.Converters.PhotoRecordCollectionConverter() } };
+            var photos = new System.Collections.ObjectModel.ObservableCollection<PhotoRecord> { new PhotoRecord { Source = "pump.jpg" } };
+
+            var read = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<PhotoRecord>>(JsonConvert.SerializeObject(photos, settings), settings);
+
+            Assert.Equal("pump.jpg", Assert.Single(read).Source);
+        }
+
+        [Fact]
         public void FormSendsNeitherMarkersNorUntriggeredBranches()
         {
             FormResponseData Row(long id, FormElementType type, string text, string begin = null, string end = null)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using SkiaSharp;
 using Xunit;
@@ -109,10 +110,20 @@ namespace PelnoTra.Tests
                 phone.Do("1");
                 phone.Do("online");
 
-                phone.Tap("[Start sync]");
-                for (int i = 0; i < 10 && !phone.Shows("Status: Finished"); i++)
+                // A form whose elements the portal fails to send does not stop the download.
+                var forms = Phone.Data.Data["forms"].AsArray().Select(form => (form, elements: form["elements"])).ToList();
+                forms.ForEach(kept => kept.form["elements"] = null);
+                try
                 {
-                    phone.Do("");
+                    phone.Tap("[Start sync]");
+                    for (int i = 0; i < 10 && !phone.Shows("Status: Finished"); i++)
+                    {
+                        phone.Do("");
+                    }
+                }
+                finally
+                {
+                    forms.ForEach(kept => kept.form["elements"] = kept.elements);
                 }
                 Assert.Contains("Status: Finished", phone.Screen);
                 Assert.DoesNotMatch(@"Items downloaded: 0\b", phone.Screen);

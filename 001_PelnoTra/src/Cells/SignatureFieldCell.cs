@@ -157,6 +157,8 @@ namespace PelnoTra.Cells
                     };
                 }
             }
+            else
+                SetSignatureImageSource();
                 
             SetPromptText();
         }
@@ -185,6 +187,8 @@ namespace PelnoTra.Cells
                 else
                     _signatureImage.Source = null;
             }
+            else
+                _signatureImage.Source = null;
             // With no image source the image is hidden, which also leaves a context other than
             // FormResponseData showing no image.
             _signatureImage.IsVisible = _signatureImage.Source != null;

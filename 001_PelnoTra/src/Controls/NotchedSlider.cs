@@ -160,8 +160,15 @@ namespace PelnoTra.Controls
                 slider.ValueChanged -= SliderOnValueChanged;
                 if (OrderedNotches.Any())
                 {
-                    slider.Maximum = OrderedNotches.Max(t => t.IntValue);
-                    slider.Minimum = OrderedNotches.Min(t => t.IntValue);
+                    // The slider keeps Minimum below Maximum at every step: Maximum goes first
+                    // only when the new Minimum is not below the old Maximum, and a single notch
+                    // gets one step above it.
+                    var minimum = OrderedNotches.Min(t => t.IntValue);
+                    var maximum = Math.Max(OrderedNotches.Max(t => t.IntValue), minimum + 1);
+                    if (minimum >= slider.Maximum)
+                        slider.Maximum = maximum;
+                    slider.Minimum = minimum;
+                    slider.Maximum = maximum;
                 }
 
                 displayGrid.Children.Clear();

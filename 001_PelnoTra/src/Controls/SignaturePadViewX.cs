@@ -20,11 +20,12 @@ namespace PelnoTra.Controls
             set {
                 _customClearCommand = value;
                 // Setting this property replaces DeleteCommand each time, so the pad's delete
-                // action clears the drawing and raises OnClear.
+                // action clears the drawing, raises OnClear and runs the custom command.
                 DeleteCommand = new Command(() => {
                     Clear();
                     // Raised after Clear, so listeners see an already-empty pad.
                     OnClear?.Invoke();
+                    _customClearCommand?.Execute(null);
                 });
             }
         }

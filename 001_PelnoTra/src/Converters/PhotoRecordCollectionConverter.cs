@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using PelnoTra.Models;
 using System.Linq;
@@ -16,8 +17,10 @@ namespace PelnoTra.Converters
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             // Kept symmetric with WriteJson, which first copies to a plain List so that only the
-            // items are written.
-            return serializer.Deserialize<ObservableCollection<PhotoRecord>>(reader);
+            // items are written; reading a List also keeps the serializer from choosing this
+            // converter again for the same type.
+            var list = serializer.Deserialize<List<PhotoRecord>>(reader);
+            return list == null ? null : new ObservableCollection<PhotoRecord>(list);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -12,7 +12,7 @@ namespace PelnoTra.CustomViews
         /// <summary>
         /// TwoWay by default, so a tap on the button reaches the bound source through On.
         /// </summary>
-        public static readonly BindableProperty OnProperty = BindableProperty.Create("On", typeof(bool), typeof(CheckBoxCell), false, BindingMode.TwoWay);
+        public static readonly BindableProperty OnProperty = BindableProperty.Create("On", typeof(bool), typeof(CheckBoxCell), false, BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => ((CheckBoxCell)bindable).SetOn());
         public bool On
         {
             get { return (bool)GetValue(OnProperty); }
@@ -23,7 +23,7 @@ namespace PelnoTra.CustomViews
             }
         }
 
-        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(CheckBoxCell), null, BindingMode.OneWay);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(CheckBoxCell), null, BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) => ((CheckBoxCell)bindable).SetText());
         public string Text
         {
             get { return (string)GetValue(TextProperty); }
@@ -50,8 +50,8 @@ namespace PelnoTra.CustomViews
             {
                 button.TrueImage = "ic_check_black_24dp.png";
             }
-            // The button writes to On only through this handler. On reaches the button only
-            // through SetOn, at construction and on a binding context change.
+            // The button writes to On only through this handler. On reaches the button through
+            // SetOn, at construction, on a binding context change and whenever On changes.
             button.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(button.State))

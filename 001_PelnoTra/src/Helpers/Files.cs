@@ -58,7 +58,7 @@ namespace PelnoTra.Helpers
 
                 using (var stream = new MemoryStream(image))
                 using (var fileStream =
-                    new FileStream(fileRecordFullPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None,
+                    new FileStream(fileRecordFullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None,
                         8192, true))
                 {
                     await stream.CopyToAsync(fileStream);

@@ -31,7 +31,7 @@ namespace PelnoTra.Helpers
 
             // The sequence is enumerated twice, in the loop above and here, so it must yield the
             // same items both times.
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<T>(enumerable), startIndex));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<T>(enumerable), startIndex.Value));
             // Raised by hand because writing to Items skips the property notifications that
             // bindings listen for.
             OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Count"));
@@ -51,7 +51,7 @@ namespace PelnoTra.Helpers
             foreach (var i in enumerable)
                 Items.Remove(i);
 
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<T>(), new List<T>(enumerable)));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new List<T>(enumerable)));
             OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Count"));
             OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Item[]"));
         }

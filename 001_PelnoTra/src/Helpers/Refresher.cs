@@ -171,7 +171,7 @@ namespace PelnoTra.Helpers
                 {
                     if (differentResults | ForceUpdate)
                     {
-                        using (new IsActionHandler(this, true, true))
+                        using (new IsActionHandler(RefreshingObject, true, true))
                         {
                             // Keeps the action state on for at least half a second before the new
                             // value is applied.

@@ -207,10 +207,10 @@ namespace PelnoTra.Layouts
                 }
             }
 
-            // With no cells and no slider, every size is zero.
+            // With no cells and no slider, the cell size is zero and there is no slider size.
             if (result == null)
             {
-                result = new SliderLayoutData(Size.Zero, Size.Zero, 0);
+                result = new SliderLayoutData(Size.Zero, null, 0);
             }
 
             if (layoutDataCache.ContainsKey(key))
@@ -241,7 +241,8 @@ namespace PelnoTra.Layouts
                     }
                 }
 
-                Children.Add(value);
+                if (value != null)
+                    Children.Add(value);
 
                 _sliderView = value;
             }

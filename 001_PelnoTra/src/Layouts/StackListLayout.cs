@@ -17,6 +17,8 @@ namespace PelnoTra.Layouts
 
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(StackListLayout), null, BindingMode.TwoWay, (b, v) => ((StackListLayout)b).ValidateItemTemplate((DataTemplate)v));
 
+        NotifyCollectionChangedEventHandler itemsSourceCollectionChanged;
+
         public IEnumerable<object> ItemsSource
         {
             get { return (IEnumerable<object>)GetValue(ItemsSourceProperty); }
@@ -82,17 +84,20 @@ namespace PelnoTra.Layouts
             var wrapLayout = bindable as StackListLayout;
             if (wrapLayout != null)
             {
+                // A null source clears the views.
                 var itemsSource = newValue as IEnumerable;
-                if (itemsSource != null)
-                {
-                    UpdateLayout(wrapLayout, itemsSource);
-                }
+                UpdateLayout(wrapLayout, itemsSource);
                 // Any change to an observable source resyncs the whole list, with the sender as
-                // the current contents.
+                // the current contents. The source that was replaced is no longer listened to.
+                var oldObservable = oldValue as INotifyCollectionChanged;
+                if (oldObservable != null)
+                {
+                    oldObservable.CollectionChanged -= wrapLayout.itemsSourceCollectionChanged;
+                }
                 var observable = newValue as INotifyCollectionChanged;
                 if (observable != null)
                 {
-                    observable.CollectionChanged += (sender, e) =>
+                    observable.CollectionChanged += wrapLayout.itemsSourceCollectionChanged = (sender, e) =>
                     {
                         var newItems = sender as IEnumerable;
 

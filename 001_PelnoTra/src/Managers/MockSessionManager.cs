@@ -738,7 +738,7 @@ namespace PelnoTra.Managers
                             formElementTypeID = FormElementType.BranchEndMarker, StringValue = "test-marker-end"
                         },
                         new FormElement {
-                            formElementTypeID = FormElementType.BranchEndMarker, StringValue = "test-marker-start"
+                            formElementTypeID = FormElementType.BranchBeginMarker, StringValue = "test-marker-start"
                         },
                         new FormElement {
                             formElementTypeID = FormElementType.Yes_No, StringValue = "Yes/No",
@@ -1161,13 +1161,13 @@ namespace PelnoTra.Managers
             // The username match ignores case, and SingleOrDefault throws if two users share a
             // username. Keep usernames unique in the users list.
             User matchedUser = users.Where(u => u.Username.ToLower() == username.ToLower()).SingleOrDefault();
-            this.CurrentUser = matchedUser;
             // An unknown username and a wrong password give the same BAD_USER_OR_PASSWORD error.
             // Failures are returned as a User carrying an Error rather than thrown.
             if (matchedUser == null || (password != "CorrectPassword123" && password != "PASSWORD_PLACEHOLDER_1" && password != "PASSWORD_PLACEHOLDER_2" && password != "PASSWORD_PLACEHOLDER_3")) {
                 return new User { Error = new Error { ID = ErrorType.BAD_USER_OR_PASSWORD, Message = ErrorType.BAD_USER_OR_PASSWORD.ToString() } };
             }
 
+            this.CurrentUser = matchedUser;
             _password = password;
             return matchedUser;
         }

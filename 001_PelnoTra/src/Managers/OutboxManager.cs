@@ -116,8 +116,8 @@ namespace PelnoTra.Managers
                 OutboxModel model = Realm.GetInstance().Find<OutboxModel>(modelToSyncID);
 
                 // Stage 3 marks a record as fully sent; it returns false here, although no upload
-                // failed.
-                if (model.CurrentStage == 3) { return false; } //Bail out if it's already synced
+                // failed. A record deleted since the sync list was gathered returns false too.
+                if (model == null || model.CurrentStage == 3) { return false; } //Bail out if it's already synced
 
 
 

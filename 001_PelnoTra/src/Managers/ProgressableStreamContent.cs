@@ -27,7 +27,8 @@ namespace PelnoTra.Managers
 		protected override async Task SerializeToStreamAsync(Stream stream, TransportContext context)
 		{
 			var length = contentStream.Length;
-			var uploaded = 0;
+			long uploaded = 0;
+			var buffer = new byte[chunkSize];
 
 			while (uploaded< contentStream.Length)
 			{
@@ -42,7 +43,7 @@ namespace PelnoTra.Managers
 				{
 					readlength = Int32.MaxValue;
 				}
-				await contentStream.CopyToAsync(stream, Math.Min(chunkSize, readlength));
+				await stream.WriteAsync(buffer, 0, await contentStream.ReadAsync(buffer, 0, Math.Min(chunkSize, readlength)));
 				progress(100.0 * uploaded / contentStream.Length);
 				uploaded += chunkSize;
 			}

@@ -306,7 +306,7 @@ namespace PelnoTra.Managers
             return httpClient;
         }
         public static readonly TimeSpan ConnectionLeaseTimeout = new TimeSpan(0, 1, 0);
-        public static DateTime? LastConnectionLeaseTimeout = null;
+        public static DateTime? LastConnectionLeaseTimeout;
         public static bool ConnectionLeaseHitTimeout { get
             {
                 // True when no stamp exists or more than one minute has passed since it. Failure
@@ -769,8 +769,8 @@ namespace PelnoTra.Managers
                     uModel.Error.ID == ErrorType.ACCOUNT_IS_LOCKED
                 )
                 {
-                    CurrentUser = null;
                     await DeletePasswordCredential();
+                    CurrentUser = null;
                 }
                 newUser = new User() { Error = uModel.Error };
             }
@@ -824,7 +824,10 @@ namespace PelnoTra.Managers
         {
             string APIScript = GetAppVersionAPI;
             MultipartFormDataContent httpContent = new MultipartFormDataContent();
-            httpContent.Add(new StringContent(currentVersion?.ToString()), "appVersion");
+            if (currentVersion != null)
+            {
+                httpContent.Add(new StringContent(currentVersion.ToString()), "appVersion");
+            }
             httpContent.Add(new StringContent(AppName), "appName");
 
             StringResponse response = await PostAsync(APIScript, httpContent, autoRetry: true, forceCache: false, forceOnline: false, TransactionID: null);
@@ -1357,7 +1360,7 @@ namespace PelnoTra.Managers
             ServiceLog serviceLog)
         {
             NameValueCollection queryString = HttpUtility.ParseQueryString(string.Empty);
-            if (serviceLog?.EditingUserCustomer.ID != null) { queryString["userCustomerID"] = serviceLog.EditingUserCustomer.ID.ToString(); }
+            if (serviceLog?.EditingUserCustomer?.ID != null) { queryString["userCustomerID"] = serviceLog.EditingUserCustomer.ID.ToString(); }
             if (serviceLog?.EquipmentID != null) { queryString["equipmentID"] = serviceLog.EquipmentID.ToString(); }
             return $"{PutServiceLogAPI}?{queryString}";
         }
@@ -1597,6 +1600,7 @@ namespace PelnoTra.Managers
         public Boolean RecursiveTaskRunning { get { return (recursiveTask != null); } }
         private Task<bool> recursiveTask = null;
         private CancellationTokenSource recursiveTaskCancel = null;
+        private EventHandler<ConnectivityChangedEventArgs> recursiveConnectivityChanged;
         public bool StartRecursiveRequests(string baseURL)
         {
             // Visited URLs are tracked per run, so a new run fetches everything again.
@@ -1622,10 +1626,11 @@ namespace PelnoTra.Managers
                 return;
             });
 
-            // A handler is attached on every start. It acts only while recursiveTask is set.
-            // Without cellular permission, the run stops as soon as WiFi is not among the
+            // The last start's handler is replaced by this one. It acts only while recursiveTask is
+            // set. Without cellular permission, the run stops as soon as WiFi is not among the
             // connection profiles.
-            Connectivity.ConnectivityChanged += (sender, args) =>
+            Connectivity.ConnectivityChanged -= recursiveConnectivityChanged;
+            recursiveConnectivityChanged = (sender, args) =>
             {
                 if (recursiveTask != null)
                 {
@@ -1639,6 +1644,7 @@ namespace PelnoTra.Managers
                     }
                 }
             };
+            Connectivity.ConnectivityChanged += recursiveConnectivityChanged;
 
             return true;
         }
@@ -1743,6 +1749,11 @@ namespace PelnoTra.Managers
                     // images are queued.
                     await GetAllFormElementsAsync(state.Form.FormResponse).ContinueWith(async (task) => {
                         UniversalModel updatedFormResponse = await task;
+                        // An error reply has no elements; the form is then left as it is.
+                        if (updatedFormResponse.AllFormElements == null)
+                        {
+                            return;
+                        }
                         state.Form.FormResponse.ResponseData = new List<FormResponseData>(updatedFormResponse.AllFormElements.Select((FormElement c) => c.formResponseData));
 
                         PredownloadFormImages(state.Form.FormResponse);

@@ -370,6 +370,7 @@ namespace PelnoTra.Models
 			TextValue = newServiceLog.TextValue;
 			TimeValue = newServiceLog.TimeValue;
 			TimeValueString = newServiceLog.TimeValueString;
+			TypeEnabled = newServiceLog.TypeEnabled;
 
 		}
 

@@ -171,7 +171,7 @@ namespace PelnoTra.Models
         }
 
         [JsonProperty("TimeValuePrompt", DefaultValueHandling = DefaultValueHandling.Populate)]
-        [DefaultValue(false)]
+        [DefaultValue(null)]
         public string TimeValuePrompt
         {
             get { return _timeValuePrompt; }
@@ -199,7 +199,7 @@ namespace PelnoTra.Models
         }
 
         [JsonProperty("ScheduledDateValuePrompt", DefaultValueHandling = DefaultValueHandling.Populate)]
-        [DefaultValue(false)]
+        [DefaultValue(null)]
         public string ScheduledDateValuePrompt
         {
             get { return _scheduledDateValuePrompt; }

@@ -408,10 +408,13 @@ namespace PelnoTra.ViewModels
                     await PreSubmitProcessing();
                     var outbox = new OutboxManager();
                     var outboxModel = outbox.CreateOutboxModel(App.SessionManager.CurrentUser, EditableModel);
-                    // If the outbox entry cannot be created, this returns while the loading
-                    // overlay is still showing.
+                    // If the outbox entry cannot be created, this hides the loading overlay and
+                    // returns.
                     if (outboxModel == null)
+                    {
+                        UserDialogs.Instance.HideLoading();
                         return;
+                    }
 
                     bool success = await outbox.SyncModel(outboxModel.ID);
                     var response = outboxModel.LoadedResponse;
@@ -522,10 +525,13 @@ namespace PelnoTra.ViewModels
                 await PreSaveProcessing();
                 var outbox = new OutboxManager();
                 var outboxModel = outbox.CreateOutboxModel(App.SessionManager.CurrentUser, EditableModel);
-                // If the outbox entry cannot be created, this returns while the loading overlay is
-                // still showing.
+                // If the outbox entry cannot be created, this hides the loading overlay and
+                // returns.
                 if (outboxModel == null)
+                {
+                    UserDialogs.Instance.HideLoading();
                     return;
+                }
                 bool success = await outbox.SyncModel(outboxModel.ID);
                 var response = outboxModel.LoadedResponse;
                 if (response == null)

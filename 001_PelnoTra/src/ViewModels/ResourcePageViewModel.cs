@@ -59,18 +59,27 @@ namespace PelnoTra.ViewModels
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
-            // A change of the model re-evaluates visibility and also subscribes to the new model's
-            // own changes, so adding or removing files updates the section.
+            // A change of the model re-evaluates visibility and also moves the subscription from
+            // the last model to the new one's own changes, so adding or removing files updates the
+            // section.
             if (propertyName == nameof(EditableModel))
             {
                 OnPropertyChanged(nameof(ShowAllFileRecordsSection));
 
-                EditableModel.PropertyChanged += (sender, e) =>
+                if (subscribedModel != null)
+                    subscribedModel.PropertyChanged -= subscribedModelChanged;
+                subscribedModel = EditableModel;
+                subscribedModelChanged = (sender, e) =>
                 {
                     OnPropertyChanged(nameof(ShowAllFileRecordsSection));
                 };
+                if (subscribedModel != null)
+                    subscribedModel.PropertyChanged += subscribedModelChanged;
             }
         }
+
+        EditableModel subscribedModel;
+        System.ComponentModel.PropertyChangedEventHandler subscribedModelChanged;
 
         string ValueKey = "Value";
 		public ResourcePageViewModel(INavigation navigationService) : base(navigationService)

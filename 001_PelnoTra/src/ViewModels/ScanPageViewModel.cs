@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Globalization;
 using System.Threading.Tasks;
 using PelnoTra.Converters;
 using PelnoTra.CustomViews;
@@ -91,11 +92,13 @@ namespace PelnoTra.ViewModels
             }
 
             // IsActive is checked again on the main thread so that a scan arriving while another
-            // action is running is dropped.
+            // action is running is dropped; analysis is then switched back on for the next scan.
             await Util.BeginInvokeOnMainThreadAsync(async () =>
             {
                 if (!IsActive)
                 {
+                    if (ParentPage?.scannerView != null)
+                        ParentPage.scannerView.IsAnalyzing = true;
                     return;
                 }
 
@@ -110,6 +113,8 @@ namespace PelnoTra.ViewModels
                     if (String.IsNullOrWhiteSpace(scanPageURL))
                     {
                         await Dialogs.ErrorAlert(ErrorHelper.GenerateError(ErrorType.UNKNOWN, "Failed to assemble base URL for scan. Contact support if this continues to occur."));
+                        if (ParentPage?.scannerView != null)
+                            ParentPage.scannerView.IsAnalyzing = true;
                         return;
                     }
 
@@ -132,8 +137,8 @@ namespace PelnoTra.ViewModels
                             Location position = await locationTask;
                             if (position != null)
                             {
-                                scanPageURL += "&positionLatitude=" + WebUtility.UrlEncode(position.Latitude.ToString());
-                                scanPageURL += "&positionLongitude=" + WebUtility.UrlEncode(position.Longitude.ToString());
+                                scanPageURL += "&positionLatitude=" + WebUtility.UrlEncode(position.Latitude.ToString(CultureInfo.InvariantCulture));
+                                scanPageURL += "&positionLongitude=" + WebUtility.UrlEncode(position.Longitude.ToString(CultureInfo.InvariantCulture));
                                 scanPageURL += "&positionTimestamp=" + WebUtility.UrlEncode(position.Timestamp.ToString(CustomDateTimeConverter.StandardDateTimeFormat));
                             }
                         }

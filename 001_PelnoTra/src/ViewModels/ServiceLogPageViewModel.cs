@@ -394,9 +394,12 @@ namespace PelnoTra.ViewModels
                 OnPropertyChanged( nameof( ShowTextValueSection));
                 OnPropertyChanged( nameof( ShowAllFileRecordsSection));
 
-                // A new handler is attached every time EditableModel is reassigned and none is
-                // detached, so each assignment adds another subscription on that model instance.
-                this.EditableModel.PropertyChanged += ( sender, e) => {
+                // The handler moves from the last model to the new one, so each model holds one
+                // subscription at most.
+                if (subscribedModel != null)
+                    subscribedModel.PropertyChanged -= subscribedModelChanged;
+                subscribedModel = this.EditableModel;
+                subscribedModelChanged = ( sender, e) => {
                     OnPropertyChanged( nameof( ServiceLogTypeOptionNotches));
                     OnPropertyChanged( nameof( ServiceLogSubTypeOptionNotches));
                     OnPropertyChanged( nameof( BodyUserValueNotches));
@@ -414,8 +417,13 @@ namespace PelnoTra.ViewModels
                     OnPropertyChanged( nameof( ShowTextValueSection));
                     OnPropertyChanged( nameof( ShowAllFileRecordsSection));
                 };
+                if (subscribedModel != null)
+                    subscribedModel.PropertyChanged += subscribedModelChanged;
             }
         }
+
+        EditableModel subscribedModel;
+        System.ComponentModel.PropertyChangedEventHandler subscribedModelChanged;
 
         /// <summary>
         /// Any failure to get a response is reported as an UNKNOWN error, as is calling this with

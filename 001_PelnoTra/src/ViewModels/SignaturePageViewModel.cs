@@ -121,6 +121,7 @@ namespace PelnoTra.ViewModels
                             signatureStream.CopyTo(memoryStream);
                             bytesSigImage = memoryStream.ToArray();
                         }
+                        signatureStream.Dispose();
                         byte[] bytes = DependencyService.Get<IImageService>().CropWhiteSpace(bytesSigImage);
                         if (bytes == null) { return null; }
                         stream.Write(bytes, 0, bytes.Length);

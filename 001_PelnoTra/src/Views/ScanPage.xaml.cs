@@ -86,8 +86,9 @@ namespace PelnoTra.Views
             // rotation does not turn the camera preview.
             CrossDeviceOrientation.Current.LockOrientation(CrossDeviceOrientation.Current.CurrentOrientation);
 
-            // Analysis is switched back on at every showing, since the view model may have paused
-            // it after a scan.
+            // Scanning and analysis are switched back on at every showing, since leaving the page
+            // stops them and the view model may have paused analysis after a scan.
+            this.scannerView.IsScanning = true;
             this.scannerView.IsAnalyzing = true;
 
             ScanPageViewModel vm = BindingContext as ScanPageViewModel;
@@ -103,8 +104,11 @@ namespace PelnoTra.Views
 
             CrossDeviceOrientation.Current.UnlockOrientation();
 
-            // The torch is turned off on leaving, so it does not stay lit after the page is gone.
+            // The torch is turned off on leaving, so it does not stay lit after the page is gone,
+            // and the camera stops scanning until the page shows again.
             this.scannerView.IsTorchOn = false;
+            this.scannerView.IsAnalyzing = false;
+            this.scannerView.IsScanning = false;
         }
 	}
 }

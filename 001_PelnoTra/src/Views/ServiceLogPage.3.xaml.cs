@@ -30,6 +30,7 @@ namespace PelnoTra.Views
             // for the ID.
             typeEntry.SetBinding(Entry.TextProperty, "EditableModel.ServiceLogTypeID", BindingMode.TwoWay);
             typeEntry.SetBinding(Entry.PlaceholderProperty, "EditableModel.ID");
+            typeEntry.SetBinding(IsEnabledProperty, "EditEnabled");
             layout.Children.Add(typeEntry);
 
             var subTypeSection = new StackLayout();
@@ -103,6 +104,7 @@ namespace PelnoTra.Views
             label.SetBinding(Label.TextProperty, path);
             var entry = new Entry();
             entry.SetBinding(Entry.TextProperty, path, BindingMode.TwoWay);
+            entry.SetBinding(IsEnabledProperty, "EditEnabled");
             return new StackLayout { Children = { label, entry } };
         }
     }

@@ -32,8 +32,9 @@ namespace PelnoTra.Droid
 
 
 
-                // Asks the soft keyboard for a numeric layout that includes a minus key.
-                Control.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagSigned;
+                // Asks the soft keyboard for a numeric layout that includes a minus key and a decimal
+                // point; the input type brings its own key listener, which takes the same keys.
+                Control.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagSigned | Android.Text.InputTypes.NumberFlagDecimal;
             }
         }
     }

@@ -24,13 +24,17 @@ namespace PelnoTra.Droid
             {
                 try
                 {
-                    OutboxManager.RunOutboxSync(_cts.Token);
+                    OutboxManager.RunOutboxSync(_cts.Token).Wait();
+                    JobFinished(jobParameters, false);
                 }
                 catch (Exception)
                 {
+                    // A failed run asks the dispatcher to run the job again later.
+                    JobFinished(jobParameters, true);
                 }
             }));
-            // True means the work is still running on another thread after this method returns.
+            // True means the work is still running on another thread after this method returns;
+            // JobFinished tells the dispatcher when it has ended.
             return true;
         }
 

@@ -39,9 +39,33 @@ namespace Android.Widget
 
         public bool IsAllCaps { get; private set; }
 
-        public IKeyListener KeyListener { get; set; }
+        IKeyListener keyListener;
+        InputTypes inputType = InputTypes.ClassText;
 
-        public InputTypes InputType { get; set; } = InputTypes.ClassText;
+        // As on the phone, a key listener sets the input type it asks for, and an input type brings its
+        // own key listener (digits for the number class), in place of the one set before.
+        public IKeyListener KeyListener
+        {
+            get { return keyListener; }
+            set
+            {
+                keyListener = value;
+                if (value != null)
+                    inputType = value.InputType;
+            }
+        }
+
+        public InputTypes InputType
+        {
+            get { return inputType; }
+            set
+            {
+                inputType = value;
+                keyListener = value.HasFlag(InputTypes.ClassNumber)
+                    ? DigitsKeyListener.GetInstance(value.HasFlag(InputTypes.NumberFlagSigned), value.HasFlag(InputTypes.NumberFlagDecimal))
+                    : null;
+            }
+        }
 
         public void SetTextColor(Color color)
         {
