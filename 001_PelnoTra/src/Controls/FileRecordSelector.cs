@@ -73,19 +73,24 @@ namespace PelnoTra.Controls
             set { SetValue(FileRecordsProperty, value); }
         }
 
+        ObservableCollection<FileRecord> subscribedFileRecords;
+        System.Collections.Specialized.NotifyCollectionChangedEventHandler fileRecordsChanged;
+
         protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
 
-            // A new handler is attached to each collection assigned here and none is ever
-            // detached, so a collection that is later replaced keeps refreshing this control when
-            // it changes.
+            // The handler moves from the collection assigned before to the new one, so a
+            // collection that is later replaced no longer refreshes this control.
             if (propertyName == nameof(FileRecords))
             {
                 UpdateFileRecords();
+                if (subscribedFileRecords != null)
+                    subscribedFileRecords.CollectionChanged -= fileRecordsChanged;
+                subscribedFileRecords = FileRecords;
                 if (FileRecords != null)
                 {
-                    FileRecords.CollectionChanged += (sender, e) =>
+                    FileRecords.CollectionChanged += fileRecordsChanged = (sender, e) =>
                     {
                         UpdateFileRecords();
                     };
