@@ -43,7 +43,8 @@ namespace PelnoTra.Managers
 				{
 					readlength = Int32.MaxValue;
 				}
-				await stream.WriteAsync(buffer, 0, await contentStream.ReadAsync(buffer, 0, Math.Min(chunkSize, readlength)));
+				var read = await contentStream.ReadAsync(buffer, 0, Math.Min(chunkSize, readlength));
+				await stream.WriteAsync(buffer, 0, read);
 				progress(100.0 * uploaded / contentStream.Length);
 				uploaded += chunkSize;
 			}
