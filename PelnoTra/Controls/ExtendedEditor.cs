@@ -4,7 +4,7 @@ namespace PelnoTra.Controls
 {
     /// <summary>
     /// Editor with a nullable LineCount; this part only declares the class, whose properties
-    /// (LineCount, DefaultValue) are in ExtendedEditor.2.cs.
+    /// (LineCount, DefaultValue) are in ExtendedEditor.Properties.cs.
     /// </summary>
     public partial class ExtendedEditor : Editor
     {

@@ -1,458 +1,329 @@
-using System.Diagnostics.CodeAnalysis;
+using System;
+using System.Collections.Generic;
 using PelnoTra.Cells;
 using PelnoTra.Converters;
+using PelnoTra.Models;
 using Xamarin.Forms;
 
 namespace PelnoTra.Views
 {
-    /// <summary>
-    /// Cell for a disclaimer row; it only shows text, so it binds no answer value.
-    /// </summary>
-    public class DisclaimerActualCell : ViewCell
-    {
-        public DisclaimerActualCell()
-        {
-            var cell = new PelnoTra.Cells.DisclaimerCell();
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+	/// <summary>
+	/// Each template is built once in the constructor and shared across all items of its type. A
+	/// DataTemplate built from a type creates a fresh cell per item. The selector itself holds
+	/// per-page state: the view model it hands to every item, and the set of element types it has
+	/// seen.
+	/// </summary>
+	class FormPageDataTemplateSelector : DataTemplateSelector
+	{
+		public ViewModels.FormPageViewModel pageViewModel;
+		private int numberOfElementsImplemented = 0;
 
-    /// <summary>
-    /// Cell for a footnote row; like the disclaimer, it has base and label bindings only.
-    /// </summary>
-    public class FootnoteActualCell : ViewCell
-    {
-        public FootnoteActualCell()
-        {
-            var cell = new PelnoTra.Cells.FootnoteCell();
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		private List<FormElementType> elementsAdded = new List<FormElementType>();
 
-    /// <summary>
-    /// Cell for a terms row, where the answer is the accepted bit and the body text comes from the
-    /// definition's format object.
-    /// </summary>
-    public class TermsAndConditionsActualCell : ViewCell
-    {
-        public TermsAndConditionsActualCell()
-        {
-            var cell = new PelnoTra.Cells.TermsAndConditionsCell()
-            {
-            };
-            // BitValue on the answer is an integer bit, while Value is a bool, so the converter
-            // bridges the two; the same converter with the same argument is used wherever a
-            // BitValue drives a bool property.
-            cell.SetBinding(PelnoTra.Cells.TermsAndConditionsCell.ValueProperty, "BitValue", BindingMode.Default, new PelnoTra.Converters.IntToBoolConverter(false));
-            cell.SetBinding(PelnoTra.Cells.TermsAndConditionsCell.TextProperty, "FormElement.FormatObject.TextValue");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		//Each template pass the ActualCell (which links the FormDataView as a property), the ActualCell's constructors (which has bindings), then return it to the page and set the layout
+		private readonly DataTemplate TitleHeadingDataTemplate;
+		private readonly DataTemplate SubtitleHeadingDataTemplate;
+		private readonly DataTemplate ImageDataTemplate;
+		private readonly DataTemplate InlineImageDataTemplate;
+		private readonly DataTemplate EmbeddedFileRecordDataTemplate;
+		private readonly DataTemplate ExternalURLDataTemplate;
+		private readonly DataTemplate Heading1DataTemplate;
+		private readonly DataTemplate Heading2DataTemplate;
+		private readonly DataTemplate Heading3DataTemplate;
 
-    /// <summary>
-    /// Multi-line text answer; the answer binds to StringValue, and the starting text comes from
-    /// the definition's default.
-    /// </summary>
-    public class TextAreaActualCell : ViewCell
-    {
-        public TextAreaActualCell()
-        {
-            var cell = new PelnoTra.Cells.TextAreaCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.TextAreaCell.ValueProperty, "StringValue");
-            cell.SetBinding(PelnoTra.Cells.TextAreaCell.DefaultValueProperty, "FormElement.DefaultStringValue");
-            // FormElement.IntValue is a general-purpose setting whose meaning depends on the cell:
-            // here it is the line count, in text and numeric fields it is the maximum length, and
-            // in the decimal field it is the number of decimal places. Changing what the form
-            // definition stores there affects every one of these cells.
-            cell.SetBinding(PelnoTra.Cells.TextAreaCell.LineCountProperty, "FormElement.IntValue");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		private readonly DataTemplate CommentDataTemplate;
+		private readonly DataTemplate DisclaimerDataTemplate;
+		private readonly DataTemplate FootnoteDataTemplate;
+		private readonly DataTemplate TermsAndConditionsDataTemplate;
 
-    /// <summary>
-    /// Single-line text answer with a length limit taken from the definition.
-    /// </summary>
-    public class TextFieldActualCell : ViewCell
-    {
-        public TextFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.TextFieldCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.TextFieldCell.ValueProperty, "StringValue");
-            cell.SetBinding(PelnoTra.Cells.TextFieldCell.DefaultValueProperty, "FormElement.DefaultStringValue");
-            cell.SetBinding(PelnoTra.Cells.TextFieldCell.MaxLengthProperty, "FormElement.IntValue");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		private readonly DataTemplate TextAreaDataTemplate;
+		private readonly DataTemplate TextFieldDataTemplate;
+		private readonly DataTemplate NumericFieldDataTemplate;
+		private readonly DataTemplate DecimalFieldDataTemplate;
 
-    /// <summary>
-    /// Whole-number answer bound to NumericValue, with its default and display settings taken from
-    /// the definition.
-    /// </summary>
-    public class NumericFieldActualCell : ViewCell
-    {
-        public NumericFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.NumericFieldCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.NumericFieldCell.ValueProperty, "NumericValue");
-            cell.SetBinding(PelnoTra.Cells.NumericFieldCell.DefaultValueProperty, "FormElement.DefaultNumericValue");
-            cell.SetBinding(PelnoTra.Cells.NumericFieldCell.MaxLengthProperty, "FormElement.IntValue");
-            // FormElement.BitValue is also reused per kind: here and in the decimal field it turns
-            // comma display on, and in the radio cells it forces a vertical layout.
-            cell.SetBinding(PelnoTra.Cells.NumericFieldCell.DisplayCommasProperty, "FormElement.BitValue", BindingMode.Default, new PelnoTra.Converters.IntToBoolConverter(false));
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		private readonly DataTemplate PhotoFieldDataTemplate;
+		private readonly DataTemplate SignatureFieldDataTemplate;
+		private readonly DataTemplate DateFieldDataTemplate;
+		private readonly DataTemplate TimeFieldDataTemplate;
 
-    /// <summary>
-    /// Decimal answer bound to FloatValue; precision and comma display come from the definition.
-    /// </summary>
-    public class DecimalFieldActualCell : ViewCell
-    {
-        public DecimalFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.DecimalFieldCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.DecimalFieldCell.ValueProperty, "FloatValue");
-            cell.SetBinding(PelnoTra.Cells.DecimalFieldCell.DefaultValueProperty, "FormElement.DefaultFloatValue");
-            cell.SetBinding(PelnoTra.Cells.DecimalFieldCell.MaxDecimalPlacesProperty, "FormElement.IntValue");
-            cell.SetBinding(PelnoTra.Cells.DecimalFieldCell.DisplayCommasProperty, "FormElement.BitValue", BindingMode.Default, new PelnoTra.Converters.IntToBoolConverter(false));
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		private readonly DataTemplate Yes_NoQuestionDataTemplate;
+		private readonly DataTemplate No_YesQuestionDataTemplate;
+		private readonly DataTemplate Pass_FailQuestionDataTemplate;
+		private readonly DataTemplate Checked_NotCheckedQuestionDataTemplate;
+		private readonly DataTemplate Done_NotDoneQuestionDataTemplate;
+		private readonly DataTemplate Completed_NotCompletedQuestionDataTemplate;
+		private readonly DataTemplate Acceptable_UnacceptableQuestionDataTemplate;
+		private readonly DataTemplate CustomBinaryQuestionDataTemplate;
+		private readonly DataTemplate Ticked_UntickedQuestionDataTemplate;
 
-    /// <summary>
-    /// Photo cell with no answer binding of its own; only the shared base and label bindings are
-    /// applied.
-    /// </summary>
-    [SuppressMessage("ReSharper", "PossiblyMistakenUseOfParamsMethod")]
-    public class PhotoFieldActualCell : ViewCell
-    {
-        public PhotoFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.PhotoFieldCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		private readonly DataTemplate SliderQuestionDataTemplate;
 
-    /// <summary>
-    /// Signature cell, whose capture is started through the parent view model's command.
-    /// </summary>
-    public class SignatureFieldActualCell : ViewCell
-    {
-        public SignatureFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.SignatureFieldCell()
-            {
-            };
-            // This cell reaches past its row to the parent view model for the tap command, so
-            // every row bound to this template must expose ParentViewModel.
-            cell.SetBinding(PelnoTra.Cells.SignatureFieldCell.SignatureTappedCommandProperty, "ParentViewModel.SignatureTappedCommand");
-            // The prompt comes from the definition's StringValue rather than from a default-value
-            // binding, and this cell takes only the base bindings, not the label bindings the
-            // other answer cells get.
-            cell.SetBinding(PelnoTra.Cells.SignatureFieldCell.PromptTextProperty, "FormElement.StringValue");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            View = cell;
-        }
-    }
+		private readonly DataTemplate SelectFieldDataTemplate;
+		private readonly DataTemplate RadioSelectDataTemplate;
+		private readonly DataTemplate RadioMultiSelectDataTemplate;
 
-    /// <summary>
-    /// Date answer with a default date taken from the definition.
-    /// </summary>
-    public class DateFieldActualCell : ViewCell
-    {
-        public DateFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.DateFieldCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.DateFieldCell.ValueProperty, "DateValue");
-            cell.SetBinding(PelnoTra.Cells.DateFieldCell.DefaultValueProperty, "FormElement.DefaultDateValue");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		private readonly DataTemplate ErrorDataTemplate;
 
-    /// <summary>
-    /// Time answer with a default time taken from the definition.
-    /// </summary>
-    public class TimeFieldActualCell : ViewCell
-    {
-        public TimeFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.TimeFieldCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.TimeFieldCell.ValueProperty, "TimeValue");
-            cell.SetBinding(PelnoTra.Cells.TimeFieldCell.DefaultValueProperty, "FormElement.DefaultTimeValue");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		/// <summary>
+		/// Templates wrap cell types rather than instances, so each item gets its own cell built by
+		/// that type's constructor.
+		/// </summary>
+		public FormPageDataTemplateSelector(ViewModels.FormPageViewModel pageViewModel)
+		{
+			this.pageViewModel = pageViewModel;
+			TitleHeadingDataTemplate = new DataTemplate(typeof(TitleHeadingActualCell));
+			SubtitleHeadingDataTemplate = new DataTemplate(typeof(SubtitleHeadingActualCell));
 
-    /// <summary>
-    /// Each fixed two-choice kind below differs only in the concrete cell type; the binding helpers
-    /// are identical across them.
-    /// </summary>
-    public class Yes_NoQuestionActualCell : ViewCell
-    {
-        public Yes_NoQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.Yes_NoQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            // The binary helper is applied after the base and label helpers, following the same
-            // order used in every binary cell.
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			ImageDataTemplate = new DataTemplate(typeof(ImageActualCell));
+			InlineImageDataTemplate = new DataTemplate(typeof(InlineImageActualCell));
+			EmbeddedFileRecordDataTemplate = new DataTemplate(typeof(EmbeddedFileRecordActualCell));
+			ExternalURLDataTemplate = new DataTemplate(typeof(ExternalURLActualCell));
 
-    public class No_YesQuestionActualCell : ViewCell
-    {
-        public No_YesQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.No_YesQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			Heading1DataTemplate = new DataTemplate(typeof(Heading1ActualCell));
+			Heading2DataTemplate = new DataTemplate(typeof(Heading2ActualCell));
+			Heading3DataTemplate = new DataTemplate(typeof(Heading3ActualCell));
+			CommentDataTemplate = new DataTemplate(typeof(CommentActualCell));
 
-    public class Pass_FailQuestionActualCell : ViewCell
-    {
-        public Pass_FailQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.Pass_FailQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			DisclaimerDataTemplate = new DataTemplate(typeof(DisclaimerActualCell));
+			FootnoteDataTemplate = new DataTemplate(typeof(FootnoteActualCell));
+			TermsAndConditionsDataTemplate = new DataTemplate(typeof(TermsAndConditionsActualCell));
 
-    public class Checked_NotCheckedQuestionActualCell : ViewCell
-    {
-        public Checked_NotCheckedQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.Checked_NotCheckedQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			TextAreaDataTemplate = new DataTemplate(typeof(TextAreaActualCell));
+			TextFieldDataTemplate = new DataTemplate(typeof(TextFieldActualCell));
+			NumericFieldDataTemplate = new DataTemplate(typeof(NumericFieldActualCell));
+			DecimalFieldDataTemplate = new DataTemplate(typeof(DecimalFieldActualCell));
 
-    public class Done_NotDoneQuestionActualCell : ViewCell
-    {
-        public Done_NotDoneQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.Done_NotDoneQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			PhotoFieldDataTemplate = new DataTemplate(typeof(PhotoFieldActualCell));
+			SignatureFieldDataTemplate = new DataTemplate(typeof(SignatureFieldActualCell));
+			DateFieldDataTemplate = new DataTemplate(typeof(DateFieldActualCell));
+			TimeFieldDataTemplate = new DataTemplate(typeof(TimeFieldActualCell));
 
-    public class Completed_NotCompletedQuestionActualCell : ViewCell
-    {
-        public Completed_NotCompletedQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.Completed_NotCompletedQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			Yes_NoQuestionDataTemplate = new DataTemplate(typeof(Yes_NoQuestionActualCell));
+			No_YesQuestionDataTemplate = new DataTemplate(typeof(No_YesQuestionActualCell));
+			Pass_FailQuestionDataTemplate = new DataTemplate(typeof(Pass_FailQuestionActualCell));
+			Checked_NotCheckedQuestionDataTemplate = new DataTemplate(typeof(Checked_NotCheckedQuestionActualCell));
+			Done_NotDoneQuestionDataTemplate = new DataTemplate(typeof(Done_NotDoneQuestionActualCell));
+			Completed_NotCompletedQuestionDataTemplate = new DataTemplate(typeof(Completed_NotCompletedQuestionActualCell));
+			Acceptable_UnacceptableQuestionDataTemplate = new DataTemplate(typeof(Acceptable_UnacceptableQuestionActualCell));
+			Ticked_UntickedQuestionDataTemplate = new DataTemplate(typeof(Ticked_UntickedQuestionActualCell));
+			CustomBinaryQuestionDataTemplate = new DataTemplate(typeof(CustomBinaryQuestionActualCell));
 
-    public class Acceptable_UnacceptableQuestionActualCell : ViewCell
-    {
-        public Acceptable_UnacceptableQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.Acceptable_UnacceptableQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			SliderQuestionDataTemplate = new DataTemplate(typeof(SliderFieldActualCell));
 
-    public class Ticked_UntickedQuestionActualCell : ViewCell
-    {
-        public Ticked_UntickedQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.Ticked_UntickedQuestionCell()
-            {
-            };
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
+			SelectFieldDataTemplate = new DataTemplate(typeof(SelectFieldActualCell));
+			RadioSelectDataTemplate = new DataTemplate(typeof(RadioSelectActualCell));
+			RadioMultiSelectDataTemplate = new DataTemplate(typeof(RadioMultiSelectActualCell));
 
-    public class CustomBinaryQuestionActualCell : ViewCell
-    {
-        public CustomBinaryQuestionActualCell()
-        {
-            var cell = new PelnoTra.Cells.BaseBinaryQuestionCell()
-            {
-            };
-            // Only the custom binary question binds its true and false captions, taking them from
-            // the form definition. The named yes/no-style cells below get no caption bindings
-            // here.
-            cell.SetBinding(PelnoTra.Cells.BaseBinaryQuestionCell.TrueTextProperty, "FormElement.BitValue1String");
-            cell.SetBinding(PelnoTra.Cells.BaseBinaryQuestionCell.FalseTextProperty, "FormElement.BitValue0String");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseBinaryQuestionCellBindings(cell);
-            View = cell;
-        }
-    }
 
-    /// <summary>
-    /// A slider answer keeps both the numeric position and its string form, so both are bound and
-    /// kept in step by the cell.
-    /// </summary>
-    public class SliderFieldActualCell : ViewCell
-    {
-        public SliderFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.SliderFieldCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.SliderFieldCell.ValueProperty, "NumericValue");
-            cell.SetBinding(PelnoTra.Cells.SliderFieldCell.StringValueProperty, "StringValue");
-            cell.SetBinding(PelnoTra.Cells.SliderFieldCell.DefaultValueProperty, "FormElement.DefaultNumericValue");
-            // The notches are the slider's full list of allowed values from the format object; if
-            // the list is empty, the slider has no positions to choose.
-            cell.SetBinding(PelnoTra.Cells.SliderFieldCell.NotchesProperty, "FormElement.FormatObject.SliderControl.AllSliderValues");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+			ErrorDataTemplate = new DataTemplate(typeof(DefaultActualCell));
 
-    /// <summary>
-    /// A drop-down choice; like the slider, it keeps the chosen index and its string, with the
-    /// choices taken from SelectControl.
-    /// </summary>
-    public class SelectFieldActualCell : ViewCell
-    {
-        public SelectFieldActualCell()
-        {
-            var cell = new PelnoTra.Cells.SelectFieldCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.SelectFieldCell.ValueProperty, "NumericValue");
-            cell.SetBinding(PelnoTra.Cells.SelectFieldCell.StringValueProperty, "StringValue");
-            cell.SetBinding(PelnoTra.Cells.SelectFieldCell.DefaultValueProperty, "FormElement.DefaultNumericValue");
-            cell.SetBinding(PelnoTra.Cells.SelectFieldCell.NotchesProperty, "FormElement.FormatObject.SelectControl.AllSelectValues");
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		}
 
-    /// <summary>
-    /// Radio buttons share the select control's value list with the drop-down, so the same
-    /// definition can drive either cell.
-    /// </summary>
-    public class RadioSelectActualCell : ViewCell
-    {
-        public RadioSelectActualCell()
-        {
-            var cell = new PelnoTra.Cells.RadioSelectCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.RadioSelectCell.ValueProperty, "NumericValue");
-            cell.SetBinding(PelnoTra.Cells.RadioSelectCell.StringValueProperty, "StringValue");
-            cell.SetBinding(PelnoTra.Cells.RadioSelectCell.DefaultValueProperty, "FormElement.DefaultNumericValue");
-            cell.SetBinding(PelnoTra.Cells.RadioSelectCell.NotchesProperty, "FormElement.FormatObject.SelectControl.AllSelectValues");
-            cell.SetBinding(PelnoTra.Cells.RadioSelectCell.ForceVerticalProperty, "FormElement.BitValue", BindingMode.Default, new PelnoTra.Converters.IntToBoolConverter(false));
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+		//These bind the form response data properties and form element properties to each underlying cell element
+		//It sets the cells's view properties to point to the formresponsedata's field
+		#region Bindings
+		public static Cells.BaseCell AddBaseCellBindings(BaseCell baseCell)
+		{
+			baseCell.SetBinding(BaseCell.CommentValueProperty, "CommentValue");
 
-    /// <summary>
-    /// Multi-select binds a collection answer (MultiValue) instead of a single number, and its
-    /// options come from the checklist control rather than the select control.
-    /// </summary>
-    public class RadioMultiSelectActualCell : ViewCell
-    {
-        public RadioMultiSelectActualCell()
-        {
-            var cell = new PelnoTra.Cells.RadioMultiSelectCell()
-            {
-            };
-            cell.SetBinding(PelnoTra.Cells.RadioMultiSelectCell.ValuesProperty, "MultiValue");
-            cell.SetBinding(PelnoTra.Cells.RadioMultiSelectCell.NotchesProperty, "FormElement.FormatObject.ChecklistControl.AllChecklistValues");
-            cell.SetBinding(PelnoTra.Cells.RadioMultiSelectCell.ForceVerticalProperty, "FormElement.BitValue", BindingMode.Default, new PelnoTra.Converters.IntToBoolConverter(false));
-            FormPageDataTemplateSelector.AddBaseCellBindings(cell);
-            FormPageDataTemplateSelector.AddBaseLabelCellBindings(cell);
-            View = cell;
-        }
-    }
+			baseCell.SetBinding(BaseCell.DefaultCommentValueProperty, "FormElement.DefaultCommentValue");
+			baseCell.SetBinding(BaseCell.CommentPromptProperty, "FormElement.CommentTriggerPrompt");
+			baseCell.SetBinding(BaseCell.ShowCommentProperty, "ShowExtraCommentEntry");
 
-    public class DefaultActualCell : ViewCell
-    {
-        public DefaultActualCell()
-        {
-            var cell = new PelnoTra.Cells.DisclaimerCell()
-            {
-            };
-            // This fallback cell is for unknown kinds: it binds the whole FormElement into the
-            // title through the error converter, so the title carries the error message. It
-            // deliberately takes none of the base or label bindings, since there is no answer to
-            // show.
-            cell.SetBinding(PelnoTra.Cells.BaseLabelCell.TitleProperty, "FormElement", BindingMode.Default, new FormElementErrorConverter());
-            View = cell;
-        }
-    }
+			baseCell.SetBinding(BaseCell.PhotoPromptProperty, "FormElement.PhotoTriggerPrompt");
+			baseCell.SetBinding(BaseCell.ShowPhotoButtonProperty, "ShowPhotoButton");
+
+			baseCell.SetBinding(BaseCell.MessagePromptProperty, "MessagePrompt");
+
+			baseCell.SetBinding(BaseCell.ErrorTextProperty, "FormElement.ErrorDetail");
+
+			baseCell.SetBinding(BaseCell.LastEditedProperty, "ResponseDatestamp");
+
+			baseCell.SetBinding(BaseCell.HighlightIfNotCompleteProperty, "ParentViewModel.EditableModel.Form.HighlightIncomplete");
+			baseCell.SetBinding(BaseCell.IsCompleteProperty, "IsComplete");
+			baseCell.SetBinding(BaseCell.IsRejectedProperty, "IsRejected");
+			baseCell.SetBinding(BaseCell.IsRequiredProperty, "FormElement.IsRequired");
+
+			baseCell.SetBinding(BaseCell.PhotoRecordsProperty, "MediaFilePaths");
+			baseCell.SetBinding(BaseCell.MenuOptionsProperty, "ActionStrings");
+
+			baseCell.SetBinding(BaseCell.AlertTitleProperty, "FormElement.AlertTitle");
+			baseCell.SetBinding(BaseCell.AlertMessageProperty, "FormElement.AlertMessage");
+			baseCell.SetBinding(BaseCell.AlertPromptProperty, "FormElement.AlertPrompt");
+			baseCell.SetBinding(BaseCell.AlertDataProperty, "FormElement.AlertData");
+
+			// This binds the whole view model object rather than one of its properties.
+			baseCell.SetBinding(BaseCell.IsActiveControllerProperty, "ParentViewModel");
+
+			// One MultiTrigger covers both switches, the page-wide EditEnabled and the per-element
+			// IsReadOnly. Every BaseCell picks up read-only behaviour through this trigger instead
+			// of checking the flags itself. The trigger only ever sets IsEnabled to true, so
+			// removing the default set below would leave cells enabled whatever the flags say.
+			var DisableAllEditing = new MultiTrigger(typeof(BaseCell));
+			DisableAllEditing.Conditions.Add(new BindingCondition
+			{
+				Binding = new Binding("ParentViewModel.EditEnabled"),
+				Value = true
+			});
+			DisableAllEditing.Conditions.Add(new BindingCondition
+			{
+				Binding = new Binding("FormElement.IsReadOnly"),
+				Value = false
+			});
+			DisableAllEditing.Setters.Add(new Setter
+			{
+				Property = BaseCell.IsEnabledProperty,
+				Value = true
+			});
+			baseCell.Triggers.Add(DisableAllEditing);
+			// Start disabled; the trigger above sets IsEnabled to true only while both of its
+			// conditions hold. Editing is therefore possible only when the parent view model has
+			// EditEnabled true and the element is not read-only. If either value is false or
+			// cannot be resolved, the cell stays disabled.
+			baseCell.IsEnabled = false;
+
+			baseCell.SetBinding(BaseCell.TakePhotoCommandProperty, "TakePhotoCommand");
+			baseCell.SetBinding(BaseCell.AddPhotoCommandProperty, "AddPhotoCommand");
+
+			return baseCell;
+		}
+
+		public static Cells.BaseLabelCell AddBaseLabelCellBindings(BaseLabelCell baseLabelCell)
+		{
+			// Label cells show the element definition's StringValue, so their title text comes
+			// from the form, not the response.
+			baseLabelCell.SetBinding(BaseLabelCell.TitleProperty, "FormElement.StringValue");
+			return baseLabelCell;
+		}
+
+		public static Cells.BaseBinaryQuestionCell AddBaseBinaryQuestionCellBindings(BaseBinaryQuestionCell baseBinaryQuestionCell)
+		{
+			// The answer is bound to the response, while the fallback comes from the element's
+			// DefaultBitValue.
+			baseBinaryQuestionCell.SetBinding(BaseBinaryQuestionCell.ValueProperty, "BitValue");
+			baseBinaryQuestionCell.SetBinding(BaseBinaryQuestionCell.DefaultValueProperty, "FormElement.DefaultBitValue");
+			// ShowNA comes from the element definition's BitValue through IntToBoolConverter, not
+			// from the response's BitValue bound to ValueProperty above.
+			baseBinaryQuestionCell.SetBinding(BaseBinaryQuestionCell.ShowNAProperty, "FormElement.BitValue", converter: new IntToBoolConverter(false));
+
+			return baseBinaryQuestionCell;
+		}
+		#endregion
+
+		//This is the "DataTemplateSelector", which returns a specific template (crafted above) based on the ElementID
+		protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+		{
+			var itemModel = item as FormResponseData;
+			// Any item that is not a FormResponseData, or that has no FormElement, gets the error
+			// cell. This check runs before ParentViewModel is assigned or the type is read, so
+			// neither of those steps can fail on null.
+			if (itemModel == null || itemModel.FormElement == null)
+			{
+				return ErrorDataTemplate;
+			}
+
+			// This must run before the template is returned, because every binding that starts
+			// with "ParentViewModel." resolves through it. Those bindings cover
+			// highlight-incomplete, the active controller and the edit-enabled trigger condition.
+			// Without it they resolve to nothing and the cell never becomes editable.
+			itemModel.ParentViewModel = pageViewModel;
+
+			//This is not strictly necessary, but I wanted to monitor the elements added to make sure I was covering
+			//all my bases, especially when re-polling the form after making an edit, where all elements were checked previously
+			if (!elementsAdded.Contains(itemModel.FormElement.formElementTypeID))
+			{
+				numberOfElementsImplemented++;
+				elementsAdded.Add(itemModel.FormElement.formElementTypeID);
+			}
+
+			// This switch is the only mapping from FormElementType to cell. A new element type
+			// needs a template field, its construction in the constructor, and a case here;
+			// without the case it falls through to ErrorDataTemplate.
+			switch (itemModel.FormElement.formElementTypeID)
+			{
+				case FormElementType.Title:
+					return TitleHeadingDataTemplate;
+				case FormElementType.Subtitle:
+					return SubtitleHeadingDataTemplate;
+				case FormElementType.Image:
+					return ImageDataTemplate;
+				case FormElementType.InlineImage:
+					return InlineImageDataTemplate;
+				case FormElementType.EmbeddedFileRecord:
+					return EmbeddedFileRecordDataTemplate;
+				case FormElementType.ExternalURL:
+					return ExternalURLDataTemplate;
+
+				case FormElementType.Heading1:
+					return Heading1DataTemplate;
+				case FormElementType.Heading2:
+					return Heading2DataTemplate;
+				case FormElementType.Heading3:
+					return Heading3DataTemplate;
+				case FormElementType.Comment:
+					return CommentDataTemplate;
+
+				case FormElementType.Disclaimer:
+					return DisclaimerDataTemplate;
+				case FormElementType.Footnote:
+					return FootnoteDataTemplate;
+				case FormElementType.TermsAndConditions:
+					return TermsAndConditionsDataTemplate;
+
+				case FormElementType.TextField:
+					return TextFieldDataTemplate;
+				case FormElementType.NumericField:
+					return NumericFieldDataTemplate;
+				case FormElementType.DecimalField:
+					return DecimalFieldDataTemplate;
+				case FormElementType.TextArea:
+					return TextAreaDataTemplate;
+
+				case FormElementType.PhotoField:
+					return PhotoFieldDataTemplate;
+				case FormElementType.SignatureField:
+					return SignatureFieldDataTemplate;
+				case FormElementType.DateField:
+					return DateFieldDataTemplate;
+				case FormElementType.TimeField:
+					return TimeFieldDataTemplate;
+
+				case FormElementType.Yes_No:
+					return Yes_NoQuestionDataTemplate;
+				case FormElementType.No_Yes:
+					return No_YesQuestionDataTemplate;
+				case FormElementType.Pass_Fail:
+					return Pass_FailQuestionDataTemplate;
+				case FormElementType.Checked_NotChecked:
+					return Checked_NotCheckedQuestionDataTemplate;
+				case FormElementType.Done_NotDone:
+					return Done_NotDoneQuestionDataTemplate;
+				case FormElementType.Completed_NotCompleted:
+					return Completed_NotCompletedQuestionDataTemplate;
+				case FormElementType.Acceptable_Unacceptable:
+					return Acceptable_UnacceptableQuestionDataTemplate;
+				case FormElementType.Custom_Binary:
+					return CustomBinaryQuestionDataTemplate;
+				case FormElementType.Ticked_Unticked:
+					return Ticked_UntickedQuestionDataTemplate;
+
+				// Slider items use SliderFieldActualCell, whatever the Question naming on the
+				// field.
+				case FormElementType.Slider:
+					return SliderQuestionDataTemplate;
+
+				case FormElementType.Select:
+					return SelectFieldDataTemplate;
+				case FormElementType.RadioSelect:
+					return RadioSelectDataTemplate;
+				// ChecklistControl uses the multi-select radio cell. There is no ChecklistControl
+				// template.
+				case FormElementType.ChecklistControl:
+					return RadioMultiSelectDataTemplate;
+
+				default:
+					return ErrorDataTemplate;
+			}
+		}
+	}
 }
