@@ -147,7 +147,7 @@ namespace PelnoTra
                 {
                     // Marshalled to the main thread because the message may be sent from a
                     // background thread.
-                    MainThread.BeginInvokeOnMainThread(() => (this as ILoginManager)?.ShowLoginPage(false));
+                    MainThread.BeginInvokeOnMainThread(() => ShowLoginPage(false));
 
                     OneSignal.Current.RemoveExternalUserId();
                     AppCenter.SetUserId(null);
@@ -244,9 +244,9 @@ namespace PelnoTra
                             taskList.Add(Task.Run(async () =>
                             {
                                 // Checked when each task runs, not when it is queued.
-                                bool skipAdd = (App.SessionManager.CurrentUser == null || string.IsNullOrEmpty(await App.SessionManager.GetPassword()));
+                                bool skipRefresh = (App.SessionManager.CurrentUser == null || string.IsNullOrEmpty(await App.SessionManager.GetPassword()));
 
-                                if (skipAdd)
+                                if (skipRefresh)
                                 {
                                     refreshable.ClearValue();
                                     return;
@@ -270,13 +270,12 @@ namespace PelnoTra
 
         public void SetMainPage()
         {
-            ILoginManager loginManager = this as ILoginManager;
             // Not awaited, so the page refreshes continue in the background.
-            loginManager.ShowMainPage(true);
+            ShowMainPage(true);
 
             if (SessionManager.CurrentUser == null)
             {
-                loginManager.ShowLoginPage(false);
+                ShowLoginPage(false);
             }
         }
 
@@ -431,9 +430,7 @@ namespace PelnoTra
                 tempVersion += "." + AppInfo.BuildString;
             }
 
-            Version version = new Version(tempVersion);
-
-            return version;
+            return new Version(tempVersion);
         }
 
         /// <summary>

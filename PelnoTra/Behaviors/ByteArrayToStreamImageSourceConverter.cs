@@ -18,8 +18,7 @@ namespace PelnoTra.Behaviors
             {
                 // The factory builds a new MemoryStream over the same array each time the image
                 // loads, so the array must stay unchanged while the source is in use.
-                var imageSource = ImageSource.FromStream(() => new System.IO.MemoryStream(valueBytes));
-                return imageSource;
+                return ImageSource.FromStream(() => new System.IO.MemoryStream(valueBytes));
             }
             return null;
         }

@@ -43,7 +43,7 @@ namespace PelnoTra.Behaviors
             {
                 return;
             }
-            int numOfChars = 0;
+            int separatorCount = 0;
             float num;
             // Parsing uses the current culture, so whether comma or period counts as the decimal
             // separator depends on the device locale.
@@ -80,17 +80,17 @@ namespace PelnoTra.Behaviors
                 {
                     if (args.NewTextValue[i].ToString() == StringConstants.Comma || args.NewTextValue[i].ToString() == StringConstants.Period)
                     {
-                        numOfChars++;
+                        separatorCount++;
                     }
 
-                    if (numOfChars > 1)
+                    if (separatorCount > 1)
                         break;
                 }
 
                 string filteredString;
                 // With two or more separators every separator is dropped, e.g. "1.2.3" becomes
                 // "123"; with at most one, "12a,5" becomes "12,5".
-                if(numOfChars > 1)
+                if(separatorCount > 1)
                 {
                     filteredString = new string(args.NewTextValue.Where(c => char.IsDigit(c)).ToArray());
                 }

@@ -29,8 +29,7 @@ namespace PelnoTra.Converters
             if (reader.Value == null)
                 return null;
 
-            var time = TimeSpan.Parse(reader.Value.ToString());
-            return time;
+            return TimeSpan.Parse(reader.Value.ToString());
         }
 
         public override bool CanConvert(Type objectType)

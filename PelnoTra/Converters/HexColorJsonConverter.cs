@@ -25,9 +25,7 @@ namespace PelnoTra.Converters
             var green = Convert.ToInt32(Math.Round(color.G * 255));
             var blue = Convert.ToInt32(Math.Round(color.B * 255));
 
-            var hex = string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", alpha, red, green, blue);
-
-            writer.WriteValue(hex);
+            writer.WriteValue(string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", alpha, red, green, blue));
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

@@ -12,11 +12,11 @@ namespace PelnoTra.Converters
         {
             // Covariance only matches sequences of reference types, so lists of ints or other
             // value types give false. Count() enumerates the whole sequence.
-            var IList = value as IEnumerable<object>;
+            var items = value as IEnumerable<object>;
 
-            if(IList != null)
+            if(items != null)
             {
-                return IList.Count() > 0;
+                return items.Count() > 0;
             }
 
             return false;

@@ -10,16 +10,16 @@ namespace PelnoTra.Converters
 		{
             // Only string and FormattedString can report true. Whitespace-only text still counts
             // as present.
-            var IsStr = value as string;
-            if(IsStr != null)
+            var str = value as string;
+            if(str != null)
             {
-                return !string.IsNullOrEmpty(IsStr);
+                return !string.IsNullOrEmpty(str);
             }
 
-            var IsFormattedStr = value as FormattedString;
-            if(IsFormattedStr != null)
+            var formattedStr = value as FormattedString;
+            if(formattedStr != null)
             {
-                return FormattedStringExists(IsFormattedStr);
+                return FormattedStringExists(formattedStr);
             }
 
 			return false;

@@ -52,8 +52,7 @@ namespace PelnoTra.Converters
             // A null value shows as an empty string, not as "0 seconds".
             if (value == null)
                 return "";
-            TimeSpan span = (TimeSpan)value;
-            return TimeSpanToString(span);
+            return TimeSpanToString((TimeSpan)value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

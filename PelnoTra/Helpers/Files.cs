@@ -83,8 +83,7 @@ namespace PelnoTra.Helpers
         {
             try
             {
-                var service = DependencyService.Get<IFileSystemService>();
-                service.OpenFile(filePath);
+                DependencyService.Get<IFileSystemService>().OpenFile(filePath);
             }
             catch (Exception e)
             {

@@ -132,22 +132,14 @@ namespace PelnoTra.Helpers
             // returns it.
             if (status == PermissionStatus.Disabled)
             {
-                string message;
-
-                message = "Location services are disabled";
-
-                if (await UserDialogs.Instance.ConfirmAsync(message, "Permission disabled", "To settings", "Cancel"))
+                if (await UserDialogs.Instance.ConfirmAsync("Location services are disabled", "Permission disabled", "To settings", "Cancel"))
                 {
                     DependencyService.Get<IApplicationLinks>().LocationServicesSettings();
                 }
                 return false;
             }
 
-            string permissionMessage;
-
-            permissionMessage = $"Location services permission is {status.ToString().ToLower()}";
-
-            if (await UserDialogs.Instance.ConfirmAsync(permissionMessage, $"Permission {status.ToString().ToLower()}", "To settings", "Cancel"))
+            if (await UserDialogs.Instance.ConfirmAsync($"Location services permission is {status.ToString().ToLower()}", $"Permission {status.ToString().ToLower()}", "To settings", "Cancel"))
             {
                 DependencyService.Get<IApplicationLinks>().OpenAppSettings();
             }
@@ -182,11 +174,7 @@ namespace PelnoTra.Helpers
                 }
             }
 
-            string message;
-
-            message = $"Storage permission is {status.ToString().ToLower()}";
-
-            if (await UserDialogs.Instance.ConfirmAsync(message, $"Permission {status.ToString().ToLower()}", "To settings", "Cancel"))
+            if (await UserDialogs.Instance.ConfirmAsync($"Storage permission is {status.ToString().ToLower()}", $"Permission {status.ToString().ToLower()}", "To settings", "Cancel"))
             {
                 DependencyService.Get<IApplicationLinks>().OpenAppSettings();
             }

@@ -71,7 +71,7 @@ namespace PelnoTra.Helpers
             {
                 int startIndex = 0;
                 int? removeStart = null;
-                var removeIndexes = new List<T>();
+                var removedItems = new List<T>();
                 List<Tuple<List<T>, int>> toRemove = new List<Tuple<List<T>, int>>();
 
                 // After RemoveAt the next item slides into startIndex, so the index only advances
@@ -84,16 +84,16 @@ namespace PelnoTra.Helpers
                     {
                         if (removeStart == null)
                             removeStart = startIndex;
-                        removeIndexes.Add(this.Items[startIndex]);
+                        removedItems.Add(this.Items[startIndex]);
                         this.Items.RemoveAt(startIndex);
                     }
                     else
                     {
                         if (removeStart != null)
                         {
-                            toRemove.Add(new Tuple<List<T>, int>(removeIndexes, removeStart.Value));
+                            toRemove.Add(new Tuple<List<T>, int>(removedItems, removeStart.Value));
                             removeStart = null;
-                            removeIndexes = new List<T>();
+                            removedItems = new List<T>();
                         }
                         startIndex++;
                     }
@@ -101,9 +101,9 @@ namespace PelnoTra.Helpers
 
                 if (removeStart != null)
                 {
-                    toRemove.Add(new Tuple<List<T>, int>(removeIndexes, removeStart.Value));
+                    toRemove.Add(new Tuple<List<T>, int>(removedItems, removeStart.Value));
                     removeStart = null;
-                    removeIndexes = new List<T>();
+                    removedItems = new List<T>();
                 }
 
                 // Events are raised only after all removals. Each index is counted after the
@@ -120,7 +120,7 @@ namespace PelnoTra.Helpers
             {
                 int startIndex = 0;
                 int? addStart = null;
-                var addIndexes = new List<T>();
+                var addedItems = new List<T>();
                 List<Tuple<List<T>, int>> toAdd = new List<Tuple<List<T>, int>>();
 
                 // This pass only inserts and never moves items. The result matches newItems only
@@ -133,16 +133,16 @@ namespace PelnoTra.Helpers
                     {
                         if (addStart == null)
                             addStart = startIndex;
-                        addIndexes.Add(newItems[startIndex]);
+                        addedItems.Add(newItems[startIndex]);
                         this.Items.Insert(startIndex, newItems[startIndex]);
                     }
                     else
                     {
                         if (addStart != null)
                         {
-                            toAdd.Add(new Tuple<List<T>, int>(addIndexes, addStart.Value));
+                            toAdd.Add(new Tuple<List<T>, int>(addedItems, addStart.Value));
                             addStart = null;
-                            addIndexes = new List<T>();
+                            addedItems = new List<T>();
                         }
                     }
                     startIndex++;
@@ -150,9 +150,9 @@ namespace PelnoTra.Helpers
 
                 if (addStart != null)
                 {
-                    toAdd.Add(new Tuple<List<T>, int>(addIndexes, addStart.Value));
+                    toAdd.Add(new Tuple<List<T>, int>(addedItems, addStart.Value));
                     addStart = null;
-                    addIndexes = new List<T>();
+                    addedItems = new List<T>();
                 }
 
                 foreach (var rangeToAdd in toAdd)

@@ -55,13 +55,13 @@ namespace PelnoTra.Helpers
         {
             // Linear blend per channel: amount 0 gives source and 1 gives tint. Example: R of 1.0
             // and 0.0 at 0.25 gives 0.75. Alpha is not carried over, so the result is opaque.
-            var sr = (double)source.R * (1.0 - amount);
-            var sg = (double)source.G * (1.0 - amount);
-            var sb = (double)source.B * (1.0 - amount);
+            var sr = source.R * (1.0 - amount);
+            var sg = source.G * (1.0 - amount);
+            var sb = source.B * (1.0 - amount);
 
-            var tr = (double)tint.R * amount;
-            var tg = (double)tint.G * amount;
-            var tb = (double)tint.B * amount;
+            var tr = tint.R * amount;
+            var tg = tint.G * amount;
+            var tb = tint.B * amount;
 
             var resultR = sr + tr;
             var resultG = sg + tg;

@@ -5,10 +5,10 @@ namespace PelnoTra.Interfaces
     public interface ILoginManager
     {
         /// <summary>
-        /// Both defaults apply when omitted: wait for refresh, and no forced return home.
+        /// Both defaults apply when omitted: wait for refresh, and no animation.
         /// </summary>
         Task ShowMainPage(bool WaitForRefresh = true);
 
-        Task<bool> ShowLoginPage(bool ForceReturnToHome = false);
+        Task<bool> ShowLoginPage(bool animate = false);
     }
 }

@@ -36,43 +36,43 @@ namespace PelnoTra.Layouts
         /// views keep their place, so new items always go to the end, whatever their position in
         /// the list.
         /// </summary>
-        static void UpdateLayout(StackListLayout wrapLayout, IEnumerable itemsSource)
+        static void UpdateLayout(StackListLayout stackListLayout, IEnumerable itemsSource)
         {
             if (itemsSource == null)
             {
-                wrapLayout.Children.Clear();
+                stackListLayout.Children.Clear();
                 return;
             }
 
-            foreach (var currentView in wrapLayout.Children.ToList())
+            foreach (var currentView in stackListLayout.Children.ToList())
             {
                 // Matching uses reference equality. Equal but distinct item instances get fresh
                 // views, and an item listed twice still gets only one view.
                 if (itemsSource.OfType<object>().FirstOrDefault(f => f == currentView.BindingContext) == null)
-                    wrapLayout.Children.Remove(currentView);
+                    stackListLayout.Children.Remove(currentView);
             }
 
             foreach (var item in itemsSource)
             {
-                var contentView = wrapLayout.Children.FirstOrDefault(v => v.BindingContext == item);
+                var contentView = stackListLayout.Children.FirstOrDefault(v => v.BindingContext == item);
 
                 if (contentView == null)
                 {
                     // ItemTemplate must be set before any item needs a view. Template content that
                     // is not a View is skipped.
-                    var view = wrapLayout.ItemTemplate.CreateContent() as View;
+                    var view = stackListLayout.ItemTemplate.CreateContent() as View;
                     if (view != null)
                     {
                         view.BindingContext = item;
                         try
                         {
-                            wrapLayout.Children.Add(view);
+                            stackListLayout.Children.Add(view);
                         }
                         catch (ArgumentOutOfRangeException)
                         {
                             // If adding throws ArgumentOutOfRangeException, a layout pass is
                             // forced instead and the loop moves on to the next item.
-                            wrapLayout.ForceLayout();
+                            stackListLayout.ForceLayout();
                         }
                     }
                 }
@@ -81,29 +81,29 @@ namespace PelnoTra.Layouts
 
         static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var wrapLayout = bindable as StackListLayout;
-            if (wrapLayout != null)
+            var stackListLayout = bindable as StackListLayout;
+            if (stackListLayout != null)
             {
                 // A null source clears the views.
                 var itemsSource = newValue as IEnumerable;
-                UpdateLayout(wrapLayout, itemsSource);
+                UpdateLayout(stackListLayout, itemsSource);
                 // Any change to an observable source resyncs the whole list, with the sender as
                 // the current contents. The source that was replaced is no longer listened to.
                 var oldObservable = oldValue as INotifyCollectionChanged;
                 if (oldObservable != null)
                 {
-                    oldObservable.CollectionChanged -= wrapLayout.itemsSourceCollectionChanged;
+                    oldObservable.CollectionChanged -= stackListLayout.itemsSourceCollectionChanged;
                 }
                 var observable = newValue as INotifyCollectionChanged;
                 if (observable != null)
                 {
-                    observable.CollectionChanged += wrapLayout.itemsSourceCollectionChanged = (sender, e) =>
+                    observable.CollectionChanged += stackListLayout.itemsSourceCollectionChanged = (sender, e) =>
                     {
                         var newItems = sender as IEnumerable;
 
                         if (newItems != null)
                         {
-                            UpdateLayout(wrapLayout, newItems);
+                            UpdateLayout(stackListLayout, newItems);
                         }
                     };
                 }
