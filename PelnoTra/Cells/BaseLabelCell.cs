@@ -20,7 +20,7 @@ namespace PelnoTra.Cells
         private StackLayout labelStackLayout;
 
         protected ContentView contentFrame;
-        protected Label strValLabel;
+        protected Label titleLabel;
 
         public string Title
         {
@@ -43,7 +43,7 @@ namespace PelnoTra.Cells
 
                 // Derived cells set contentFrame.Content before calling this getter, so the
                 // binding above sees their input.
-                labelStackLayout.Children.Add(strValLabel);
+                labelStackLayout.Children.Add(titleLabel);
                 labelStackLayout.Children.Add(_alertFrame);
                 labelStackLayout.Children.Add(contentFrame);
                 UpdateStacklayoutSpacing();
@@ -59,7 +59,7 @@ namespace PelnoTra.Cells
                 Margin = new Thickness(0, 8, 0, 0)
             };
 
-            strValLabel = new Label {
+            titleLabel = new Label {
                 LineBreakMode = LineBreakMode.WordWrap
             };
 
@@ -100,7 +100,7 @@ namespace PelnoTra.Cells
 
         void SetTitle()
         {
-            strValLabel.Text = Title;
+            titleLabel.Text = Title;
         }
     }
 }

@@ -7,8 +7,8 @@ namespace PelnoTra.Cells
         public CommentCell()
         {
             // Italic at 18 sets comments apart from the bold headings.
-            strValLabel.FontSize = 18;
-            strValLabel.FontAttributes = FontAttributes.Italic;
+            titleLabel.FontSize = 18;
+            titleLabel.FontAttributes = FontAttributes.Italic;
         }
     }
 }

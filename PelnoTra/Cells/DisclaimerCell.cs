@@ -5,7 +5,7 @@ namespace PelnoTra.Cells
         public DisclaimerCell()
         {
             // Only the font size differs from the base label.
-            strValLabel.FontSize = 14;
+            titleLabel.FontSize = 14;
         }
     }
 }

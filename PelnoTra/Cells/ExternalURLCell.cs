@@ -36,35 +36,35 @@ namespace PelnoTra.Cells
 		{
 			get
 			{
-				strValLabel.FontSize = 18d;
-				strValLabel.FontAttributes = FontAttributes.Bold;
-				labelStackLayout.Children.Add(strValLabel);
+				titleLabel.FontSize = 18d;
+				titleLabel.FontAttributes = FontAttributes.Bold;
+				labelStackLayout.Children.Add(titleLabel);
 
 				return labelStackLayout;
 			}
 		}
 
-		protected Label strValLabel = new Label { LineBreakMode = LineBreakMode.WordWrap };
+		protected Label titleLabel = new Label { LineBreakMode = LineBreakMode.WordWrap };
 
 		public ExternalURLCell()
 		{
 			// The tap runs only while IsActive is true. Only a malformed address shows an error;
 			// other failures are not caught here.
 			XamEffects.Commands.SetTap(labelStackLayout,
-									   new Command<string>(async (obj) =>
+									   new Command<string>(async (url) =>
 									   {
-										   using (var active = new IsActionHandler(this, true, false))
+										   using (new IsActionHandler(this, true, false))
 										   {
 											   // A null or empty address makes the tap do nothing.
-											   if (!String.IsNullOrEmpty(obj))
+											   if (!String.IsNullOrEmpty(url))
 											   {
 												   try
 												   {
-													   await Browser.OpenAsync(obj);
+													   await Browser.OpenAsync(url);
 												   }
 												   catch (UriFormatException)
 												   {
-													   await Dialogs.ErrorAlert(ErrorHelper.GenerateError(ErrorType.INVALID_URL, obj));
+													   await Dialogs.ErrorAlert(ErrorHelper.GenerateError(ErrorType.INVALID_URL, url));
 												   }
 											   }
 										   }
@@ -111,7 +111,7 @@ namespace PelnoTra.Cells
 		void UpdateLabel()
 		{
 			// Only a null Title falls back to the address; an empty Title leaves the label blank.
-			strValLabel.Text = Title ?? URL;
+			titleLabel.Text = Title ?? URL;
 		}
 	}
 }

@@ -7,8 +7,8 @@ namespace PelnoTra.Cells
         public FootnoteCell()
         {
             // The same size as comments, but bold instead of italic.
-            strValLabel.FontSize = 18;
-            strValLabel.FontAttributes = FontAttributes.Bold;
+            titleLabel.FontSize = 18;
+            titleLabel.FontAttributes = FontAttributes.Bold;
         }
     }
 }

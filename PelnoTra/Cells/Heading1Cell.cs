@@ -15,9 +15,9 @@ namespace PelnoTra.Cells
                 baseGrid.Padding.Right,
                 baseGrid.Padding.Bottom);
             Padding = new Thickness(8, 8, 8, 0);
-            strValLabel.FontSize = 22;
-            strValLabel.FontAttributes = FontAttributes.Bold;
-            strValLabel.TextColor = Color.White;
+            titleLabel.FontSize = 22;
+            titleLabel.FontAttributes = FontAttributes.Bold;
+            titleLabel.TextColor = Color.White;
         }
     }
 }

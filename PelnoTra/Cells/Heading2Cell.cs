@@ -6,10 +6,10 @@ namespace PelnoTra.Cells
     {
         public Heading2Cell()
         {
-            strValLabel.FontSize = 18;
-            strValLabel.FontAttributes = FontAttributes.Bold;
+            titleLabel.FontSize = 18;
+            titleLabel.FontAttributes = FontAttributes.Bold;
             // A dynamic resource, so the text color follows changes to PrimaryColor.
-            strValLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryColor");
+            titleLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryColor");
         }
     }
 }

@@ -7,8 +7,8 @@ namespace PelnoTra.Cells
         public Heading3Cell()
         {
             // Bold at 18, without Heading2's primary text color.
-            strValLabel.FontSize = 18;
-            strValLabel.FontAttributes = FontAttributes.Bold;
+            titleLabel.FontSize = 18;
+            titleLabel.FontAttributes = FontAttributes.Bold;
         }
     }
 }

@@ -121,7 +121,7 @@ namespace PelnoTra.Cells
 
             Command tapped = new Command(async obj =>
             {
-                using (IsActionHandler isActionHandler = new IsActionHandler(this, true, false))
+                using (new IsActionHandler(this, true, false))
                 {
                     await Files.ViewCachedImage(Source, _image);
                 }
@@ -143,15 +143,14 @@ namespace PelnoTra.Cells
                 SetCellHeight();
             };
 
-            var transformations = new List<ITransformation> { new CustomTransformationSelector() };
-            _image.Transformations = transformations;
+            _image.Transformations = new List<ITransformation> { new CustomTransformationSelector() };
 
             // The cell is sized from the image's original pixel dimensions, not from its rendered
             // size.
             _image.Success += (sender, e) =>
             {
-                _cachedImageOriginalHeight = Convert.ToDouble(e.ImageInformation.OriginalHeight);
-                _cachedImageOriginalWidth = Convert.ToDouble(e.ImageInformation.OriginalWidth);
+                _cachedImageOriginalHeight = e.ImageInformation.OriginalHeight;
+                _cachedImageOriginalWidth = e.ImageInformation.OriginalWidth;
                 SetCellHeight();
             };
 
@@ -182,7 +181,7 @@ namespace PelnoTra.Cells
                 }
                 else
                 {
-                    newHeight = Convert.ToDouble(cellWidth) * AspectRatio; 
+                    newHeight = cellWidth * AspectRatio; 
                 }
 
                 newWidth = newHeight / AspectRatio;

@@ -188,7 +188,7 @@ namespace PelnoTra.Cells
 
         #region Private Members
 
-        private readonly Label leftLabel, majorLabel, minorLabel, rightLabel, detailText;
+        private readonly Label leftLabel, majorLabel, minorLabel, rightLabel, detailLabel;
         private readonly CachedImage leftIconImage, rightIconImage, moreImage, detailImage;
         private readonly Command _moreCommand;
         private readonly Grid detailImageLayout;
@@ -348,7 +348,7 @@ namespace PelnoTra.Cells
 
         private void SetDetailText()
         {
-            SetFormattedText(detailText, GetStringWithHighlight(DetailText, HighlightText));
+            SetFormattedText(detailLabel, GetStringWithHighlight(DetailText, HighlightText));
         }
 
         private void SetDetailImage()
@@ -515,11 +515,11 @@ namespace PelnoTra.Cells
                             // The sheet returns the chosen button title, or the cancel text or
                             // null when it is dismissed. Names double as lookup keys, so they must
                             // be unique and differ from "Cancel".
-                            string command = await Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("More options", cancelText, null, actions.Keys.ToArray());
+                            string actionName = await Xamarin.Forms.Application.Current.MainPage.DisplayActionSheet("More options", cancelText, null, actions.Keys.ToArray());
 
-                            if (command != null && command != cancelText)
+                            if (actionName != null && actionName != cancelText)
                             {
-                                actions.TryGetValue(command, out MoreAction moreAction);
+                                actions.TryGetValue(actionName, out MoreAction moreAction);
 
                                 if (moreAction.URL != null)
                                 {
@@ -575,12 +575,12 @@ namespace PelnoTra.Cells
             };
             minorLabel.SetDynamicResource(Label.TextColorProperty, "SecondaryTextColor");
 
-            detailText = new Label()
+            detailLabel = new Label()
             {
                 FontSize = 13,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            detailText.SetDynamicResource(Label.TextColorProperty, "TertiaryTextColor");
+            detailLabel.SetDynamicResource(Label.TextColorProperty, "TertiaryTextColor");
 
             detailImageLayout = new Grid()
             {
@@ -630,7 +630,7 @@ namespace PelnoTra.Cells
                                 {leftLabel },
                                 {majorLabel },
                                 {minorLabel },
-                                {detailText },
+                                {detailLabel },
                                 {detailImageLayout },
                                 {rightLabel },
                                 {rightIconImage },
@@ -640,7 +640,7 @@ namespace PelnoTra.Cells
                 LeftMid = leftLabel,
                 MidTop = majorLabel,
                 MidBot = minorLabel,
-                Bottom = detailText,
+                Bottom = detailLabel,
                 Basement = detailImageLayout,
                 RightMid = rightLabel,
                 Right = rightIconImage,

@@ -166,11 +166,11 @@ namespace PelnoTra.Cells
             // Values change handler from feeding the same value back again.
             if (_multiPicker.Values.Count() != 1 || _multiPicker.Values[0].IntValue != Value)
             {
-                var v = _multiPicker?.Notches?.FirstOrDefault(o => o.IntValue == Value);
+                var notch = _multiPicker?.Notches?.FirstOrDefault(o => o.IntValue == Value);
                 // A Value with no matching notch, including null, leaves the current selection as
                 // it is.
-                if (v != null)
-                    _multiPicker.AddValue(v.GetMultiValueModel(), important: true);
+                if (notch != null)
+                    _multiPicker.AddValue(notch.GetMultiValueModel(), important: true);
             }
         }
 

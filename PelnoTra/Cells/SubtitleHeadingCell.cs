@@ -7,8 +7,8 @@ namespace PelnoTra.Cells
         public SubtitleHeadingCell()
         {
             // Below the title: smaller, not bold, in grey.
-            strValLabel.FontSize = 20;
-            strValLabel.TextColor = Color.Gray;
+            titleLabel.FontSize = 20;
+            titleLabel.TextColor = Color.Gray;
         }
     }
 }

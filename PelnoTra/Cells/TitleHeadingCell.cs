@@ -7,9 +7,9 @@ namespace PelnoTra.Cells
         public TitleHeadingCell()
         {
             // The largest heading, in the primary colour, heading the whole form.
-            strValLabel.FontSize = 26;
-            strValLabel.FontAttributes = FontAttributes.Bold;
-            strValLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryColor");
+            titleLabel.FontSize = 26;
+            titleLabel.FontAttributes = FontAttributes.Bold;
+            titleLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryColor");
         }
     }
 }

@@ -201,8 +201,7 @@ namespace PelnoTra.Controls
         /// </summary>
         private void SetIfDiffText()
         {
-            var ok = ExtendedDoubleTryParse(Text, out var val);
-            if (!ok)
+            if (!ExtendedDoubleTryParse(Text, out var val))
             {
                 // Unparsable text is replaced only when there is a value to show. When Value is
                 // null, it is left alone.
@@ -258,7 +257,7 @@ namespace PelnoTra.Controls
             bool isValid = ExtendedDoubleTryParse(Text, out var val);
 
             int valuesAfterDecimalCount = 0;
-            string symbol = Convert.ToString(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+            string symbol = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             var decimalPoint = text.IndexOf(symbol, StringComparison.Ordinal);
             if (decimalPoint > -1)
             {

@@ -88,8 +88,7 @@ namespace PelnoTra.Controls
             if (DefaultDate != null)
             {
 
-                var date = DefaultDate.Value.Date;
-                return date.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
+                return DefaultDate.Value.Date.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
             }
             else
             {

@@ -23,7 +23,7 @@ namespace PelnoTra.Controls
     {
         private readonly Label label;
         private readonly Button addButton;
-        private readonly StackListLayout photoRecordDisplay;
+        private readonly StackListLayout fileRecordList;
 
         public static readonly BindableProperty CreatingUserCustomerProperty = BindableProperty.Create(
             "CreatingUserCustomer",
@@ -109,7 +109,7 @@ namespace PelnoTra.Controls
         /// </summary>
         private void UpdateFileRecords()
         {
-            photoRecordDisplay.ItemsSource = FileRecords;
+            fileRecordList.ItemsSource = FileRecords;
         }
 
         private void UpdateEditEnabled()
@@ -139,11 +139,11 @@ namespace PelnoTra.Controls
             // Each platform gets its own icon file name.
             if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
             {
-                addButton.Image = (FileImageSource)"ic_add.png";
+                addButton.Image = "ic_add.png";
             }
             else
             {
-                addButton.Image = (FileImageSource)"ic_add_black_24dp.png";
+                addButton.Image = "ic_add_black_24dp.png";
             }
 
 
@@ -153,7 +153,7 @@ namespace PelnoTra.Controls
                 Children = { label, addButton }
             };
 
-            photoRecordDisplay = new StackListLayout
+            fileRecordList = new StackListLayout
             {
                 ItemTemplate = new DataTemplate(() =>
                 {
@@ -179,7 +179,7 @@ namespace PelnoTra.Controls
 
             var container = new StackLayout
             {
-                Children = { TopHorizontalStackLayout, photoRecordDisplay }
+                Children = { TopHorizontalStackLayout, fileRecordList }
             };
 
             // Bound values may not be applied yet, so both updates run once here to give the

@@ -300,7 +300,7 @@ namespace PelnoTra.Controls
             NotchValue notch = null;
             if (newValue != null)
             {
-                notch = GetClosestNotch(OrderedNotches, Convert.ToDouble(newValue.Value));
+                notch = GetClosestNotch(OrderedNotches, newValue.Value);
             }
 
             SetSliderValue(notch);
