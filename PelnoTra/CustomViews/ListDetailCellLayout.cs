@@ -204,7 +204,7 @@ namespace PelnoTra.CustomViews
             // Ok now compute the stuff about the middle section in the
             // center of the height. The mid section is different because
             // this is where the height actually matters
-            double MidTopHeight2 = TopPlacement;
+            double MidY = TopPlacement;
 
             // First we determine if the mids are the same height as the cell, that is if they need to
             // be centered. So, we only do this if they aren't
@@ -214,22 +214,22 @@ namespace PelnoTra.CustomViews
                 // This adds a little bit of padding so that the spread occurs not just
                 // from the top but from the middle
                 double SpreadPadding = (CellHeight - MidsHeight) / 2;
-                MidTopHeight2 += SpreadPadding;
+                MidY += SpreadPadding;
             }
 
             if (MidTop.HasValue)
             {
-                MidTopRect = new Rectangle(new Point(MidX, MidTopHeight2), new Size(MidWidth, MidTop.Value.Request.Height));
-                MidTopHeight2 += MidTopHeight;
+                MidTopRect = new Rectangle(new Point(MidX, MidY), new Size(MidWidth, MidTop.Value.Request.Height));
+                MidY += MidTopHeight;
             }
 
             // Here we determine whether we actually use the gap
-            MidTopHeight2 += Gap;
+            MidY += Gap;
 
             if (MidBot.HasValue)
             {
-                MidBotRect = new Rectangle(new Point(MidX, MidTopHeight2), new Size(MidWidth, MidBot.Value.Request.Height));
-                MidTopHeight2 += MidBotHeight;
+                MidBotRect = new Rectangle(new Point(MidX, MidY), new Size(MidWidth, MidBot.Value.Request.Height));
+                MidY += MidBotHeight;
             }
 
 

@@ -29,9 +29,9 @@ namespace PelnoTra.Models
 
             foreach (var kvpold in prev)
             {
-                BaseAPIModel baseAPIModelPrev;
-                TryGetValue(kvpold.Key, out baseAPIModelPrev);
-                if (baseAPIModelPrev != null && kvpold.Value.JSONResponse != baseAPIModelPrev.JSONResponse)
+                BaseAPIModel baseAPIModelNew;
+                TryGetValue(kvpold.Key, out baseAPIModelNew);
+                if (baseAPIModelNew != null && kvpold.Value.JSONResponse != baseAPIModelNew.JSONResponse)
                 {
                     return true;
                 }

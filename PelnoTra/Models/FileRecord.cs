@@ -54,17 +54,17 @@ namespace PelnoTra.Models
                     if (File.Exists(this.URL))
                         return this.URL;
 
-                    DirectoryInfo di = new DirectoryInfo(this.URL);
-                    List<string> els = new List<string>();
+                    DirectoryInfo directoryInfo = new DirectoryInfo(this.URL);
+                    List<string> directoryNames = new List<string>();
 
-                    DirectoryInfo cdi = di;
+                    DirectoryInfo currentDirectory = directoryInfo;
 
-                    while (cdi != null && cdi.Name != di.Root.Name)
+                    while (currentDirectory != null && currentDirectory.Name != directoryInfo.Root.Name)
                     {
-                        els.Insert(0, cdi.Name);
-                        cdi = cdi.Parent;
+                        directoryNames.Insert(0, currentDirectory.Name);
+                        currentDirectory = currentDirectory.Parent;
 
-                        string path = Path.Combine (FileSystem.AppDataDirectory, string.Join("/", els.ToArray ()));
+                        string path = Path.Combine (FileSystem.AppDataDirectory, string.Join("/", directoryNames.ToArray ()));
 
                         if (File.Exists(path))
                             return path;
@@ -255,12 +255,10 @@ namespace PelnoTra.Models
         #region Converters
         public PhotoRecord GetAsPhotoRecord()
         {
-            PhotoRecord photoRecord = new PhotoRecord
+            return new PhotoRecord
             {
                 Source = this._url,
             };
-
-            return photoRecord;
         }
         #endregion
     }

@@ -719,15 +719,13 @@ namespace PelnoTra.Models
 
             // Each control is parsed separately from the same text. A missing, empty or malformed
             // section leaves only that control null, and the other controls still load.
-            FormatObject formObject = new FormatObject()
+            return new FormatObject()
             {
                 TextValue = strValue,
                 SelectControl = GetKeyValue<PickerFormatProperties>(strValue, "SelectControl"),
                 SliderControl = GetKeyValue<SliderFormatProperties>(strValue, "SliderControl"),
                 ChecklistControl = GetKeyValue<ChecklistControlFormatProperties>(strValue, "ChecklistControl")
             };
-
-            return formObject;
         }
 
         public override bool CanConvert(Type objectType)

@@ -527,7 +527,7 @@ namespace PelnoTra.Models
                     {
                         result.Add(menuItem.Name, new Command((async () => {
                             if (ParentViewModel?.Navigation != null)
-                            await DynamicListPageViewModel.NavigateTo(ParentViewModel.Navigation, null, (menuItem as MoreAction).URL);
+                            await DynamicListPageViewModel.NavigateTo(ParentViewModel.Navigation, null, menuItem.URL);
                         })));
                     }
                 }
