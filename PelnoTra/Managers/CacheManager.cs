@@ -47,9 +47,7 @@ namespace PelnoTra.Managers
             // The file lives in the cache directory, so the platform may clear it; callers must
             // treat a missing row as normal.
             string cacheDatabaseString = $"{path}/cacheDatabase.realm";
-            RealmConfiguration realmConfig = config.ConfigWithPath(cacheDatabaseString);
-
-            return realmConfig;
+            return config.ConfigWithPath(cacheDatabaseString);
         }
 
         /// <summary>
@@ -59,7 +57,7 @@ namespace PelnoTra.Managers
         public CacheManager()
         {
             // READ CACHE
-            Realm db = Realm.GetInstance(GetRealmConfig());
+            Realm.GetInstance(GetRealmConfig());
 
             // CREATE INBOX AND OUTBOX FOLDERS IF THEY DON'T EXIST
             string mainFilePath = FileSystem.AppDataDirectory;
@@ -92,29 +90,25 @@ namespace PelnoTra.Managers
                     // UpdateAllPageEntitiesCacheItemCachable stores only the flags.
                     if (string.IsNullOrWhiteSpace(allQueryResults.First().APIQueryResponse))
                     {
-                        APIQueryCache emptyResult = new APIQueryCache
+                        return new APIQueryCache
                             {error = ErrorHelper.GenerateError(ErrorType.DATA_NOT_CACHED)};
-                        return emptyResult;
                     }
                     else
                     {
                         // The returned object is the live Realm row, not a copy.
-                        APIQueryCache result = allQueryResults.First();
-                        return result;
+                        return allQueryResults.First();
                     }
                 }
                 else
                 {
-                    APIQueryCache emptyResult = new APIQueryCache
+                    return new APIQueryCache
                         { error = ErrorHelper.GenerateError(ErrorType.LOCAL_DATA_MISSING) };
-                    return emptyResult;
                 }
             }
             else
             {
-                APIQueryCache emptyResult = new APIQueryCache
+                return new APIQueryCache
                     { error = ErrorHelper.GenerateError(ErrorType.LOCAL_DATA_MISSING) };
-                return emptyResult;
             }
         }
 

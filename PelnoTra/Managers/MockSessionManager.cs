@@ -1415,8 +1415,6 @@ namespace PelnoTra.Managers
 
         public async Task<UniversalModel> GetAppVersion(string AppName, Version currentVersion = null) { 
             AppVersion appVersion = new AppVersion { ID = 0 };
-            AppVersion appVersion1 = new AppVersion { ID = 1 };
-            AppVersion appVersion2 = new AppVersion { ID = 2 };
             // Only the version with ID 0 is returned, whatever AppName and currentVersion are
             // passed.
             return new UniversalModel { AppVersion = appVersion };

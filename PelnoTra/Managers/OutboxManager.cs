@@ -49,7 +49,7 @@ namespace PelnoTra.Managers
         {
             if (user != null)
             {
-                return realmDatabase.All<OutboxModel>().Where(c => c.User_ID == App.SessionManager.CurrentUser.ID).Where(c => c.CurrentStage != 3).ToList();
+                return realmDatabase.All<OutboxModel>().Where(c => c.User_ID == App.SessionManager.CurrentUser.ID).Where(c => c.CurrentStage != (int)OutboxStage.FINISHED).ToList();
             }
             return new List<OutboxModel>();
         }
@@ -58,7 +58,7 @@ namespace PelnoTra.Managers
         {
             if (user != null)
             {
-                return realmDatabase.All<OutboxModel>().Where(c => c.User_ID == App.SessionManager.CurrentUser.ID).Where(c => c.CurrentStage == 3).ToList();
+                return realmDatabase.All<OutboxModel>().Where(c => c.User_ID == App.SessionManager.CurrentUser.ID).Where(c => c.CurrentStage == (int)OutboxStage.FINISHED).ToList();
             }
             return new List<OutboxModel>();
         }
@@ -102,7 +102,6 @@ namespace PelnoTra.Managers
 
         public async Task<bool> SyncModel(string modelToSyncID)
         {
-            bool returnValue = true;
             // Only one SyncModel call runs at a time across all instances, because the lock is
             // static; a second caller waits here, so the timer and a manual sync never upload the
             // same record twice.
@@ -117,7 +116,7 @@ namespace PelnoTra.Managers
 
                 // Stage 3 marks a record as fully sent; it returns false here, although no upload
                 // failed. A record deleted since the sync list was gathered returns false too.
-                if (model == null || model.CurrentStage == 3) { return false; } //Bail out if it's already synced
+                if (model == null || model.CurrentStage == (int)OutboxStage.FINISHED) { return false; } //Bail out if it's already synced
 
 
 
@@ -131,7 +130,7 @@ namespace PelnoTra.Managers
                         // server, 1 uploads photos, 2 submits the response, and 3 means done. Each
                         // stage is stored before the next starts, so a failed run resumes at the
                         // stage it reached.
-                        if (model.CurrentStage == 0)
+                        if (model.CurrentStage == (int)OutboxStage.NOT_STARTED)
                         {
                             // The flag is written into the stored copy at the end of stage 0, so a
                             // record that failed here still holds the unflagged copy.
@@ -150,15 +149,15 @@ namespace PelnoTra.Managers
                                 // The server ID is copied onto the response and each data row
                                 // before the form is stored again, because the photo and submit
                                 // stages send these IDs instead of creating a new response.
-                                form.FormResponse.ID = (int)response.FormResponseID;
+                                form.FormResponse.ID = response.FormResponseID;
                                 foreach (FormResponseData data in form.FormResponse.ResponseData)
                                 {
-                                    data.FormResponseID = (int)response.FormResponseID;
+                                    data.FormResponseID = response.FormResponseID;
                                 }
                                 model.Realm.Write(() =>
                                 {
                                     model.OutboxObject = JsonConvert.SerializeObject(form);
-                                    model.CurrentStage = 1;
+                                    model.CurrentStage = (int)OutboxStage.FORM_RESPONSE_DATA;
                                 });
                             }
                             MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -171,7 +170,7 @@ namespace PelnoTra.Managers
                         }
 
                         // Upload photos
-                        if (model.CurrentStage == 1)
+                        if (model.CurrentStage == (int)OutboxStage.FORM_RESPONSE_DATA)
                         {
                             // Only photos that are local, not yet sent and not marked for delete
                             // are uploaded; each success is saved at once, so a retry skips photos
@@ -224,13 +223,13 @@ namespace PelnoTra.Managers
                             { //We've synced everything, and we're ready for submission
                                 model.Realm.Write(() =>
                                 {
-                                    model.CurrentStage = 2;
+                                    model.CurrentStage = (int)OutboxStage.PHOTOS;
                                 });
                             }
                         }
 
 
-                        if (model.CurrentStage == 2)
+                        if (model.CurrentStage == (int)OutboxStage.PHOTOS)
                         {
                             // The cast assumes stage 0 has stored a server ID, since only a
                             // success there leads to stage 1.
@@ -250,7 +249,7 @@ namespace PelnoTra.Managers
                                 model.Realm.Write(() =>
                                 {
                                     model.OutboxObject = JsonConvert.SerializeObject(form);
-                                    model.CurrentStage = 3;
+                                    model.CurrentStage = (int)OutboxStage.FINISHED;
                                     // DateSubmitted uses local time while DateAdded uses UTC.
                                     model.DateSubmitted = DateTime.Now;
                                 });
@@ -321,11 +320,11 @@ namespace PelnoTra.Managers
                             // and the whole log is sent again next time, with the stored file IDs.
                             if (response != null && response.Error == null && response.ServiceLogID != 0)
                             { // successful, we need to store the data.
-                                serviceLog.ID = (int)response.ServiceLogID;
+                                serviceLog.ID = response.ServiceLogID;
                                 model.Realm.Write(() =>
                                 {
                                     model.OutboxObject = JsonConvert.SerializeObject(serviceLog);
-                                    model.CurrentStage = 3;
+                                    model.CurrentStage = (int)OutboxStage.FINISHED;
                                 });
                             }
                             MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -385,11 +384,11 @@ namespace PelnoTra.Managers
                             // is sent again on the next run.
                             if (response != null && response.Error == null && response.TaskID != 0)
                             { // successful, we need to store the data.
-                                taskModel.ID = (int)response.TaskID;
+                                taskModel.ID = response.TaskID;
                                 model.Realm.Write(() =>
                                 {
                                     model.OutboxObject = JsonConvert.SerializeObject(taskModel);
-                                    model.CurrentStage = 3;
+                                    model.CurrentStage = (int)OutboxStage.FINISHED;
                                 });
                             }
                             MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -410,7 +409,7 @@ namespace PelnoTra.Managers
                     var formResponse = model.LoadedObject as FormResponse;
                     if (formResponse != null)
                     {
-                        if (model.CurrentStage == 0)
+                        if (model.CurrentStage == (int)OutboxStage.NOT_STARTED)
                         {
                             formResponse.IsUploading = true;
                             var response = await App.SessionManager.PutFormResponse(formResponse, model.ID);
@@ -422,15 +421,15 @@ namespace PelnoTra.Managers
                             });
                             if (response != null && response.Error == null && response.FormResponseID != 0)
                             { // successful, we need to store the data.
-                                formResponse.ID = (int)response.FormResponseID;
+                                formResponse.ID = response.FormResponseID;
                                 foreach (FormResponseData data in formResponse.ResponseData)
                                 {
-                                    data.FormResponseID = (int)response.FormResponseID;
+                                    data.FormResponseID = response.FormResponseID;
                                 }
                                 model.Realm.Write(() =>
                                 {
                                     model.OutboxObject = JsonConvert.SerializeObject(formResponse);
-                                    model.CurrentStage = 1;
+                                    model.CurrentStage = (int)OutboxStage.FORM_RESPONSE_DATA;
                                 });
                             }
                             MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -441,7 +440,7 @@ namespace PelnoTra.Managers
                         }
 
                         // Upload photos
-                        if (model.CurrentStage == 1)
+                        if (model.CurrentStage == (int)OutboxStage.FORM_RESPONSE_DATA)
                         {
                             // Unlike the Form flow, there is no null check on data rows here, so a
                             // null row would throw inside the locked section; the finally block
@@ -483,13 +482,13 @@ namespace PelnoTra.Managers
                             { //We've synced everything, and we're ready for submission
                                 model.Realm.Write(() =>
                                 {
-                                    model.CurrentStage = 2;
+                                    model.CurrentStage = (int)OutboxStage.PHOTOS;
                                 });
                             }
                         }
 
 
-                        if (model.CurrentStage == 2)
+                        if (model.CurrentStage == (int)OutboxStage.PHOTOS)
                         {
                             var response = await App.SessionManager.SubmitSavedCheckFormResponse((int)formResponse.ID, model.ID);
                             //While we have done the local database write, the code execution doesn't resume on the same thread, so we need to re-grab the realm instance
@@ -505,7 +504,7 @@ namespace PelnoTra.Managers
                                 model.Realm.Write(() =>
                                 {
                                     model.OutboxObject = JsonConvert.SerializeObject(formResponse);
-                                    model.CurrentStage = 3;
+                                    model.CurrentStage = (int)OutboxStage.FINISHED;
                                     model.DateSubmitted = DateTime.Now;
                                 });
                             }
@@ -538,7 +537,7 @@ namespace PelnoTra.Managers
                             model.Realm.Write(() =>
                             {
                                 model.OutboxObject = JsonConvert.SerializeObject(equipmentNote);
-                                model.CurrentStage = 3;
+                                model.CurrentStage = (int)OutboxStage.FINISHED;
                             });
                         }
                         MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -566,7 +565,7 @@ namespace PelnoTra.Managers
                             model.Realm.Write(() =>
                             {
                                 model.OutboxObject = JsonConvert.SerializeObject(equipmentTag);
-                                model.CurrentStage = 3;
+                                model.CurrentStage = (int)OutboxStage.FINISHED;
                             });
                         }
                         MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -600,7 +599,7 @@ namespace PelnoTra.Managers
                             model.Realm.Write(() =>
                             {
                                 model.OutboxObject = JsonConvert.SerializeObject(equipment);
-                                model.CurrentStage = 3;
+                                model.CurrentStage = (int)OutboxStage.FINISHED;
                             });
                         }
                         MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -659,7 +658,7 @@ namespace PelnoTra.Managers
                                 model.Realm.Write(() =>
                                 {
                                     model.OutboxObject = JsonConvert.SerializeObject(resourceModel);
-                                    model.CurrentStage = 3;
+                                    model.CurrentStage = (int)OutboxStage.FINISHED;
                                 });
                             }
                             MessagingCenter.Send<OutboxManager>(this, "OutboxChanged");
@@ -684,7 +683,7 @@ namespace PelnoTra.Managers
             
             // Every failure returns false early, so reaching this line means no failure was seen
             // in this run.
-            return returnValue;
+            return true;
         }
 
 
@@ -770,9 +769,9 @@ namespace PelnoTra.Managers
 
             // Only IDs are collected here, because SyncModel reloads each record by ID on its own
             // thread after every await.
-            List<string> models = outboxManager.GetOutgoingModels(App.SessionManager.CurrentUser).Select(m => m.ID).ToList();
+            List<string> modelIDs = outboxManager.GetOutgoingModels(App.SessionManager.CurrentUser).Select(m => m.ID).ToList();
 
-            foreach (String modelID in models)
+            foreach (String modelID in modelIDs)
             {
                 // The result is ignored; a failed record stays unsent and the next run retries it
                 // while the others still go out.

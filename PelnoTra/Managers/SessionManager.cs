@@ -534,12 +534,12 @@ namespace PelnoTra.Managers
                     if (autoRetry && errToReattempt.Contains(responseError.ID))
                     {
                         //Should refresh token.
-                        var task = await RefreshToken();
+                        var refreshResult = await RefreshToken();
                         // Error is null both after a real renewal and when another caller had
                         // already renewed. Either way the retry picks up the current Token from
                         // the client's default headers. The retry reuses the same cancellation
                         // source, so both attempts share one 30 second budget.
-                        if (task.Error == null)
+                        if (refreshResult.Error == null)
                         {
                             //Token was refreshed.
                             HttpRequestMessage retryRequestMessage = new HttpRequestMessage(HttpMethod.Post, new Uri(httpClient.BaseAddress + url))
@@ -557,7 +557,7 @@ namespace PelnoTra.Managers
                         {
                             // The renewal error's ID and description are kept inside
                             // TOKEN_REFRESH_FAILED.
-                            string refreshTokenInfo = string.Format("ID: {0}, Description: {1}", (int)task.Error.ID, task.Error.Description);
+                            string refreshTokenInfo = string.Format("ID: {0}, Description: {1}", (int)refreshResult.Error.ID, refreshResult.Error.Description);
                             return new StringResponse() { Response = ErrorHelper.GenerateError(ErrorType.TOKEN_REFRESH_FAILED, refreshTokenInfo).ToString(), };
                         }
                     }
@@ -650,8 +650,7 @@ namespace PelnoTra.Managers
             {
                 return ErrorHelper.GenerateError(ErrorType.SERVER_RESPONSE_INVALID).ToString();
             }
-            string jsonString = await responseMessage.Content.ReadAsStringAsync();
-            return jsonString;
+            return await responseMessage.Content.ReadAsStringAsync();
         }
 
         /// <summary>
@@ -742,8 +741,8 @@ namespace PelnoTra.Managers
                 // typed name and the server's name, and it is exact and case-sensitive. On any
                 // difference, every stored credential is removed before the new pair is saved.
                 CurrentUser = newUser;
-                string oldUsername = GetUsername();
-                if (username == oldUsername)
+                string serverUsername = GetUsername();
+                if (username == serverUsername)
                 {
                     await ChangePasswordCredential(password);
                 }
@@ -1486,9 +1485,9 @@ namespace PelnoTra.Managers
             string APIScript = PutFileAPIString(fileRecord);
             // FullURL is opened as a local file path. If the file is missing, File.Open throws
             // here, outside PostAsync's error handling, so the exception reaches the caller.
-            using (FileStream photo = File.Open(fileRecord.FullURL, FileMode.Open))
+            using (FileStream fileStream = File.Open(fileRecord.FullURL, FileMode.Open))
             {
-                ProgressableStreamContent content = new ProgressableStreamContent(photo);
+                ProgressableStreamContent content = new ProgressableStreamContent(fileStream);
 
                 // The part is sent under the form name "file" with the record's file name.
                 content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "file", FileName = fileRecord.Filename };
@@ -1738,13 +1737,13 @@ namespace PelnoTra.Managers
                 // The form is rebuilt with this page's customer and equipment before its URL is
                 // built.
                 state.Form = new Form(state.Form, state.UserCustomer, state.Equipment);
-                string aURL = GetFormElementsAPIString(state.Form.FormResponse);
+                string formElementsURL = GetFormElementsAPIString(state.Form.FormResponse);
                 // The form URL is marked as visited before its fetch, so the same form reached
                 // from another page is not requested again. These URLs also count toward
                 // CacheUpdateItemsDownloaded.
-                if (!(visitedURLs.ContainsKey(aURL)))
+                if (!(visitedURLs.ContainsKey(formElementsURL)))
                 {
-                    visitedURLs[aURL] = true;
+                    visitedURLs[formElementsURL] = true;
                     // Unwrap makes the crawl wait until the form elements have arrived and their
                     // images are queued.
                     await GetAllFormElementsAsync(state.Form.FormResponse).ContinueWith(async (task) => {
@@ -1856,8 +1855,8 @@ namespace PelnoTra.Managers
 
                                 // This is the fraction copied so far. For example, Position 16384
                                 // of Length 65536 gives 0.25.
-                                var current_duration = contentStream.Position * 1.0 / contentStream.Length;
-                                fileRecordDownloads.AddOrUpdate(fileRecord.URLHash, current_duration, (key, oldValue) => current_duration);
+                                var downloadedFraction = contentStream.Position * 1.0 / contentStream.Length;
+                                fileRecordDownloads.AddOrUpdate(fileRecord.URLHash, downloadedFraction, (key, oldValue) => downloadedFraction);
                                 MessagingCenter.Send(fileRecord, "DownloadProgressChanged");
                             }
                         }
