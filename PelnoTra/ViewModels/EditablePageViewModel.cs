@@ -309,12 +309,12 @@ namespace PelnoTra.ViewModels
                 {
                     // A lookup can wait up to 30 seconds, plus any time spent queued behind the
                     // lock.
-                    var aloc = await Xamarin.Essentials.Geolocation.GetLocationAsync(
+                    var location = await Xamarin.Essentials.Geolocation.GetLocationAsync(
                         new Xamarin.Essentials.GeolocationRequest(Xamarin.Essentials.GeolocationAccuracy.Medium) { Timeout = new TimeSpan(0, 0, 30) });
 
                     // A null result leaves the previous location in place rather than clearing it.
-                    if (aloc != null)
-                        positionTracked.SetLocation(aloc);
+                    if (location != null)
+                        positionTracked.SetLocation(location);
                 }
                 catch (Exception)
                 {

@@ -90,8 +90,7 @@ namespace PelnoTra.ViewModels
                     return null;
                 // The current selection is passed by ID and MajorName, so it can appear in the
                 // list even when it is missing from the options.
-                var result = NotchValue.GetListWithDefault(equipment.AllEquipmentStates, equipment.EquipmentState?.ID, equipment.EquipmentState?.MajorName);
-                return result;
+                return NotchValue.GetListWithDefault(equipment.AllEquipmentStates, equipment.EquipmentState?.ID, equipment.EquipmentState?.MajorName);
             }
         }
         public List<NotchValue> SiteNotches
@@ -101,8 +100,7 @@ namespace PelnoTra.ViewModels
                 var equipment = EditableModel;
                 if (equipment == null)
                     return null;
-                var result = NotchValue.GetListWithDefault(equipment.AllEquipmentSites, equipment.EquipmentSite?.ID, equipment.EquipmentSite?.MajorName);
-                return result;
+                return NotchValue.GetListWithDefault(equipment.AllEquipmentSites, equipment.EquipmentSite?.ID, equipment.EquipmentSite?.MajorName);
             }
         }
         public List<NotchValue> OperatorNotches
@@ -112,8 +110,7 @@ namespace PelnoTra.ViewModels
                 var equipment = EditableModel;
                 if (equipment == null)
                     return null;
-                var result = NotchValue.GetListWithDefault(equipment.AllEquipmentOperators, equipment.EquipmentOperator?.ID, equipment.EquipmentOperator?.MajorName);
-                return result;
+                return NotchValue.GetListWithDefault(equipment.AllEquipmentOperators, equipment.EquipmentOperator?.ID, equipment.EquipmentOperator?.MajorName);
             }
         }
         public List<NotchValue> ParentEquipmentNotches
@@ -123,8 +120,7 @@ namespace PelnoTra.ViewModels
                 var equipment = EditableModel;
                 if (equipment == null)
                     return null;
-                var result = NotchValue.GetListWithDefault(equipment.AllParentEquipment, equipment.ParentEquipment?.ID, equipment.ParentEquipment?.MajorName);
-                return result;
+                return NotchValue.GetListWithDefault(equipment.AllParentEquipment, equipment.ParentEquipment?.ID, equipment.ParentEquipment?.MajorName);
             }
         }
         public List<NotchValue> AssociationGenusNotches
@@ -134,8 +130,7 @@ namespace PelnoTra.ViewModels
                 var equipment = EditableModel;
                 if (equipment == null)
                     return null;
-                var result = NotchValue.GetListWithDefault(equipment.AllEquipmentAssociationGenus, equipment.AssociationGenusID, equipment.AssociationGenus);
-                return result;
+                return NotchValue.GetListWithDefault(equipment.AllEquipmentAssociationGenus, equipment.AssociationGenusID, equipment.AssociationGenus);
             }
         }
 

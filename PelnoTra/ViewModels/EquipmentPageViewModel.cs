@@ -151,23 +151,21 @@ namespace PelnoTra.ViewModels
 
         protected async Task<Models.BaseAPIModelDict> GetValueAsync()
         {
-            var valueDict = new BaseAPIModelDict();
-            return valueDict;
+            return new BaseAPIModelDict();
         }
 
         protected Models.BaseAPIModelDict GetValue()
         {
-            var valueDict = new Models.BaseAPIModelDict();
-            return valueDict;
+            return new Models.BaseAPIModelDict();
         }
 
         protected bool UpdateValue(BaseAPIModelDict newModel)
         {
-            BaseAPIModel ambiguous;
-            newModel.TryGetValue(ValueKey, out ambiguous);
+            BaseAPIModel model;
+            newModel.TryGetValue(ValueKey, out model);
             // A refresh is only accepted when the "Value" entry is a UniversalModel. A missing key
             // leaves the value null, and that counts as a failed update.
-            if (!(ambiguous is UniversalModel)) return false;
+            if (!(model is UniversalModel)) return false;
             return true;
         }
     }

@@ -140,21 +140,19 @@ namespace PelnoTra.ViewModels
 
         protected async Task<Models.BaseAPIModelDict> GetValueAsync()
         {
-            var valueDict = new BaseAPIModelDict();
-            return valueDict;
+            return new BaseAPIModelDict();
         }
 
         protected Models.BaseAPIModelDict GetValue()
         {
-            var valueDict = new Models.BaseAPIModelDict();
-            return valueDict;
+            return new Models.BaseAPIModelDict();
         }
 
         protected bool UpdateValue(BaseAPIModelDict newModel)
         {
-            BaseAPIModel ambiguous;
-            newModel.TryGetValue(ValueKey, out ambiguous);
-            if (!(ambiguous is UniversalModel)) return false;
+            BaseAPIModel model;
+            newModel.TryGetValue(ValueKey, out model);
+            if (!(model is UniversalModel)) return false;
             return true;
         }
 

@@ -94,23 +94,21 @@ namespace PelnoTra.ViewModels
         }
         protected async Task<Models.BaseAPIModelDict> GetValueAsync()
         {
-            var valueDict = new BaseAPIModelDict();
-            return valueDict;
+            return new BaseAPIModelDict();
         }
 
         protected Models.BaseAPIModelDict GetValue()
         {
-            var valueDict = new Models.BaseAPIModelDict();
-            return valueDict;
+            return new Models.BaseAPIModelDict();
         }
 
         protected bool UpdateValue(BaseAPIModelDict newModel)
         {
-            BaseAPIModel ambiguous;
-            newModel.TryGetValue(AllEquipmentKey, out ambiguous);
+            BaseAPIModel model;
+            newModel.TryGetValue(AllEquipmentKey, out model);
             // Anything other than a UniversalModel under the key, including a missing entry, is
             // reported as a failed update.
-            if (!(ambiguous is UniversalModel)) return false;
+            if (!(model is UniversalModel)) return false;
             return true;
         }
     }

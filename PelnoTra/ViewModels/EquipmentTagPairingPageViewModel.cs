@@ -237,9 +237,9 @@ namespace PelnoTra.ViewModels
 
         protected bool UpdateValue(BaseAPIModelDict newModel)
         {
-            BaseAPIModel ambiguous;
-            newModel.TryGetValue(AllEquipmentKey, out ambiguous);
-            var newList = ambiguous as UniversalModel;
+            BaseAPIModel model;
+            newModel.TryGetValue(AllEquipmentKey, out model);
+            var newList = model as UniversalModel;
             if(newList == null) return false;
             // Assigning AllItems raises notifications that refresh the selection and filtered
             // bindings through OnPropertyChanged.

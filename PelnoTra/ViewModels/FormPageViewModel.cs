@@ -200,16 +200,16 @@ namespace PelnoTra.ViewModels
 
 				signaturePageViewModel.SignatureChanged += (sender, e) =>
 				{
-					string photoMediaHash = signaturePageViewModel.photoRecord.Source;
-					bool newMediaFilePath = false;
+					string signatureSource = signaturePageViewModel.photoRecord.Source;
+					bool signatureListed = false;
 					// Every record whose Source differs from the new signature is flagged for
 					// deletion rather than removed, so only the current signature survives. When
-					// the new hash is null, all existing records are flagged.
+					// the new source is null, all existing records are flagged.
 					foreach (PhotoRecord photoRecord in ResponseData.MediaFilePaths)
 					{
-						if (photoMediaHash != null && photoRecord.Source == photoMediaHash)
+						if (signatureSource != null && photoRecord.Source == signatureSource)
 						{
-							newMediaFilePath = true;
+							signatureListed = true;
 						}
 						else
 						{
@@ -219,15 +219,15 @@ namespace PelnoTra.ViewModels
 
 					// A matching record already in the list is reused; a new one is added only
 					// when the signature is new and not null.
-					if (photoMediaHash != null && !newMediaFilePath)
+					if (signatureSource != null && !signatureListed)
 					{
-						ResponseData.MediaFilePaths.Add(new PhotoRecord() { Source = photoMediaHash });
+						ResponseData.MediaFilePaths.Add(new PhotoRecord() { Source = signatureSource });
 					}
 					ResponseData.ResponseDatestamp = DateTime.Now;
 
 					// Adding and then removing a record makes the collection raise change
 					// notifications, so views bound to MediaFilePaths redraw even when the
-					// signature hash matched an existing record. The record is marked Delete in
+					// signature matched an existing record. The record is marked Delete in
 					// case the add is observed before the remove.
 					var newRecord = new PhotoRecord() { Delete = true };// Temporary placeholder so that UI updates
 					ResponseData.MediaFilePaths.Add(newRecord);
@@ -433,8 +433,8 @@ namespace PelnoTra.ViewModels
 				// This method is async void, so exceptions here are not observed by the caller.
 				// The pop is only dispatched to the main thread and may finish after the action
 				// handler has been disposed.
-				bool cancel = await UserDialogs.Instance.ConfirmAsync($"Unsaved changes will be lost", "Discard changes?", "Discard", "Cancel");
-				if (cancel == true)
+				bool discard = await UserDialogs.Instance.ConfirmAsync($"Unsaved changes will be lost", "Discard changes?", "Discard", "Cancel");
+				if (discard == true)
 				{
 					MainThread.BeginInvokeOnMainThread(async () =>
 					{

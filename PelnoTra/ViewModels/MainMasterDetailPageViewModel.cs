@@ -45,8 +45,7 @@ namespace PelnoTra.ViewModels
                         // one.
                         await Task.Run(async () =>
                         {
-                            var vm = GetHome();
-                            await NavigateTo(vm);
+                            await NavigateTo(GetHome());
                         });
                     });
                 }
@@ -68,9 +67,9 @@ namespace PelnoTra.ViewModels
                             // NavigationPage, so pushes from that screen stay inside this detail
                             // stack.
                             var page = new ManageCustomersPage();
-                            var contentPage = new NavigationPage(page);
-                            page.BindingContext = new ManageCustomersPageViewModel(contentPage.Navigation);
-                            await NavigateTo(contentPage);
+                            var navigationPage = new NavigationPage(page);
+                            page.BindingContext = new ManageCustomersPageViewModel(navigationPage.Navigation);
+                            await NavigateTo(navigationPage);
                         });
                     });
                 }
@@ -89,9 +88,9 @@ namespace PelnoTra.ViewModels
                         await Task.Run(async () =>
                         {
                             var page = new ChangePasswordPage();
-                            var contentPage = new NavigationPage(page);
-                            page.BindingContext = new ChangePasswordPageViewModel(contentPage.Navigation);
-                            await NavigateTo(contentPage);
+                            var navigationPage = new NavigationPage(page);
+                            page.BindingContext = new ChangePasswordPageViewModel(navigationPage.Navigation);
+                            await NavigateTo(navigationPage);
                         });
                     });
                 }
@@ -110,9 +109,9 @@ namespace PelnoTra.ViewModels
                         await Task.Run(async () =>
                         {
                             var page = new OutboxPage();
-                            var contentPage = new NavigationPage(page);
-                            page.BindingContext = new OutboxPageViewModel(contentPage.Navigation);
-                            await NavigateTo(contentPage);
+                            var navigationPage = new NavigationPage(page);
+                            page.BindingContext = new OutboxPageViewModel(navigationPage.Navigation);
+                            await NavigateTo(navigationPage);
                         });
                     });
                 }
@@ -131,9 +130,9 @@ namespace PelnoTra.ViewModels
                         await Task.Run(async () =>
                         {
                             var page = new SettingsPage();
-                            var contentPage = new NavigationPage(page);
-                            page.BindingContext = new SettingsPageViewModel(contentPage.Navigation);
-                            await NavigateTo(contentPage);
+                            var navigationPage = new NavigationPage(page);
+                            page.BindingContext = new SettingsPageViewModel(navigationPage.Navigation);
+                            await NavigateTo(navigationPage);
                         });
                     });
                 }
@@ -438,18 +437,18 @@ namespace PelnoTra.ViewModels
         }
         protected async Task<BaseAPIModelDict> GetValueAsync()
         {
-            var UserCustomers = await App.SessionManager.GetAllUserCustomersAsync();
+            var userCustomersModel = await App.SessionManager.GetAllUserCustomersAsync();
             return new BaseAPIModelDict()
             {
-                { UserCustomersKey, UserCustomers },
+                { UserCustomersKey, userCustomersModel },
             };
         }
         protected BaseAPIModelDict GetValue()
         {
-            var UserCustomers = App.SessionManager.GetAllUserCustomers();
+            var userCustomersModel = App.SessionManager.GetAllUserCustomers();
             return new BaseAPIModelDict()
             {
-                { UserCustomersKey, UserCustomers },
+                { UserCustomersKey, userCustomersModel },
             };
         }
         /// <summary>

@@ -105,18 +105,18 @@ namespace PelnoTra.ViewModels
 
         protected async Task<BaseAPIModelDict> GetValueAsync()
         {
-            var PotentialCustomers = await App.SessionManager.GetAllPotentialCustomersAsync();
+            var potentialCustomersModel = await App.SessionManager.GetAllPotentialCustomersAsync();
             return new BaseAPIModelDict()
             {
-                { PotentialCustomersKey, PotentialCustomers },
+                { PotentialCustomersKey, potentialCustomersModel },
             };
         }
         protected BaseAPIModelDict GetValue()
         {
-            var PotentialCustomers = App.SessionManager.GetAllPotentialCustomers();
+            var potentialCustomersModel = App.SessionManager.GetAllPotentialCustomers();
             return new BaseAPIModelDict()
             {
-                { PotentialCustomersKey, PotentialCustomers },
+                { PotentialCustomersKey, potentialCustomersModel },
             };
         }
         //Called after a refreshes value is changed

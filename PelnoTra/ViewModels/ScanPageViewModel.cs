@@ -104,11 +104,7 @@ namespace PelnoTra.ViewModels
 
                 using (new IsActionHandler(this))
                 {
-                    string scanPageURL = null;
-                    if (String.IsNullOrWhiteSpace(scanPageURL))
-                    {
-                        scanPageURL = NavigationState?.URL;
-                    }
+                    string scanPageURL = NavigationState?.URL;
 
                     if (String.IsNullOrWhiteSpace(scanPageURL))
                     {

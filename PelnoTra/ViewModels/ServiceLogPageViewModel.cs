@@ -54,15 +54,15 @@ namespace PelnoTra.ViewModels
         {
             get
             {
-                var r = UserCustomer?.TaskGenus;
-                if (string.IsNullOrWhiteSpace(r))
-                    r = "Service log";
+                var genus = UserCustomer?.TaskGenus;
+                if (string.IsNullOrWhiteSpace(genus))
+                    genus = "Service log";
 
                 if (ShowSubmitButton)
-                    return $"Create {r.ToLower()}";
+                    return $"Create {genus.ToLower()}";
                 if (ShowSaveButton)
-                    return $"Edit {r.ToLower()}";
-                return r;
+                    return $"Edit {genus.ToLower()}";
+                return genus;
             }
         }
         #endregion
@@ -109,13 +109,13 @@ namespace PelnoTra.ViewModels
         {
             get
             {
-                var l = new List<NotchValue>();
+                var notchValueList = new List<NotchValue>();
                 if (CustomerUsersList != null)
-                    foreach (var u in CustomerUsersList)
-                        l.Add( new NotchValue() { IntValue = u.userID, DisplayValue = u.Name });
+                    foreach (var userCustomer in CustomerUsersList)
+                        notchValueList.Add( new NotchValue() { IntValue = userCustomer.userID, DisplayValue = userCustomer.Name });
 
                 if (EditableModel is ServiceLog m)
-                    return NotchValue.GetListWithDefault( l,
+                    return NotchValue.GetListWithDefault( notchValueList,
                             m.BodyUserValue, m.BodyUserName);
                 else return null;
             }
@@ -312,11 +312,11 @@ namespace PelnoTra.ViewModels
             {
                 if (EditableModel is ServiceLog m)
                 {
-                    foreach (var rs in m.AllReadings)
+                    foreach (var reading in m.AllReadings)
                     {
-                        if (rs == null)
+                        if (reading == null)
                             return true;
-                        if (rs.HasValue)
+                        if (reading.HasValue)
                             return true;
                     }
 
@@ -433,8 +433,8 @@ namespace PelnoTra.ViewModels
         {
             if (EditableModel is ServiceLog m)
             {
-                UniversalModel uM = await App.SessionManager.DeleteServiceLog(m);
-                return uM != null ? uM.Error : ErrorHelper.GenerateError( ErrorType.UNKNOWN, null);
+                UniversalModel response = await App.SessionManager.DeleteServiceLog(m);
+                return response != null ? response.Error : ErrorHelper.GenerateError( ErrorType.UNKNOWN, null);
             }
             return ErrorHelper.GenerateError( ErrorType.UNKNOWN, null);
         }
@@ -478,12 +478,12 @@ namespace PelnoTra.ViewModels
             {
                 if (serviceLog.ServiceLogTypeID.HasValue && serviceLog.CustomerID.HasValue && serviceLog.EquipmentID.HasValue)
                 {
-                    UniversalModel e = await App.SessionManager.GetServiceLogTypeAsync( serviceLog.ServiceLogTypeID.Value);
-                    valueDict.Add( ServiceLogTypeKey, e);
+                    UniversalModel serviceLogTypeModel = await App.SessionManager.GetServiceLogTypeAsync( serviceLog.ServiceLogTypeID.Value);
+                    valueDict.Add( ServiceLogTypeKey, serviceLogTypeModel);
                     
-                    UniversalModel m = await App.SessionManager.GetEmptyServiceLogAsync( serviceLog.ServiceLogTypeID.Value,
+                    UniversalModel emptyServiceLogModel = await App.SessionManager.GetEmptyServiceLogAsync( serviceLog.ServiceLogTypeID.Value,
                             serviceLog.CustomerID.Value, serviceLog.EditingUserCustomer.ID.Value, serviceLog.EquipmentID.Value);
-                    valueDict.Add( EmptyServiceLogKey, m);
+                    valueDict.Add( EmptyServiceLogKey, emptyServiceLogModel);
                 }
             }
             
@@ -501,12 +501,12 @@ namespace PelnoTra.ViewModels
             {
                 if (serviceLog.ServiceLogTypeID.HasValue && serviceLog.CustomerID.HasValue && serviceLog.EquipmentID.HasValue)
                 {
-                    UniversalModel e = App.SessionManager.GetServiceLogType( serviceLog.ServiceLogTypeID.Value);
-                    valueDict.Add( ServiceLogTypeKey, e);
+                    UniversalModel serviceLogTypeModel = App.SessionManager.GetServiceLogType( serviceLog.ServiceLogTypeID.Value);
+                    valueDict.Add( ServiceLogTypeKey, serviceLogTypeModel);
 
-                    UniversalModel m = App.SessionManager.GetEmptyServiceLog( serviceLog.ServiceLogTypeID.Value,
+                    UniversalModel emptyServiceLogModel = App.SessionManager.GetEmptyServiceLog( serviceLog.ServiceLogTypeID.Value,
                             serviceLog.CustomerID.Value, serviceLog.EditingUserCustomer.ID.Value, serviceLog.EquipmentID.Value);
-                    valueDict.Add( EmptyServiceLogKey, m);
+                    valueDict.Add( EmptyServiceLogKey, emptyServiceLogModel);
                 }
             }
 
@@ -518,16 +518,16 @@ namespace PelnoTra.ViewModels
         /// </summary>
         protected bool UpdateServiceLogTypeValue(BaseAPIModelDict newModel)
         {
-            newModel.TryGetValue( EmptyServiceLogKey, out BaseAPIModel m);
-            if (!(m is UniversalModel eSL))
+            newModel.TryGetValue( EmptyServiceLogKey, out BaseAPIModel value);
+            if (!(value is UniversalModel emptyServiceLogModel))
                 return false;
 
             if (EditableModel is ServiceLog serviceLog)
             {
                 // A template without a ServiceLog leaves the edited log untouched yet still
                 // reports success.
-                if (eSL.ServiceLog != null)
-                    serviceLog.Update( eSL.ServiceLog);
+                if (emptyServiceLogModel.ServiceLog != null)
+                    serviceLog.Update( emptyServiceLogModel.ServiceLog);
             }
             // Updating the log in place may change its subtypes, so the subtype list is
             // re-announced explicitly.
@@ -545,8 +545,8 @@ namespace PelnoTra.ViewModels
 
             if (EditableModel.CustomerID.HasValue)
             {
-                UniversalModel m = await App.SessionManager.GetAllCustomerUsersListAsync( EditableModel.CustomerID.Value);
-                valueDict.Add( CustomerUsersListValueKey, m);
+                UniversalModel customerUsersModel = await App.SessionManager.GetAllCustomerUsersListAsync( EditableModel.CustomerID.Value);
+                valueDict.Add( CustomerUsersListValueKey, customerUsersModel);
             }
 
             return valueDict;
@@ -560,8 +560,8 @@ namespace PelnoTra.ViewModels
 
             if (EditableModel.CustomerID.HasValue)
             {
-                UniversalModel m = App.SessionManager.GetAllCustomerUsersList( EditableModel.CustomerID.Value);
-                valueDict.Add( CustomerUsersListValueKey, m);
+                UniversalModel customerUsersModel = App.SessionManager.GetAllCustomerUsersList( EditableModel.CustomerID.Value);
+                valueDict.Add( CustomerUsersListValueKey, customerUsersModel);
             }
 
             return valueDict;
@@ -572,11 +572,11 @@ namespace PelnoTra.ViewModels
         /// </summary>
         protected bool UpdateCustomerUsersListValue(BaseAPIModelDict newModel)
         {
-            newModel.TryGetValue( CustomerUsersListValueKey, out BaseAPIModel m);
-            if (!(m is UniversalModel customerUsersList))
+            newModel.TryGetValue( CustomerUsersListValueKey, out BaseAPIModel value);
+            if (!(value is UniversalModel customerUsersModel))
                 return false;
 
-            CustomerUsersList = customerUsersList.AllCustomerUsers;
+            CustomerUsersList = customerUsersModel.AllCustomerUsers;
             return true;
         }
     }

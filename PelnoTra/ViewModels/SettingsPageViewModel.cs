@@ -319,8 +319,8 @@ namespace PelnoTra.ViewModels
                     {
                         diff = DateTimeOffset.Now - Helpers.Settings.CacheUpdateTaskLastStarted;
                     }
-                    Converters.TimeSpanToStringConverter util = new Converters.TimeSpanToStringConverter();
-                    string time = util.TimeSpanToString(diff);
+                    Converters.TimeSpanToStringConverter timeSpanConverter = new Converters.TimeSpanToStringConverter();
+                    string time = timeSpanConverter.TimeSpanToString(diff);
                     string count = Helpers.Settings.CacheUpdateItemsDownloaded.ToString();
                     return string.Format(str, status, lastStart, time, count);
 
@@ -410,8 +410,8 @@ namespace PelnoTra.ViewModels
         {
             using (new IsActionHandler(this, true)) 
             {
-                LicensesPage viewModel = new LicensesPage() { BindingContext = new LicensesPageViewModel(Navigation) };
-                await Navigation.PushAsync(viewModel);
+                LicensesPage licensesPage = new LicensesPage() { BindingContext = new LicensesPageViewModel(Navigation) };
+                await Navigation.PushAsync(licensesPage);
             }
         }
 

@@ -95,7 +95,7 @@ namespace PelnoTra.ViewModels
         {
 			get
 			{
-				List<NotchValue> returnList = new List<NotchValue>()
+				return new List<NotchValue>()
 				{
 					new NotchValue()
 					{
@@ -137,8 +137,6 @@ namespace PelnoTra.ViewModels
 						Color = Models.TaskColors.GetColor(1),
 					},
 				};
-
-				return returnList;
 			}
         }
 
@@ -311,9 +309,9 @@ namespace PelnoTra.ViewModels
 			// must fill the same three keys.
 			FullRefresh = new Refresher(this)
 							 {
-								 Update = new Refresher.UpdateValueDel(UpdateValue),
-								 Get = new Refresher.GetValueDel(GetValue),
-								 GetAsync = new Refresher.GetValueAsyncDel(GetValueAsync)
+								 Update = UpdateValue,
+								 Get = GetValue,
+								 GetAsync = GetValueAsync
 							 };
 		}
 
