@@ -23,24 +23,23 @@ namespace PelnoTra.Views
         /// </summary>
         protected async void Handle_ChangePairingClicked(object sender, EventArgs e)
         {
-            if (BindingContext is EquipmentTagPageViewModel equipmentPageViewModel)
+            if (BindingContext is EquipmentTagPageViewModel tagPageViewModel)
             {
                 var pairingPageViewModel = new EquipmentTagPairingPageViewModel(Navigation)
                 {
-                    EditedModel = equipmentPageViewModel.EditableModel,
-                    Equipment = equipmentPageViewModel.Equipment,
-                    User = equipmentPageViewModel.User,
-                    UserCustomer = equipmentPageViewModel.UserCustomer,
+                    EditedModel = tagPageViewModel.EditableModel,
+                    Equipment = tagPageViewModel.Equipment,
+                    User = tagPageViewModel.User,
+                    UserCustomer = tagPageViewModel.UserCustomer,
                 };
 
                 // The refresh is not awaited, so the pairing page is pushed before it completes.
                 pairingPageViewModel.RefreshDelayAsync(true, false, false);
 
-                var page = new EquipmentTagPairingPage
+                await Navigation.PushAsync(new EquipmentTagPairingPage
                 {
                     BindingContext = pairingPageViewModel,
-                };
-                await Navigation.PushAsync(page);
+                });
             }
         }
 
@@ -88,8 +87,7 @@ namespace PelnoTra.Views
             {
                 if (BindingContext is EquipmentTagPageViewModel viewModel)
                 {
-                    var model = viewModel.EditableModel;
-                    model?.UpdatePositionDateTime();
+                    viewModel.EditableModel?.UpdatePositionDateTime();
                 }
             }
         }

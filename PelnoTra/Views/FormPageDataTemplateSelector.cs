@@ -56,7 +56,7 @@ namespace PelnoTra.Views
 		private readonly DataTemplate CustomBinaryQuestionDataTemplate;
 		private readonly DataTemplate Ticked_UntickedQuestionDataTemplate;
 
-		private readonly DataTemplate SliderQuestionDataTemplate;
+		private readonly DataTemplate SliderFieldDataTemplate;
 
 		private readonly DataTemplate SelectFieldDataTemplate;
 		private readonly DataTemplate RadioSelectDataTemplate;
@@ -108,7 +108,7 @@ namespace PelnoTra.Views
 			Ticked_UntickedQuestionDataTemplate = new DataTemplate(typeof(Ticked_UntickedQuestionActualCell));
 			CustomBinaryQuestionDataTemplate = new DataTemplate(typeof(CustomBinaryQuestionActualCell));
 
-			SliderQuestionDataTemplate = new DataTemplate(typeof(SliderFieldActualCell));
+			SliderFieldDataTemplate = new DataTemplate(typeof(SliderFieldActualCell));
 
 			SelectFieldDataTemplate = new DataTemplate(typeof(SelectFieldActualCell));
 			RadioSelectDataTemplate = new DataTemplate(typeof(RadioSelectActualCell));
@@ -159,23 +159,23 @@ namespace PelnoTra.Views
 			// IsReadOnly. Every BaseCell picks up read-only behaviour through this trigger instead
 			// of checking the flags itself. The trigger only ever sets IsEnabled to true, so
 			// removing the default set below would leave cells enabled whatever the flags say.
-			var DisableAllEditing = new MultiTrigger(typeof(BaseCell));
-			DisableAllEditing.Conditions.Add(new BindingCondition
+			var enableEditingTrigger = new MultiTrigger(typeof(BaseCell));
+			enableEditingTrigger.Conditions.Add(new BindingCondition
 			{
 				Binding = new Binding("ParentViewModel.EditEnabled"),
 				Value = true
 			});
-			DisableAllEditing.Conditions.Add(new BindingCondition
+			enableEditingTrigger.Conditions.Add(new BindingCondition
 			{
 				Binding = new Binding("FormElement.IsReadOnly"),
 				Value = false
 			});
-			DisableAllEditing.Setters.Add(new Setter
+			enableEditingTrigger.Setters.Add(new Setter
 			{
 				Property = BaseCell.IsEnabledProperty,
 				Value = true
 			});
-			baseCell.Triggers.Add(DisableAllEditing);
+			baseCell.Triggers.Add(enableEditingTrigger);
 			// Start disabled; the trigger above sets IsEnabled to true only while both of its
 			// conditions hold. Editing is therefore possible only when the parent view model has
 			// EditEnabled true and the element is not read-only. If either value is false or
@@ -307,10 +307,8 @@ namespace PelnoTra.Views
 				case FormElementType.Ticked_Unticked:
 					return Ticked_UntickedQuestionDataTemplate;
 
-				// Slider items use SliderFieldActualCell, whatever the Question naming on the
-				// field.
 				case FormElementType.Slider:
-					return SliderQuestionDataTemplate;
+					return SliderFieldDataTemplate;
 
 				case FormElementType.Select:
 					return SelectFieldDataTemplate;

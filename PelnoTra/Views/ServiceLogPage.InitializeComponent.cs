@@ -19,7 +19,7 @@ namespace PelnoTra.Views
             self = this;
             var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
             NameScope.SetNameScope(this, nameScope);
-            ((INameScope)nameScope).RegisterName("self", this);
+            nameScope.RegisterName("self", this);
             SetBinding(Page.TitleProperty, "Title");
             BackgroundColor = Color.White;
 
@@ -255,7 +255,7 @@ namespace PelnoTra.Views
             };
             textValueEditor.SetBinding(VisualElement.IsEnabledProperty, "EditEnabled");
             textValueEditor.SetBinding(Editor.TextProperty, "EditableModel.TextValue");
-            textValueEditor.SetValue(ExtendedEditor.LineCountProperty, new int?(1));
+            textValueEditor.SetValue(ExtendedEditor.LineCountProperty, 1);
             var textValueTrigger = new MultiTrigger(typeof(ExtendedEditor));
             textValueTrigger.Conditions.Add(new BindingCondition
             {
