@@ -2,7 +2,7 @@ using Android.Content;
 using Android.Text.Method;
 using PelnoTra.Controls.Droid;
 using Xamarin.Forms.Platform.Android;
-using AEntry = Xamarin.Forms.Entry;
+using FormsEntry = Xamarin.Forms.Entry;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(PelnoTra.Controls.DecimalEntry), typeof(PelnoTra.Droid.NumericEntryRenderer))]
 namespace PelnoTra.Droid
@@ -17,7 +17,7 @@ namespace PelnoTra.Droid
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<AEntry> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<FormsEntry> e)
         {
             base.OnElementChanged(e);
 

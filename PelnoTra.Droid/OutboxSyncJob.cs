@@ -20,7 +20,7 @@ namespace PelnoTra.Droid
         {
             _cts = new CancellationTokenSource();
 
-            Task.Run(new Action(() =>
+            Task.Run(() =>
             {
                 try
                 {
@@ -32,7 +32,7 @@ namespace PelnoTra.Droid
                     // A failed run asks the dispatcher to run the job again later.
                     JobFinished(jobParameters, true);
                 }
-            }));
+            });
             // True means the work is still running on another thread after this method returns;
             // JobFinished tells the dispatcher when it has ended.
             return true;
