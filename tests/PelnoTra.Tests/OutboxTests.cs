@@ -19,13 +19,19 @@ namespace PelnoTra.Tests
             using (var phone = new Phone())
             {
                 phone.SignIn();
+                // Seen while nothing waits: the one-minute check of an earlier phone in this process may sync what does.
+                phone.Do("menu");
+                phone.Tap("Outbox");
+                Assert.Contains("No sync occured", phone.Screen);
+                phone.Do("menu");
+                phone.Tap("row: Home");
+
                 SubmitTaskOffline(phone, title);
                 Assert.Contains("*Task has been submitted offline and will be sent when data service is restored", phone.Screen);
                 phone.Do("1");
 
                 phone.Do("menu");
                 phone.Tap("Outbox");
-                Assert.Contains("No sync occured", phone.Screen);
                 Assert.Contains("row: " + title + " | Task | Waiting for a connection", phone.Screen);
 
                 phone.Tap(title);
